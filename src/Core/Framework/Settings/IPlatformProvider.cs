@@ -1,0 +1,10 @@
+namespace Lightning.MAUI.Core.Framework.Settings
+{
+    public interface IPlatformProvider
+    {
+        /// <summary>
+        /// Provides information of current platform
+        /// </summary>
+        string Platform { get; }
+    }
+}

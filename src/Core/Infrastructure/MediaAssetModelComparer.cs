@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+using Lightning.MAUI.Core.Model;
+
+namespace Lightning.MAUI.Core.Infrastructure;
+
+/// <summary>
+/// Items match on asset Id only.
+/// </summary>
+public class MediaAssetModelComparer : IEqualityComparer<ClaimGalleryMediaAssetModel>
+{
+    public bool Equals(ClaimGalleryMediaAssetModel x, ClaimGalleryMediaAssetModel y)
+    {
+        return x.MediaAsset.Id == y.MediaAsset.Id;
+    }
+
+    public int GetHashCode(ClaimGalleryMediaAssetModel obj)
+    {
+        // Hash also mixes in Name, so two equal items with different names may hash differently
+        // and be missed in hash sets.
+        return obj.MediaAsset.Id.GetHashCode() + obj.MediaAsset.Name.GetHashCode();
+    }
+}

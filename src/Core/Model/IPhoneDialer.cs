@@ -1,0 +1,11 @@
+namespace Lightning.MAUI.Core.Model;
+
+public interface IPhoneDialer
+{
+    /// <summary>
+    /// Returns bool synchronously, unlike IEmailSender.SendEmailAsync, which returns
+    /// Task&lt;bool&gt;.
+    /// </summary>
+    bool Call(string number, string dialogBodyIfNullOrEmpty,
+        (string category, string label, string extra)? successAnalytics = null);
+}

@@ -1,0 +1,19 @@
+using Lightning.MAUI.Core.Plugins.Network.Contracts;
+using Lightning.MAUI.Core.Services.Models.Inspection;
+
+namespace Lightning.MAUI.Core.Services.Clients.ClaimInspection
+{
+    /// <inheritdoc />
+    /// <summary>
+    /// Provides access to the bulk CRUD functions for ClaimFormInput.
+    /// </summary>
+    public sealed class ClaimFormInputClient : BaseClaimInspectionClient<ClaimFormInput>
+    {
+        /// <inheritdoc />
+        /// <summary>
+        /// Constructs this service client and injects the rest service implementation.
+        /// </summary>
+        /// <param name="restService">The IRestService implmentation to use for communication with the web server.</param>
+        public ClaimFormInputClient(IRestService restService) : base(restService) { }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lightning.MAUI.Core.Services;
+
+/// <summary>
+/// Returns the key and IV together as one tuple of byte arrays.
+/// </summary>
+public interface IEncryptionKeyProvider
+{
+    (byte[] key, byte[] IV) KeyPair { get; }
+}

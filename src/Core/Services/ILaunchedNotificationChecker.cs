@@ -1,0 +1,10 @@
+using Lightning.MAUI.Core.Shared.Enums;
+
+namespace Lightning.MAUI.Core.Services;
+/// <summary>
+/// Returns null when there is no launch notification; otherwise returns its type and data.
+/// </summary>
+public interface ILaunchedNotificationChecker
+{
+	(NotificationType type, string data)? CheckLaunchedFromNotification();
+}

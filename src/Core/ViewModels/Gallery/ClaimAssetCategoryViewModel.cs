@@ -1,0 +1,13 @@
+namespace Lightning.MAUI.Core.ViewModels.Gallery;
+
+/// <summary>
+/// Wraps a category so list controls show its name; a null category shows as an empty string.
+/// </summary>
+public sealed class ClaimAssetCategoryViewModel
+{
+    public ClaimAssetCategory ClaimAssetCategory { get; set; }
+    public override string ToString()
+    {
+        return ClaimAssetCategory?.Name ?? string.Empty;
+    }
+}

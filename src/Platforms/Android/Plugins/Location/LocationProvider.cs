@@ -1,0 +1,10 @@
+namespace Lightning.MAUI.Platforms.Android.Plugins.Location;
+
+/// <summary>
+/// Source of device location on Android.
+/// </summary>
+public enum LocationProvider
+{
+	PlayServices,
+	Legacy
+}
