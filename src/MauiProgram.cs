@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Maui;
-using LocalizationResourceManager.Maui;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -115,6 +114,43 @@ public static class MauiProgram
 	#endregion
 
 	#region Application Builder
+
+	/// <summary>
+	/// Builds the app once at start (MainApplication on Android calls it): configuration, Sentry,
+	/// every registration and the handlers. The API base URL comes from the "Api:BaseUrl" setting
+	/// when appSettings.json has it, else from the environment.
+	/// </summary>
+	public static MauiApp CreateMauiApp()
+	{
+		_lightningAppDomain.UnhandledException += UnhandledExceptionHandler;
+
+		var mauiAppBuilder = MauiApp.CreateBuilder()
+			.UseMauiApp<App>()
+			.UseMauiCommunityToolkit()
+			.UseMauiCommunityToolkitCamera()
+			.LoadConfiguration()
+			.SetupSentry()
+			.RegisterAppServices()
+			.RegisterClientPlugins()
+			.RegisterPlatformDependentServices()
+			.RegisterRepositories()
+			.RegisterPages()
+			.InitializeHandlers();
+
+		mauiAppBuilder.Logging.AddStreamingFileLogger(options =>
+		{
+			options.FolderPath = Path.Combine(FileSystem.AppDataDirectory, "logs");
+		});
+
+		var baseUrl = mauiAppBuilder.Configuration["Api:BaseUrl"];
+		mauiAppBuilder.Services.AddSingleton<INetworkConfig>(serviceProvider => new NetworkConfiguration
+		{
+			BaseUrl = baseUrl ?? serviceProvider.GetRequiredService<IAppSettings>().Environment.ToBaseUrl(),
+			PingPath = "ping",
+		});
+
+		return mauiAppBuilder.Build();
+	}
 
 	/// <summary>
 	/// When the helper returns null, the builder configuration is left as it was and startup
