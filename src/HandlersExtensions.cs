@@ -1,7 +1,5 @@
 using Android.Content.Res;
 using Android.Graphics;
-using Android.Graphics.Drawables;
-using Android.Text;
 using Android.Views;
 
 namespace Lightning.MAUI;

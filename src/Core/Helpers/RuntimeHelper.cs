@@ -6,7 +6,7 @@ namespace Lightning.MAUI.Core.Helpers;
 public static class RuntimeHelper
 {
     public static string AddCallerDetailsToMessage(
-        string message,
+        this string message,
         string callingFile = "",
         string callingMethod = "")
     {

@@ -4,14 +4,6 @@ using Microsoft.Maui.Controls;
 
 namespace Lightning.MAUI.Core.Infrastructure;
 
-/// <summary>
-/// Lets callers raise CanExecuteChanged without depending on the Command type.
-/// </summary>
-public interface ICommandExt
-{
-	void ChangeCanExecute();
-}
-
 public sealed class CommandExt : Command, ICommandExt
 {
 	/// <inheritdoc />

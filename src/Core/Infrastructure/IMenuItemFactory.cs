@@ -1,4 +1,5 @@
 using Lightning.MAUI.Core.Model;
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 
 namespace Lightning.MAUI.Core.Infrastructure;
 

@@ -17,7 +17,8 @@ using Lightning.MAUI.Resources;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using ImageSource = Microsoft.Maui.Controls.ImageSource;
-using MenuItem = Lightning.MAUI.Core.Model.MenuItem;
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
+using IPhoneDialer = Lightning.MAUI.Core.Model.IPhoneDialer;
 using CommunityToolkit.Mvvm.Input;
 
 namespace Lightning.MAUI.Core.Infrastructure;

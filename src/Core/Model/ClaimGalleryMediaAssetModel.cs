@@ -97,7 +97,7 @@ namespace Lightning.MAUI.Core.Model
 							if (blob != null)
 							{
 								var key = _EncryptionKeyProvider.KeyPair;
-								_thumbnailData = CryptoHelper.DecryptData(blob, key.EncryptionKey, key.AesIV);
+								_thumbnailData = CryptoHelper.DecryptData(blob, key.Key, key.IV);
 							}
 						}
 						catch

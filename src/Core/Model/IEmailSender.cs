@@ -8,5 +8,5 @@ public interface IEmailSender
     /// The analytics tuple is nullable, so callers can omit it by leaving the default null.
     /// </summary>
     Task<bool> SendEmailAsync(string recipient, string dialogBodyIfNullOrEmpty,
-        (string category, string label, string extra)? successAnalytics = null);
+        (string appInsightsEvent, string key, string value)? successAnalytics = null);
 }

@@ -7,5 +7,5 @@ public interface IPhoneDialer
     /// Task&lt;bool&gt;.
     /// </summary>
     bool Call(string number, string dialogBodyIfNullOrEmpty,
-        (string category, string label, string extra)? successAnalytics = null);
+        (string appInsightsEvent, string key, string value)? successAnalytics = null);
 }

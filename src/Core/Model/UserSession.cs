@@ -72,8 +72,8 @@ namespace Lightning.MAUI.Core.Model
             PasswordHash = session?.PasswordHash;
             ExpiresAt = session?.ExpiresAt ?? 0;
             Alias = session?.Alias;
-            UserStatus = session?.UserStatus ?? UserStatus.None;
-            DeviceStatus = session?.DeviceStatus ?? DeviceStatus.None;
+            UserStatus = session?.UserStatus ?? UserStatus.Unknown;
+            DeviceStatus = session?.DeviceStatus ?? DeviceStatus.Unknown;
             RefreshToken = session?.RefreshToken;
             LoginCounter = session?.LoginCounter ?? 0;
             CooldownEndDate = session?.CooldownEndDate ?? 0;

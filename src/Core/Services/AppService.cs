@@ -12,6 +12,8 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
 using System.Diagnostics.CodeAnalysis;
+using ConnectivityChangedEventArgs = Lightning.MAUI.Core.Plugins.Network.ConnectivityChangedEventArgs;
+using DeviceInfo = Microsoft.Maui.Devices.DeviceInfo;
 
 namespace Lightning.MAUI.Core.Services;
 

@@ -3,7 +3,6 @@ using System.Text;
 using Android.App;
 using Android.Content.PM;
 using Android.Provider;
-using Android.Util;
 using Lightning.MAUI.Core.Framework.Enums;
 using Lightning.MAUI.Core.Framework.Settings;
 using Lightning.MAUI.Core.ViewModels;

@@ -14,11 +14,11 @@ using Lightning.MAUI.Core.Plugins.Network.Contracts;
 using Lightning.MAUI.Core.Shared.Cryptography;
 using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
-using Lightning.MAUI.Core.Services.Models.Device;
 using Lightning.MAUI.Core.Services.Models.Users;
 using Lightning.MAUI.Resources;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using DeviceInfo = Lightning.MAUI.Core.Shared.Models.DeviceInfo;
 
 namespace Lightning.MAUI.Core.Services;
 

@@ -10,7 +10,6 @@ using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Core.Services.Models;
 using Lightning.MAUI.Core.Services.Models.Claims;
 using System.Collections.Concurrent;
-using Lightning.MAUI.Core.Contracts.Services;
 using Lightning.MAUI.Core.Plugins.LocalStorage;
 using Lightning.MAUI.Core.Services.Extensions;
 using Lightning.MAUI.Core.Enums;

@@ -77,7 +77,7 @@ namespace Lightning.MAUI.Core.Services
                 await VerifyMediaFilesAsync(photos);
                 var result = await _claimCisServiceClient.SubmitContentInventorySheetItemsAsync(cisItems);
 
-                if (result.Status == ServiceResultStatus.Ok)
+                if (result.Status == ServiceResultStatus.Success)
                 {
                     _logger.LogInformation($"{nameof(ContentInventorySheetService)}: Successfully posted {cisItems.Count} CIS items to API. Message: {result.Message}");
                     // Items are marked Submitted and their photos deleted only after an Ok result.

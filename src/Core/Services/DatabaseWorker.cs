@@ -2,7 +2,6 @@ using Lightning.MAUI.Core.Contracts;
 using Lightning.MAUI.Core.Plugins.LocalStorage;
 using Lightning.MAUI.Core.Services.Models.ActivityLog;
 using Lightning.MAUI.Core.Services.Models.Claims;
-using Lightning.MAUI.Core.Services.Models.Data;
 using Lightning.MAUI.Core.Services.Models.Hover;
 using Lightning.MAUI.Core.Services.Models.Inspection;
 using Lightning.MAUI.Core.Services.Models.Media;

@@ -2,7 +2,6 @@ using Lightning.MAUI.Core.Services.Contracts;
 using Microsoft.Extensions.Logging;
 using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Core.Synchronizers;
-using Lightning.MAUI.Tools;
 
 namespace Lightning.MAUI.Core.Services
 {

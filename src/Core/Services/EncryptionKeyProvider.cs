@@ -20,8 +20,8 @@ public class EncryptionKeyProvider : IEncryptionKeyProvider
     private void Initialize()
     {
         byte[] key, iv;
-        key = _LocalStorageService.Get<byte[]>("MEDIA_ENCRYPT_KEY_1", useEncryption: true);
-        iv = _LocalStorageService.Get<byte[]>("MEDIA_ENCRYPT_KEY_2", useEncryption: true);
+        key = _LocalStorageService.Get<byte[]>("MEDIA_ENCRYPT_KEY_1", secure: true);
+        iv = _LocalStorageService.Get<byte[]>("MEDIA_ENCRYPT_KEY_2", secure: true);
         // The stored pair is reused only when both halves exist; if either is missing, a fresh key
         // and IV replace both.
         if (key != default && iv != default)
@@ -34,8 +34,8 @@ public class EncryptionKeyProvider : IEncryptionKeyProvider
         using var aesManaged = new AesManaged();
         //Randomly generate a key 32 byte = 256 bits Required for AES-256
         KeyPair = (aesManaged.Key, aesManaged.IV);
-        _LocalStorageService.Put("MEDIA_ENCRYPT_KEY_1", KeyPair.Key, useEncryption: true);
-        _LocalStorageService.Put("MEDIA_ENCRYPT_KEY_2", KeyPair.IV, useEncryption: true);
+        _LocalStorageService.Put("MEDIA_ENCRYPT_KEY_1", KeyPair.Key, secure: true);
+        _LocalStorageService.Put("MEDIA_ENCRYPT_KEY_2", KeyPair.IV, secure: true);
     }
     /// <inheritdoc/>
     public (byte[] Key, byte[] IV) KeyPair { get; private set; }

@@ -25,7 +25,7 @@ public interface IAppService
     /// The event argument is a nullable tuple; handlers should test HasValue before reading its
     /// fields.
     /// </summary>
-    event EventHandler<(NotificationType notificationType, BasePayload payload)?> OnUserInteractedWithNotification;
+    event EventHandler<(NotificationType NotificationType, BasePayload BasePayload)?> OnUserInteractedWithNotification;
 
     event EventHandler<ClaimAssignedPayload> OnClaimAssignedNotification;
 
@@ -65,7 +65,7 @@ public interface IAppService
 
     void SetUserRespondedToNotification();
 
-    (NotificationType type, BasePayload payload)? GetLastInteractedNotification(bool cleanLastNotification = false);
+    (NotificationType NotificationType, BasePayload BasePayload)? GetLastInteractedNotification(bool popResult = false);
 
     /// <summary>
     /// pageName is optional and defaults to null.

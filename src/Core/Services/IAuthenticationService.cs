@@ -5,6 +5,7 @@ using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using System;
 using System.Threading.Tasks;
+using DeviceInfo = Lightning.MAUI.Core.Shared.Models.DeviceInfo;
 
 namespace Lightning.MAUI.Core.Services;
 

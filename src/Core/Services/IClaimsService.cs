@@ -44,7 +44,7 @@ public interface IClaimsService :
     /// <summary>
     /// Takes an Expression, not a Func, so implementations can inspect or translate the predicate.
     /// </summary>
-    Task<ServiceResult<IList<Claim>>> GetClaimsWhereAsync(Expression<Func<Claim, bool>> predicate, bool force = false);
+    Task<ServiceResult<IList<Claim>>> GetClaimsWhereAsync(Expression<Func<Claim, bool>> predicate, bool byServer = false);
 
     Task<ServiceResult<Claim>> GetClaim(Guid id, bool useLocal = true);
 

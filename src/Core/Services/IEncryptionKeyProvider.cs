@@ -5,5 +5,5 @@ namespace Lightning.MAUI.Core.Services;
 /// </summary>
 public interface IEncryptionKeyProvider
 {
-    (byte[] key, byte[] IV) KeyPair { get; }
+    (byte[] Key, byte[] IV) KeyPair { get; }
 }

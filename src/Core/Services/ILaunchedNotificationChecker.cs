@@ -6,5 +6,5 @@ namespace Lightning.MAUI.Core.Services;
 /// </summary>
 public interface ILaunchedNotificationChecker
 {
-	(NotificationType type, string data)? CheckLaunchedFromNotification();
+	(NotificationType NotificationType, string Payload)? CheckLaunchedFromNotification();
 }

@@ -53,7 +53,7 @@ public interface IMediaService : IResettable
     /// dataChanged marks whether the file data changed or only its metadata; the UI is refreshed
     /// only when refreshUI is true.
     /// </summary>
-    Task UpdateMediaAssetAsync(MediaAsset item, bool dataChanged, bool refreshUI = false);
+    Task UpdateMediaAssetAsync(MediaAsset item, bool dataChanged = false, bool refreshUI = false);
     Task UpdateMediaAssetsAsync(IList<MediaAsset> items);
     Task ClearAllMediaAssets(bool localOnly = false);
     Task DeleteMediaAsset(MediaAsset item, bool localOnly = false);

@@ -5,7 +5,7 @@ public interface INavigationService
 	/// <summary>
 	/// Route-based navigation with optional parameters passed to the target page.
 	/// </summary>
-	Task GoToAsync(string route, bool animate, Dictionary<string, object> parameters = null);
+	Task GoToAsync(string route, bool animate = true, Dictionary<string, object> parameters = null);
 
 	Task GoBackAsync(string backRoute = null, Dictionary<string, object> parameters = null);
 

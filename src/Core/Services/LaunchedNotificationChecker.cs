@@ -12,7 +12,7 @@ public class LaunchedNotificationChecker : ILaunchedNotificationChecker
 	/// Checks the app is launched from any kinds of notification or not.
 	/// </summary>
 	/// <returns><see langword="null"/> if app is not launched from notification. <see cref="NotificationType"/> if Notification is launched.</returns>
-	public (NotificationType notificationType, string messageCode)? CheckLaunchedFromNotification() {
+	public (NotificationType NotificationType, string Payload)? CheckLaunchedFromNotification() {
 		// Always answers no, so callers never take the notification launch path.
 		return null;
 	}

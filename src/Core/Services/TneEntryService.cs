@@ -1,3 +1,15 @@
+using Lightning.MAUI.Core.Contracts;
+using Lightning.MAUI.Core.Enums;
+using Lightning.MAUI.Core.Extensions;
+using Lightning.MAUI.Core.Framework.Settings;
+using Lightning.MAUI.Core.Infrastructure;
+using Lightning.MAUI.Core.Services.Contracts;
+using Lightning.MAUI.Core.Services.Events;
+using Lightning.MAUI.Core.Services.Models.TimeNotesExpenses;
+using Lightning.MAUI.Core.Shared.Enums;
+using Lightning.MAUI.Core.Synchronizers;
+using Lightning.MAUI.Resources;
+
 namespace Lightning.MAUI.Core.Services;
 
 /// <inheritdoc cref="ITneEntryService"/>
@@ -87,7 +99,7 @@ public sealed class TneEntryService : ITneEntryService
                 _Logger.LogInfo(GetType().Name, "Submit TneEntry remotely begin");
                 var serviceResult = await _QuanoVelServiceClient.SubmitTneEntryAsync(tneEntry);
 
-                if (serviceResult.Status == ServiceResultStatus.Ok)
+                if (serviceResult.Status == ServiceResultStatus.Success)
                 {
                     // Single throws if the payload holds zero or several results, and the catch
                     // below turns that into the generic failure message.

@@ -1,3 +1,10 @@
+using Lightning.MAUI.Core.Enums;
+using Lightning.MAUI.Core.Extensions;
+using Lightning.MAUI.Core.Infrastructure;
+using Lightning.MAUI.Core.Model;
+using Lightning.MAUI.Core.Plugins.LocalStorage;
+using Lightning.MAUI.Core.Services.Contracts;
+using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Services.Models.Users;
 using Lightning.MAUI.Core.Shared.Models;
 
@@ -151,7 +158,7 @@ public class UserService : IUserService
         var result = await GetCurrentUserAsync();
         // Both conditions must hold to stop here. A non-Ok result that still carries a payload
         // continues, and an Ok result with a null payload reaches the next line with a null User.
-        if (result.Status != ServiceResultStatus.Ok && result.Payload == null)
+        if (result.Status != ServiceResultStatus.Success && result.Payload == null)
         {
             return;
         }
@@ -161,7 +168,7 @@ public class UserService : IUserService
         _Log.LogDebug($"Initializing User: {User.Email}");
         // The profile is cached under its email, so the offline lookup only finds it when the
         // session username equals that email.
-        _StorageService.Put(key: MakeUserKey(User.Email), User, useSecureStorage: true);
+        _StorageService.Put(name: MakeUserKey(User.Email), User, secure: true);
     }
 
     private void InitUser(string username)
@@ -174,7 +181,7 @@ public class UserService : IUserService
         }
 
         // This returns null when nothing is cached, which leaves User null.
-        User = _StorageService.Get<User>(key: MakeUserKey(username), useSecureStorage: true);
+        User = _StorageService.Get<User>(name: MakeUserKey(username), secure: true);
         if (User != null)
         {
             User.Authenticated = true;
@@ -184,7 +191,7 @@ public class UserService : IUserService
 
     private void DeleteUser(string username)
     {
-        _StorageService.Delete(key: MakeUserKey(username), useSecureStorage: true);
+        _StorageService.Delete(name: MakeUserKey(username), secure: true);
     }
 
     #endregion Public Methods

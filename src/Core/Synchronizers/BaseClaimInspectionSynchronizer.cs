@@ -5,6 +5,7 @@ using Lightning.MAUI.Core.Services.Contracts;
 using Lightning.MAUI.Core.Services.Extensions;
 using Lightning.MAUI.Core.Services.Models.Claims;
 using Lightning.MAUI.Core.Services.Models.Inspection;
+using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using Sentry;
 
@@ -42,7 +43,7 @@ public abstract class BaseClaimInspectionSynchronizer<T> : BulkCrudSynchronizer<
             // A failed claim lookup is passed on as an error rather than read as "no claims",
             // which would wrongly leave no local items.
             var claimResult = await GetUnacceptedClaimsAsync();
-            if (claimResult.Status != ServiceResult.ServiceResultStatus.Success)
+            if (claimResult.Status != ServiceResultStatus.Success)
             {
                 return ServiceResult.Error<IList<T>>(claimResult.Message);
             }
@@ -63,7 +64,7 @@ public abstract class BaseClaimInspectionSynchronizer<T> : BulkCrudSynchronizer<
         if (IsDefaultBulkId(claimId))
         {
             var claimResult = await GetUnacceptedClaimsAsync();
-            if (claimResult.Status != ServiceResult.ServiceResultStatus.Success)
+            if (claimResult.Status != ServiceResultStatus.Success)
             {
                 return ServiceResult.Error<IList<T>>(claimResult.Message);
             }
@@ -71,7 +72,7 @@ public abstract class BaseClaimInspectionSynchronizer<T> : BulkCrudSynchronizer<
             // The server has no filter for many claims, so everything is fetched and kept only
             // where BulkId matches an unaccepted claim; this scan costs items times claims.
             var result = await client.RetrieveAll();
-            if (result.Status != ServiceResult.ServiceResultStatus.Success)
+            if (result.Status != ServiceResultStatus.Success)
             {
                 return ServiceResult.Error<IList<T>>(result.Message);
             }

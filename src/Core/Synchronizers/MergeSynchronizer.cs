@@ -1,6 +1,7 @@
 using Lightning.MAUI.Core.Contracts;
 using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Extensions;
+using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Core.Services;
 using Lightning.MAUI.Core.Services.Contracts;
 using Lightning.MAUI.Core.Services.Models;
@@ -197,7 +198,7 @@ namespace Lightning.MAUI.Core.Synchronizers
                                 {
                                     Status = updateResult.Status == ServiceResultStatus.Offline
                                         ? ServiceResultStatus.Offline
-                                        : ServiceResultStatus.ServerError,
+                                        : ServiceResultStatus.Error,
                                 };
                             }
                         }

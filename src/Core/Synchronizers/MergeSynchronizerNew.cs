@@ -37,7 +37,7 @@ public abstract class MergeSynchronizerNew<T, U> : BaseSynchronizer, ISynchroniz
         {
             // Any non-success retrieve is returned as is, so nothing local is touched when the
             // server list cannot be read.
-            var remoteResult = await remote.Retrieve();
+            var remoteResult = await remote.Retrieve(default);
             if (remoteResult.Status != ServiceResultStatus.Success)
             {
                 SyncLog($"Retrieve failed with result: {remoteResult.Status} / {remoteResult.Message}.");
@@ -110,7 +110,7 @@ public abstract class MergeSynchronizerNew<T, U> : BaseSynchronizer, ISynchroniz
         SyncLog($"Started {typeof(T).Name}, itemId: {id}, sourceOfTruth: {sourceOfTruth}.");
         try
         {
-            var remoteResult = await remote.RetrieveById(id);
+            var remoteResult = await remote.RetrieveById(id, default);
             if (remoteResult.Status != ServiceResultStatus.Success)
             {
                 SyncLog($"Retrieve {id} failed with result: {remoteResult.Status} / {remoteResult.Message}.");
@@ -178,7 +178,7 @@ public abstract class MergeSynchronizerNew<T, U> : BaseSynchronizer, ISynchroniz
                         SyncLog("Local and Remote properties are equal.");
                         return new ServiceResult { Status = ServiceResultStatus.Success };
                     }
-                    if (sourceOfTruth == SourceOfTruth.Remote)
+                    if (sourceOfTruth == SourceOfTruth.Server)
                     {
                         await local.SaveAsync(remoteEntity);
                         SyncLog("Local saved data from Remote.");
@@ -191,7 +191,7 @@ public abstract class MergeSynchronizerNew<T, U> : BaseSynchronizer, ISynchroniz
 
                 // With Remote truth a local-only item is taken to be deleted on the server, so
                 // unsent local creations are lost here.
-                if (sourceOfTruth == SourceOfTruth.Remote)
+                if (sourceOfTruth == SourceOfTruth.Server)
                 {
                     SyncLog("Only the local exists, Deleting local. (Assuming item deleted on server)");
                     await local.DeleteAsync(localEntity);
@@ -203,7 +203,7 @@ public abstract class MergeSynchronizerNew<T, U> : BaseSynchronizer, ISynchroniz
 
             if (remoteEntity != null)
             {
-                if (sourceOfTruth == SourceOfTruth.Remote)
+                if (sourceOfTruth == SourceOfTruth.Server)
                 {
                     SyncLog("Only remote exists, create locally.");
                     await local.SaveAsync(remoteEntity);

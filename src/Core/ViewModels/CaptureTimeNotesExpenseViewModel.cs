@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Framework.DataProvider;
 using Lightning.MAUI.Core.Framework.Extensions;
@@ -14,6 +15,8 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using System.Linq;
+using TneEntry = Lightning.MAUI.Core.Services.Models.TimeNotesExpenses.TneEntry;
+using WorkCode = Lightning.MAUI.Core.Services.Models.TimeNotesExpenses.WorkCode;
 
 namespace Lightning.MAUI.Core.ViewModels
 {

@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using Lightning.MAUI.Core.Model;

@@ -1,4 +1,4 @@
-using Lightning.MAUI.Core.Constants;
+using IPhoneDialer = Lightning.MAUI.Core.Model.IPhoneDialer;
 using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Helpers;
@@ -11,9 +11,7 @@ using Lightning.MAUI.Core.Services.Models.Claims;
 using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Resources;
-using Lightning.MAUI.UI.Behaviours;
 using Lightning.MAUI.UI.Pages;
-using MetroLog;
 using Microsoft.Extensions.Logging;
 using CommunityToolkit.Mvvm.Input;
 using System.Collections.ObjectModel;
@@ -845,7 +843,7 @@ namespace Lightning.MAUI.Core.ViewModels
 
                 // On error or cancellation the current claims and map stay as they are.
                 // UpdatedApplied is only called after a successful fetch.
-                if (result.Status != ServiceResultStatus.OK)
+                if (result.Status != ServiceResultStatus.Success)
                 {
                     return; // error or canceled
                 }

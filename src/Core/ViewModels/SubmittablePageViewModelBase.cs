@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Enums;
 #nullable enable
 
 using Lightning.MAUI.Core.Infrastructure.Mvvm;

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Services;
 #nullable enable
 
 using Lightning.MAUI.Core.Services.Events;
@@ -130,10 +131,10 @@ public sealed class TneViewViewModel : BasePageViewModel
         {
           // Insert and Update are handled alike: an existing row is refreshed, otherwise a new row
           // is appended at the end, not in date order.
-          case RecordChangeType.Insert or RecordChangeType.Update when vm is not null:
+          case RecordChangeType.Create or RecordChangeType.Update when vm is not null:
             await vm.SetTneEntryAsync(e.Entry);
             break;
-          case RecordChangeType.Insert or RecordChangeType.Update when vm is null:
+          case RecordChangeType.Create or RecordChangeType.Update when vm is null:
             TneRecords.Add(await TneEntryToViewModel(e.Entry));
             break;
           case RecordChangeType.Delete when vm is not null:

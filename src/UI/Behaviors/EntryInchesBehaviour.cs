@@ -25,7 +25,7 @@ internal sealed class EntryInchesBehaviour : Behavior<Entry>
         var entry = (Entry)sender!;
         
         if(entry.Handler is EntryHandler { PlatformView: not null } handler)
-            handler.PlatformView.EmojiCompatEnabled = false;
+            ((AndroidX.AppCompat.Widget.AppCompatEditText)handler.PlatformView).EmojiCompatEnabled = false;
 
 
         // Unparsable text is cleared rather than kept, so the field never shows a non-number.

@@ -18,7 +18,7 @@ public sealed class SwipeDisabledBehavior : Behavior<SwipeView>
         if(sender is SwipeView swipeView && e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
         {
             // A row disabled while swiped open is closed, so its actions no longer stay exposed.
-            if(swipeView.IsEnabled is false && swipeView.IsOpen)
+            if(swipeView.IsEnabled is false && ((ISwipeView)swipeView).IsOpen)
             {
                 swipeView.Close();
             }

@@ -5,7 +5,7 @@ using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.UI.Converters;
 using Lightning.MAUI.UI.Extensions;
-using MenuItem = Lightning.MAUI.Core.Model.MenuItem;
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
  
 namespace Lightning.MAUI.UI.Components;
 

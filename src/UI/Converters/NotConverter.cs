@@ -5,7 +5,7 @@ namespace Lightning.MAUI.UI.Converters
 {
     // Implements IValueConverter for data binding to a control's property that accepts a
     // bool value.
-    public sealed class NotConverter : Microsoft.Maui.Controls.IValueConverter
+    public class NotConverter : Microsoft.Maui.Controls.IValueConverter
     {
         /// <summary>
         /// Values that are not bool, including null, pass through unchanged instead of failing.

@@ -4,7 +4,6 @@ using Lightning.MAUI.UI.Components;
 using Lightning.MAUI.UI.CustomControls;
 using Lightning.MAUI.UI.Extensions;
 using Lightning.MAUI.Resources.Styles;
-using Lightning.MAUI.Resources.Styles.Images;
 
 namespace Lightning.MAUI.UI.Pages;
 

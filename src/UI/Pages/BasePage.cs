@@ -1,13 +1,13 @@
 using System.Linq;
 using Microsoft.Maui.Controls;
 using Lightning.MAUI.Core;
-using Lightning.MAUI.Core.Constants;
+using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Plugins.Analytics.Sentry;
 using Lightning.MAUI.Core.ViewModels;
 using Lightning.MAUI.Core.ViewModels.Details;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using MenuItem = Lightning.MAUI.Core.Model.MenuItem;
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 
 namespace Lightning.MAUI.UI.Pages;
 
@@ -92,6 +92,28 @@ public abstract class BasePage : ContentPage
         throw new InvalidOperationException($"ViewModel '{_viewModelName}' not found for Page '{_pageType.Name}'");
     }
 
+    public static readonly BindableProperty TopInfoMessageTypeProperty =
+        BindableProperty.Create(nameof(TopInfoMessageType), typeof(TopInfoMessageType), typeof(BasePage), TopInfoMessageType.Empty);
+
+    /// <summary>
+    /// Info message state of the page, bound from its view model.
+    /// </summary>
+    public TopInfoMessageType TopInfoMessageType
+    {
+        get => (TopInfoMessageType)GetValue(TopInfoMessageTypeProperty);
+        set => SetValue(TopInfoMessageTypeProperty, value);
+    }
+
+    /// <summary>
+    /// Whether navigation to and from this page is animated.
+    /// </summary>
+    public bool IsAnimated { get; set; } = true;
+
+    /// <summary>
+    /// The view model set from the page type name.
+    /// </summary>
+    protected BasePageViewModel ViewModel => _baseViewModel;
+
     protected IServiceProvider ServiceProvider { get; set; }
 
     protected ILogger<BasePage> Logger { get; set; }
@@ -157,6 +179,13 @@ public abstract class BasePage : ContentPage
     }
 
     protected virtual void Cleanup()
+    {
+    }
+
+    /// <summary>
+    /// Puts the page back to its starting state; pages override it.
+    /// </summary>
+    protected virtual void ResetState()
     {
     }
 

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Services;
 using System.ComponentModel;
 using Lightning.MAUI.Core;
 using Lightning.MAUI.Core.ViewModels;
@@ -12,8 +13,8 @@ using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core;
 using Lightning.MAUI.UI.Extensions;
 using Lightning.MAUI.UI.Components;
-using Lightning.MAUI.Core.ViewModels.Overlay;
 using Lightning.MAUI.UI.Helpers;
+using Map = Microsoft.Maui.Controls.Maps.Map;
 
 namespace Lightning.MAUI.UI.Pages;
 
@@ -23,17 +24,49 @@ public partial class MapPage : BasePage
 
     public MapPage()
     {
-        InitializeComponent();
-        // The span covers the whole globe (180 degrees of latitude by 360 of longitude) around
-        // 0,0, so the map opens zoomed fully out until something else moves it.
-        InitialPosition = new MapSpan(
-            new Location(0, 0),
-            180, 360);
+        try
+        {
+            InitializeComponent();
+            _legacyThreadDispatcher = App.ServiceProvider.GetService<ILegacyThreadDispatcher>();
+            NavigationPage.SetHasBackButton(this, false);
+            NavigationPage.SetBackButtonTitle(this, string.Empty);
+            _viewModel = (MapViewModel)BindingContext;
+            _viewModel.AddClaimsToMapAction = ProcessCollectionChanged;
+            ((INotifyPropertyChanged)_viewModel).PropertyChanged += ViewModel_PropertyChanged;
+            MyMap.MoveToRegion(MapViewModel.DefaultInitialMapSpan.ConvertToMapSpanWithZoom(.9));
 
-        // The constructor's InitializeComponent builds MyMap, so this must run after it; the
-        // app-level MapTypeStandard resource must exist and be a MapType, or this cast throws.
-        MyMap.MapType = (MapType)Application.Current.Resources[MapTypeStandardKey];
-        MyMap.IsShowingUser = true;
+            // The span covers the whole globe (180 degrees of latitude by 360 of longitude) around
+            // 0,0, so the map opens zoomed fully out until something else moves it.
+            InitialPosition = new MapSpan(
+                new Location(0, 0),
+                180, 360);
+
+            // The constructor's InitializeComponent builds MyMap, so this must run after it; the
+            // app-level MapTypeStandard resource must exist and be a MapType, or this cast throws.
+            MyMap.MapType = (MapType)Application.Current.Resources[MapTypeStandardKey];
+            MyMap.IsShowingUser = true;
+
+            // The switch tests DeviceInfo.Platform in when-guards because DevicePlatform is a struct
+            // compared by equality, not a constant usable as a case label.
+            switch (DeviceInfo.Platform)
+            {
+                case var _ when DeviceInfo.Platform == DevicePlatform.Android:
+                    StatusBarHelper.SetStatusBarColor(this, Colors.Black);
+                    StatusBarHelper.SetCaughtStatusBarIconColor(this, Colors.White);
+                    break;
+
+                case var _ when DeviceInfo.Platform == DevicePlatform.iOS:
+                    StatusBarHelper.SetCaughtStatusBarIconColor(this, Colors.Black);
+                    break;
+
+                default:
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            Sentry.RecordException(ex, "Main Page - Constructor");
+        }
     }
 
     #endregion
@@ -64,8 +97,8 @@ public partial class MapPage : BasePage
 
     #region Properties
 
-    public ILightningClaimsViewService ClaimsService =>
-        ServiceHelper.GetRequiredService<ILightningClaimsViewService>();
+    public IClaimsService ClaimsService =>
+        App.ServiceProvider.GetRequiredService<IClaimsService>();
 
     public new MapViewModel ViewModel => base.ViewModel as MapViewModel;
 
@@ -92,18 +125,17 @@ public partial class MapPage : BasePage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
+        if (_viewModel is not null)
+        {
+            // The handler is added on every appearance and removed on disappearance, so it never
+            // fires twice.
+            _viewModel.PropertyChanged += OnPropertyChanged;
+        }
+        IconImageSource = ImageSource.FromFile("login.png");
 
-        try
-        {
-            LoadViewModelPropertyChanges();
-            await ViewModel.OnAppearing();
-        }
-        finally
-        {
-            // The loading indicator is hidden even if the view model's OnAppearing throws, so a
-            // failed load never leaves the spinner covering the map.
-            await HideLoading();
-        }
+        // The loading indicator is hidden once the page appears, so the spinner never stays
+        // covering the map.
+        await HideLoading();
     }
 
     protected override async void ResetState()
@@ -111,7 +143,8 @@ public partial class MapPage : BasePage
         base.ResetState();
 
         // Any reset of the page always returns it to the map view, whatever view was showing.
-        ViewModel.SwitchToMapView();
+        if (!ViewModel.IsMapViewVisible)
+            ViewModel.ToggleListViewCommand.Execute(null);
     }
 
     #endregion
@@ -131,16 +164,12 @@ public partial class MapPage : BasePage
     /// </summary>
     void InitializeMap()
     {
-        // Registering again for the same recipient and message type is not allowed by the
-        // messenger, so a second BindingContext change on the same page would reach this line
-        // twice.
-        WeakReferenceMessenger.Default.Register<ShowMapMessage>(this, (_, m) => ViewModel.SwitchToMapView(m.Value));
+        // The base page sets the binding context before InitializeComponent has built the map.
+        if (MyMap is null)
+            return;
 
         MyMap.IsVisible = true;
         MyMap.MoveToRegion(InitialPosition);
-
-        if (BindingContext is MapViewModel mapViewModel)
-            UpdateClaimPins(mapViewModel);
 
         // lastMapType is only synced with the map under the light theme; under any other theme it
         // keeps its previous value, so the first toggle flips from whatever that is.
@@ -148,136 +177,9 @@ public partial class MapPage : BasePage
             lastMapType = MyMap.MapType == (MapType)Application.Current!.Resources[MapTypeSatelliteKey] ? 1 : 0;
     }
 
-    /// <summary>
-    /// Subscribes to the property changes of the view model.
-    /// </summary>
-    void LoadViewModelPropertyChanges()
-    {
-        // Each call adds another handler, so every appearance of the page makes one more
-        // HandlePropertyChanges run per property change and UpdateClaimPins runs that many times.
-        ViewModel.PropertyChanged += HandlePropertyChanges;
-    }
-
-    /// <summary>
-    /// Handles the property changed events triggered by the MapViewModel
-    /// </summary>
-    /// <param name="sender">The ViewModel that triggered the event</param>
-    /// <param name="e">The eventargs with information about the property changed</param>
-    void HandlePropertyChanges(object sender, PropertyChangedEventArgs e)
-    {
-        switch (e.PropertyName)
-        {
-            case nameof(ViewModel.Claims):
-                UpdateClaimPins(ViewModel);
-                break;
-            case nameof(ViewModel.IsMapViewVisible):
-                if (ViewModel.IsMapViewVisible)
-                    WeakReferenceMessenger.Default.Send(new ShowMapMessage());
-                break;
-            case nameof(ViewModel.SelectedMapPinId):
-                var id = ViewModel.SelectedMapPinId;
-                // A selected id with no matching claim is ignored, leaving PinSelectedFromMap
-                // unchanged.
-                var selectedClaim = ViewModel.Claims.FirstOrDefault(x => x.Id == id);
-                if (selectedClaim == null)
-                    return;
-
-                // Only set when the id matches a loaded claim; the flag tells the view model the
-                // selection came from a pin rather than the list.
-                ViewModel.PinSelectedFromMap = true;
-                break;
-        }
-    }
-
-    /// <summary>
-    /// Clears all the claim pins from the map and loads any active claims
-    /// </summary>
-    /// <param name="viewModel">The MapViewModel which contains the claim data</param>
-    public void UpdateClaimPins(MapViewModel viewModel)
-    {
-        // Pins are fully rebuilt rather than diffed, so each update costs one pin per located
-        // claim; an empty claim list leaves the map with no pins.
-        MyMap.Pins.Clear();
-
-        // Claims missing either coordinate are skipped here, which is what makes the
-        // null-forgiving casts in AddPin hold.
-        foreach (var claim in viewModel.Claims.Where(c => c.Latitude != null && c.Longitude != null))
-            AddPin(claim);
-    }
-
-    void AddPin(Claim claim)
-    {
-        string imageProvider;
-
-        switch (claim.Status)
-        {
-            case ClaimStatus.Contacted:
-                imageProvider = ContactedClaimPinIcon;
-                break;
-            case ClaimStatus.Rejected:
-                imageProvider = RejectedClaimPinIcon;
-                break;
-            case ClaimStatus.Submitted:
-                imageProvider = SubmittedClaimPinIcon;
-                break;
-            case ClaimStatus.Reassigned:
-                imageProvider = ReassignedClaimPinIcon;
-                break;
-            case ClaimStatus.New:
-                imageProvider = NewClaimPinIcon;
-                break;
-            // Any status without its own pin, including future ones, is shown with the new-claim
-            // pin.
-            default:
-                imageProvider = NewClaimPinIcon;
-                break;
-        }
-
-        // The panel-open state is captured once when the pin is built, so a pin does not see later
-        // changes unless the pins are rebuilt.
-        var pin = new CustomPin(ViewModel.ClaimPanelTapCommand, ViewModel.IsClaimPanelOpen, claim.Id!)
-        {
-            Type = PinType.Place,
-            Location = new Location((double)claim.Latitude!, (double)claim.Longitude!),
-            Address = claim.Id,
-            ImageProvider = ImageSource.FromFile(imageProvider)
-        };
-
-        MyMap.Pins.Add(pin);
-    }
     #endregion
 
     #region Event Handlers
-
-    private async void LegendToggleClicked(object sender, EventArgs e)
-    {
-        if (Legend.IsVisible)
-        {
-            var animationTime = 300;
-
-            // The button animation is not awaited so it runs alongside the legend's, and the whole
-            // toggle takes two steps of 150 ms each.
-            toggleLegendButton.ScaleTo(1.1, animationTime / 2, Easing.SpringIn);
-            await Legend.ScaleTo(0.7, animationTime / 2, Easing.SpringIn);
-            toggleLegendButton.ScaleTo(1.0, animationTime / 2, Easing.SpringOut);
-            await Legend.ScaleTo(1, animationTime / 2, Easing.SpringIn);
-            // Visibility changes only after both animation steps finish, so a second tap during
-            // the 300 ms runs another animation on top of this one.
-            this.Legend.IsVisible = false;
-            toggleLegendButton.Source = "open_legend_button.png";
-        }
-        else
-        {
-            var animationTime = 300;
-
-            toggleLegendButton.ScaleTo(1.1, animationTime / 2, Easing.SpringIn);
-            await Legend.ScaleTo(1.1, animationTime / 2, Easing.SpringIn);
-            toggleLegendButton.ScaleTo(1.0, animationTime / 2, Easing.SpringOut);
-            await Legend.ScaleTo(1, animationTime / 2, Easing.SpringOut);
-            this.Legend.IsVisible = true;
-            toggleLegendButton.Source = "close_legend_button.png";
-        }
-    }
 
     private async void ImageToggleClicked(object sender, EventArgs e)
     {
@@ -329,40 +231,122 @@ public partial class MapPage : BasePage
         }
     }
 
-    void MyMap_MapClicked(object sender, MapClickedEventArgs e)
-    {
-        // Tapping empty map closes the summary panel only when it is open.
-        if (ViewModel.IsClaimPanelOpen)
-            ViewModel.ClaimPanelClose();
-    }
-
     void SwipeGestureRecognizer_OnSwiped(object sender, SwipedEventArgs e)
     {
-        ViewModel.ClaimPanelClose();
+        _viewModel.CloseClaimPanel();
     }
 
-    async void InactiveArea_Tapped(object sender, TappedEventArgs e)
+    private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        // The scale animation is started without waiting, and the legend is hidden at once.
-        LegendContents.ScaleTo(0.7, 75, Easing.SpringOut);
-        this.Legend.IsVisible = false;
-        toggleLegendButton.Source = "open_legend_button.png";
+        // Both checks run independently, so one notification with a matching name triggers only
+        // its own handler; other property names are ignored.
+        if (e.PropertyName == nameof(_viewModel.Snackbar))
+        {
+            ShowSnackbar();
+        }
+        
+        if (e.PropertyName == nameof(_viewModel.IsMapViewVisible))
+        {
+            ShowMapOrList();
+        }
     }
 
-    void SearchTextChanged(object sender, TextChangedEventArgs e)
+    private void ShowMapOrList()
     {
-        // Clearing the text, by deleting or by the clear button, resets the search without needing
-        // the search button.
-        if (string.IsNullOrEmpty(e.NewTextValue))
-            ViewModel.ClearSearchCommand.Execute(null);
+        // Exactly one of the two views stays visible; hiding before showing avoids both being
+        // visible at once.
+        if (_viewModel.IsMapViewVisible)
+        {
+            ToggledListView.IsVisible = false;
+            ToggledMapView.IsVisible = true;
+        }
+        else
+        {
+            ToggledMapView.IsVisible = false;
+            ToggledListView.IsVisible = true;
+        }
     }
 
-    void SearchButtonPressed(object sender, EventArgs e)
+    /// <summary>
+    /// Fades the snackbar in again so a new status catches the eye.
+    /// </summary>
+    private void ShowSnackbar()
     {
-        // Unfocusing dismisses the keyboard; the search itself runs through the bound
-        // SearchCommand.
-        SearchBar.Unfocus();
+        snackBarView.Opacity = 0;
+        snackBarView.FadeToAsync(1, 250);
     }
+
+    /// <summary>
+    /// Looks the key up in the page's resources first, then the application's; returns null when
+    /// neither has it or there is no current application.
+    /// </summary>
+    object FindStaticResource(string key)
+    {
+        if (Resources.TryGetValue(key, out var value))
+            return value;
+        return Application.Current?.Resources.TryGetValue(key, out value) == true ? value : null;
+    }
+
+    /// <summary>
+    /// Builds one list row whose bindings resolve against a Claim as the cell's binding context.
+    /// </summary>
+    Element LoadDataTemplate()
+    {
+        var insuredName = new Label() { FontAttributes = FontAttributes.Bold, FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)), TextColor = Colors.White, VerticalTextAlignment = TextAlignment.Start };
+        insuredName.SetBinding(Label.TextProperty, new Binding(nameof(Claim.InsuredName), stringFormat: "{0}"));
+
+        var dateOfLossCaption = new Label() { Padding = new Thickness(0), FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)), Text = "Date of Loss", TextColor = Colors.White, VerticalTextAlignment = TextAlignment.Start };
+
+        var claimNo = new Label() { Padding = new Thickness(0), FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Colors.White, VerticalOptions = LayoutOptions.Start };
+        // Claim number 1234 shows as "Claim #1234".
+        claimNo.SetBinding(Label.TextProperty, new Binding(nameof(Claim.ClaimNo), stringFormat: "Claim #{0}"));
+
+        var lossDate = new Label() { Padding = new Thickness(0), FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Colors.White, VerticalOptions = LayoutOptions.Start };
+        // Shows a short month name, a two-digit day and a four-digit year; month names follow the
+        // current culture.
+        lossDate.SetBinding(Label.TextProperty, new Binding(nameof(Claim.LossDate), stringFormat: "{0:MMM dd, yyyy}"));
+
+        var streetAddress = new Label() { FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), TextColor = Colors.White, VerticalOptions = LayoutOptions.Start };
+        streetAddress.SetBinding(Label.TextProperty, new Binding(nameof(Claim.FormattedStreetAddress)));
+
+        var cityZipLocation = new Label() { FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)), TextColor = Colors.White, VerticalOptions = LayoutOptions.Start };
+        cityZipLocation.SetBinding(Label.TextProperty, new Binding(nameof(Claim.FormattedCityZipLocation)));
+
+        var address = new StackLayout() { Padding = new Thickness(0), Orientation = StackOrientation.Vertical, Children = { streetAddress, cityZipLocation } };
+
+        // Column 1 is a fixed 100 units, so the date column lines up across rows. If
+        // "greyishBrown" is not found, the card gets no background colour.
+        var grid = new Grid
+        {
+            Margin = new Thickness(10, 5),
+            Padding = new Thickness(5),
+            BackgroundColor = FindStaticResource("greyishBrown") as Color,
+
+            ColumnDefinitions = new ColumnDefinitionCollection()
+            {
+                new ColumnDefinition() { Width = GridLength.Star },
+                new ColumnDefinition() { Width = new GridLength(100) }
+            },
+
+            RowDefinitions = new RowDefinitionCollection()
+            {
+                new RowDefinition() { Height = GridLength.Auto },
+                new RowDefinition() { Height = GridLength.Auto },
+                new RowDefinition() { Height = GridLength.Auto }
+            }
+        };
+
+        grid.Add(insuredName, 0, 0);
+        grid.Add(dateOfLossCaption, 1, 0);
+        grid.Add(claimNo, 0, 1);
+        grid.Add(lossDate, 1, 1);
+        // The loss date spans the claim-number and address rows.
+        Grid.SetRowSpan(lossDate, 2);
+        grid.Add(address, 0, 2);
+
+        return new ViewCell() { View = grid };
+    }
+
     #endregion
 
     #region Layout
@@ -378,6 +362,9 @@ public partial class MapPage : BasePage
     StackLayout Legend;
     ImageButton toggleLegendButton;
     StackLayout OverlayView;
+    ContentView snackBarView;
+    View ToggledMapView;
+    View ToggledListView;
 
     /// <summary>
     /// Builds the page resources, the title view and the content of the page.
@@ -536,7 +523,7 @@ public partial class MapPage : BasePage
         var refreshTap = new TapGestureRecognizer();
         refreshTap.SetBinding(TapGestureRecognizer.CommandProperty, nameof(MapViewModel.RefreshClaimsCommand));
 
-        var snackBarView = new ContentView
+        snackBarView = new ContentView
         {
             Padding = new Thickness(10, 0, 0, 0),
             HeightRequest = 40,
@@ -585,6 +572,7 @@ public partial class MapPage : BasePage
             new Binding(nameof(ActivityIndicator.IsRunning), source: MapLoadingIndicator));
 
         var mapArea = new Grid { MyMap, loadingPanel };
+        ToggledMapView = mapArea;
         mapArea.SetBinding(VisualElement.IsVisibleProperty, nameof(MapViewModel.IsMapViewVisible));
         Grid.SetRow(mapArea, 2);
 
@@ -636,6 +624,7 @@ public partial class MapPage : BasePage
             },
             ItemTemplate = new DataTemplate(LoadDataTemplate)
         };
+        ToggledListView = ListViewClaims;
         ListViewClaims.SetBinding(VisualElement.IsVisibleProperty, nameof(MapViewModel.IsListViewVisible));
         ListViewClaims.SetBinding(ListView.SelectedItemProperty, nameof(MapViewModel.SelectedListItem), BindingMode.TwoWay);
         Grid.SetRow(ListViewClaims, 2);

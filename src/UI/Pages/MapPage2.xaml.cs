@@ -26,36 +26,6 @@ public partial class MapPage : BasePage
     private List<StateGeoLocation> _StateGeoLocations = [];
     private bool legendOpen = false;
     private MapViewModel _viewModel;
-    public MapPage()
-    {
-        try
-        {
-            InitializeComponent();
-            _legacyThreadDispatcher = App.ServiceProvider.GetService<ILegacyThreadDispatcher>();
-            NavigationPage.SetHasBackButton(this, false);
-            NavigationPage.SetBackButtonTitle(this, string.Empty);
-            _viewModel = (MapViewModel)BindingContext;
-            _viewModel.AddClaimsToMapAction = ProcessCollectionChanged;
-            MyMap.MoveToRegion(MapViewModel.DefaultInitialMapSpan.ConvertToMapSpanWithZoom(.9));
-        }
-        catch (Exception ex)
-        {
-            Sentry.RecordException(ex, "Main Page - Constructor");
-        }
-    }
-
-    protected override void OnAppearing()
-    {
-        base.OnAppearing();
-        if (_viewModel is not null)
-        {
-            // The handler is added on every appearance and removed on disappearance, so it never
-            // fires twice.
-            _viewModel.PropertyChanged += OnPropertyChanged;
-        }
-        IconImageSource = ImageSource.FromFile("login.png");
-    }
-
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
@@ -260,20 +230,6 @@ public partial class MapPage : BasePage
         });
     }
 
-    private void ImageToggleClicked(object sender, EventArgs e)
-    {
-        if (MyMap.MapType == MapType.Street)
-        {
-            toggleMapTypeButton.Source = "default_view.png";
-            MyMap.MapType = MapType.Satellite;
-        }
-        else
-        {
-            toggleMapTypeButton.Source = "satellite_view.png";
-            MyMap.MapType = MapType.Street;
-        }
-    }
-
     private async void LegendToggleClicked(object sender, EventArgs e)
     {
         // The button stays disabled until the animation ends, so a second tap cannot start a
@@ -320,10 +276,6 @@ public partial class MapPage : BasePage
         toggleLegendButton.IsEnabled = true;
     }
 
-    void SwipeGestureRecognizer_OnSwiped(object sender, SwipedEventArgs e)
-    {
-    }
-
     protected override bool OnBackButtonPressed()
     {
         //If claim panel is closed the back button is consumed.
@@ -358,6 +310,9 @@ public partial class MapPage : BasePage
 
     private void SearchButtonPressed(object sender, EventArgs eventArgs)
     {
+        // Unfocusing dismisses the keyboard; the search itself runs through the bound
+        // SearchCommand.
+        SearchBar.Unfocus();
         HideSearchBarKeyboard();
     }
 

@@ -1,6 +1,4 @@
 using Lightning.MAUI.Helpers;
-using Lightning.MAUI.Services.Interface;
-using Lightning.MAUI.UI.Controls;
 
 namespace Lightning.MAUI.UI.Pages;
 

@@ -98,10 +98,10 @@ public abstract class BaseAreaView : Grid
 
         leftStack.Add(_TitleLabel, 0, 0);
 
-        Add(_AreaImage, 0, 0);
-        Add(leftStack, 1, 0);
+        this.Add(_AreaImage, 0, 0);
+        this.Add(leftStack, 1, 0);
         // VerticalOptions End keeps the one-unit separator on the bottom edge of its cell.
-        AddWithSpan(new BoxView { Color = BaseTheme.GraySeparator, HeightRequest = 1, VerticalOptions = LayoutOptions.End }, 0, 0, 1, 4);
+        this.AddWithSpan(new BoxView { Color = BaseTheme.GraySeparator, HeightRequest = 1, VerticalOptions = LayoutOptions.End }, 0, 0, 1, 4);
 
         if (hasEdit)
         {
@@ -115,7 +115,7 @@ public abstract class BaseAreaView : Grid
                 Source = ImageHelper.GetImagePath("disclosure_indicator")
             };
 
-            Add(disclosureIndicator, 3, 0);
+            this.Add(disclosureIndicator, 3, 0);
         }
     }
 

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Helpers;
-using Lightning.MAUI.Extensions;
 using Lightning.MAUI.Helpers;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.Resources.Styles;
@@ -280,7 +279,7 @@ public abstract class BaseLightningView : Grid
 
             TitleLabelStackLayout.Children.Add(TitleLabel);
 
-            Add(TitleLabelStackLayout, 1, 0);
+            this.Add(TitleLabelStackLayout, 1, 0);
 
             // Seeded from EntryText, which still holds its default value at this point.
             TextEntry = new Entry
@@ -312,7 +311,7 @@ public abstract class BaseLightningView : Grid
                 BackgroundColor = BaseTheme.GraySeparator
             };
 
-            AddWithSpan(bottomLine, 1, 1, 1, 4);
+            this.AddWithSpan(bottomLine, 1, 1, 1, 4);
         }
         catch (Exception exception)
         {

@@ -1,5 +1,4 @@
 using Lightning.MAUI.Core.Extensions;
-using Lightning.MAUI.Helpers.Controls.ExtendedEntryView;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.Resources.Styles;
 using Lightning.MAUI.Core.Helpers;

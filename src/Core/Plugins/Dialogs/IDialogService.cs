@@ -55,8 +55,8 @@ public interface IDialogService
     Task HideProgressAsync();
 
     /// <summary>
-    /// text and placeholder default to empty strings, not null, unlike the optional callbacks.
+    /// initialValue and placeholder default to empty strings, not null, unlike the optional callbacks.
     /// </summary>
     Task ShowPrompt(string title, string message, string affirmButton, string denyButton, Action<string> onAffirm,
-        Action onDeny = null, string text = "", string placeholder = "", Func<string, bool> affirmEnableFunc = null, bool isPassword = false);
+        Action onDeny = null, string initialValue = "", string placeholder = "", Func<string, bool> isValidData = null, bool isPassword = false);
 }

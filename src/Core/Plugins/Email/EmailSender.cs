@@ -1,6 +1,7 @@
 using Lightning.MAUI.Core.Plugins.Analytics.AppInsights;
 using Lightning.MAUI.Core.Plugins.Dialogs;
 using Lightning.MAUI.Core.Helpers;
+using Lightning.MAUI.Core.Model;
 using Lightning.MAUI.Resources;
 using System;
 using System.Collections.Generic;

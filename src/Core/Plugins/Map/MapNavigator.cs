@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Helpers;
+using Lightning.MAUI.Core.Model;
 using Lightning.MAUI.Core.Services.Models.Claims;
 using Microsoft.Extensions.Logging;
 using Microsoft.Maui.ApplicationModel;

@@ -16,7 +16,7 @@ public class CameraService : ICameraService
     /// <summary>
     /// takes a photo using the device camera
     /// </summary>
-    public async Task<byte[]> TakePhotoAsync(string directory)
+    public async Task<byte[]> TakePhotoAsync(string directory = null)
     {
         // When capture is unsupported the method returns an empty array, not null.
         if (MediaPicker.Default.IsCaptureSupported)
@@ -27,7 +27,7 @@ public class CameraService : ICameraService
             if (photo != null)
             {
                 // save the file into local storage
-                string localFilePath = Path.Combine(directory, photo.FileName);
+                string localFilePath = Path.Combine(directory ?? FileSystem.CacheDirectory, photo.FileName);
 
                 // File.Create overwrites any file with the same name in the directory.
                 await using Stream localFileStream = File.Create(localFilePath);

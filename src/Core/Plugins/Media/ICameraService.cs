@@ -9,7 +9,7 @@ public interface ICameraService
     /// <summary>
     /// Only TakePhotoAsync takes a directory; PickPhotoAsync has no directory argument.
     /// </summary>
-    Task<byte[]> TakePhotoAsync(string directory);
+    Task<byte[]> TakePhotoAsync(string directory = null);
 
     Task<byte[]> PickPhotoAsync();
 }

@@ -5,7 +5,6 @@ using Android.Provider;
 using Lightning.MAUI.Platforms.Android.Plugins.Media;
 using Android.Views;
 
-using Android.Graphics.Drawables;
 
 using Microsoft.Extensions.Logging;
 

@@ -7,6 +7,7 @@ using Lightning.MAUI.Core.Plugins.Analytics.AppInsights;
 using Lightning.MAUI.Core.Plugins.Dialogs;
 using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Resources;
+using IPhoneDialer = Lightning.MAUI.Core.Model.IPhoneDialer;
 
 namespace Lightning.MAUI.Core.Plugins.PhoneDialer
 {

@@ -1,3 +1,5 @@
+using Lightning.MAUI.Core.Plugins.Configuration;
+
 namespace Lightning.MAUI.Core.Plugins.Validation
 {
 	/// <summary>

@@ -1,6 +1,7 @@
 using Lightning.MAUI.Core.Plugins.Network.Contracts;
 using Lightning.MAUI.Core.Services.Contracts;
 using Lightning.MAUI.Core.Shared.Models;
+using DeviceInfo = Lightning.MAUI.Core.Shared.Models.DeviceInfo;
 
 namespace Lightning.MAUI.Core.Services.Clients
 {

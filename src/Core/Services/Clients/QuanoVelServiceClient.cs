@@ -2,9 +2,9 @@ using Lightning.MAUI.Core.Plugins.Network.Contracts;
 using Lightning.MAUI.Core.Services.Contracts;
 using Lightning.MAUI.Core.Services.Models.TimeNotesExpenses;
 using Lightning.MAUI.Core.Shared.Models;
-using Lightning.MAUI.Core.Shared.Models.TimeNotesExpenses;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using TneEntry = Lightning.MAUI.Core.Services.Models.TimeNotesExpenses.TneEntry;
 
 namespace Lightning.MAUI.Core.Services.Clients
 {

@@ -18,3 +18,17 @@ public interface ICrudNew<T, U> where T : ISharedModel<U>
     Task<ServiceResult> Delete(T input);
     Task<ServiceResult> DeleteById(U id, T t);
 }
+
+/// <summary>
+/// Marks a model that syncs through ISynchronizerNew and an ICrudNew client.
+/// </summary>
+public interface ICrudNew
+{
+}
+
+/// <summary>
+/// One-argument form that a client declares for each model it serves next to ICrudNew&lt;T, U&gt;.
+/// </summary>
+public interface ICrudNew<T>
+{
+}

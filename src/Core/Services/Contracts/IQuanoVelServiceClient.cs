@@ -1,6 +1,6 @@
 using Lightning.MAUI.Core.Services.Models.TimeNotesExpenses;
 using Lightning.MAUI.Core.Shared.Models;
-using Lightning.MAUI.Core.Shared.Models.TimeNotesExpenses;
+using TneEntry = Lightning.MAUI.Core.Services.Models.TimeNotesExpenses.TneEntry;
 
 namespace Lightning.MAUI.Core.Services.Contracts;
 

@@ -5,5 +5,5 @@ namespace Lightning.MAUI.Core.Services.Enums;
 /// </summary>
 public enum MediaLoadingStatus
 {
-	NotLoaded = 0, Loading = 1, Loaded = 2, Error = 3
+	NotLoaded = 0, Loading = 1, Loaded = 2, Error = 3, NotAvailable = 4
 }

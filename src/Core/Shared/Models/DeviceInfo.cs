@@ -9,7 +9,7 @@ namespace Lightning.MAUI.Core.Shared.Models
     public sealed class DeviceInfo
     {
         [JsonProperty("platform")]
-        public DeviceType Platform { get; set; }
+        public Lightning.MAUI.Core.Shared.Enums.DeviceType Platform { get; set; }
 
         [JsonProperty("handle")]
         public string Handle { get; set; }

@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using System.Collections.ObjectModel;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Model;

@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Framework.Settings;

@@ -11,5 +11,5 @@ namespace Lightning.MAUI.Core.ViewModels.Details;
 public sealed class InsurerDetailsPageViewModel : BaseClaimDetailsPageViewModel
 {
     public override string PageName => AppResources.InsurerDetailsPageTitle;
-    public Model.MenuItem CallInsurerDetails => _MenuItemFactory.CallInsurerMenuItem;
+    public Helpers.MenuItem CallInsurerDetails => _MenuItemFactory.CallInsurerMenuItem;
 }

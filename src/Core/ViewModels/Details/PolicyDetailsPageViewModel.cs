@@ -28,5 +28,5 @@ public class PolicyDetailsPageViewModel : BaseClaimDetailsPageViewModel
     public string InsuredContactByLOB => ClaimsService.SelectedClaim?.InsuredContactByLOB();
     public string InsuredPhoneByLOB => ClaimsService.SelectedClaim?.InsuredPhoneByLOB();
     public string InsuredEmailByLOB => ClaimsService.SelectedClaim?.InsuredEmailByLOB();
-    public Model.MenuItem CallInsuredDetails => _MenuItemFactory.CallInsuredMenuItem;
+    public Helpers.MenuItem CallInsuredDetails => _MenuItemFactory.CallInsuredMenuItem;
 }

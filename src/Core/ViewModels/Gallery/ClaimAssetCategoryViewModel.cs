@@ -5,7 +5,7 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery;
 /// </summary>
 public sealed class ClaimAssetCategoryViewModel
 {
-    public ClaimAssetCategory ClaimAssetCategory { get; set; }
+    public Services.Models.Media.ClaimAssetCategory ClaimAssetCategory { get; set; }
     public override string ToString()
     {
         return ClaimAssetCategory?.Name ?? string.Empty;

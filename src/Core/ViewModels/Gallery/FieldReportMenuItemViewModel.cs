@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Lightning.MAUI.Core.Infrastructure;
 using Lightning.MAUI.Core.Model;

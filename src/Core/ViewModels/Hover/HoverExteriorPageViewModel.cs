@@ -1,3 +1,6 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
+using Lightning.MAUI.Core.Plugins.Validation;
+using Lightning.MAUI.Core.Services;
 namespace Lightning.MAUI.Core.ViewModels.Hover;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
+using Lightning.MAUI.Core.Services;
 namespace Lightning.MAUI.Core.ViewModels.Hover;
 
 using System.Collections.ObjectModel;

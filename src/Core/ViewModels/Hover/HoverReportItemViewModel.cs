@@ -1,3 +1,6 @@
+using Lightning.MAUI.Core.Enums;
+using Lightning.MAUI.Core.Infrastructure;
+using Lightning.MAUI.Core.Services;
 namespace Lightning.MAUI.Core.ViewModels.Hover;
 
 using Lightning.MAUI.Core.Plugins.Dialogs;

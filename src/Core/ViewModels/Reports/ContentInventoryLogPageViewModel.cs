@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Lightning.MAUI.Core.Contracts;

@@ -121,7 +121,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
     public List<string> ItemConditionOptions => _itemConditionsDictionary.Select(itemCondition => itemCondition.Value)
                                                                          .ToList();
 
-    public override ObservableCollection<Core.Model.MenuItem> MenuOptions =>
+    public override ObservableCollection<Core.Helpers.MenuItem> MenuOptions =>
         new()
         {
             _MenuItemFactory.ContentsInventoryLogMenuItem

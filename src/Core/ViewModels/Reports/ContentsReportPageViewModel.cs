@@ -1,4 +1,4 @@
-using Lightning.Core.ViewModels.Reports;
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using Lightning.MAUI.Core.Contracts;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Helpers;

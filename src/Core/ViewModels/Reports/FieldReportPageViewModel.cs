@@ -1,8 +1,8 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.Input;
-using Lightning.MAUI.Core.Helper;
 using Lightning.MAUI.Core.Model;
 using Lightning.MAUI.Core.Services;
 using Lightning.MAUI.Core.Services.Extensions;
@@ -14,8 +14,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.ViewModels.Gallery;
-using Lightning.MAUI.Core.ViewModels.Signature;
-using Lightning.MAUI.Core.ViewModels.ToolBox;
 using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Core.Enums;

@@ -5,7 +5,6 @@ using Lightning.MAUI.Core.Framework.Extensions;
 using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Core.Infrastructure;
 using Lightning.MAUI.Core.Services;
-using Lightning.MAUI.Core.ViewModels.Signature;
 using Lightning.MAUI.Resources;
 namespace Lightning.MAUI.Core.ViewModels.Reports
 {

@@ -3,7 +3,7 @@ using Lightning.MAUI.Core.Model;
 using Lightning.MAUI.Core.Services;
 using Lightning.MAUI.Resources;
 using System.Collections.ObjectModel;
-using MenuItem = Lightning.MAUI.Core.Model.MenuItem;
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 
 namespace Lightning.MAUI.Core.ViewModels.Reports
 {

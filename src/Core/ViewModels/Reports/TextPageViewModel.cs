@@ -1,3 +1,5 @@
+using Lightning.MAUI.Core.Helpers;
+using Lightning.MAUI.Core.Services;
 namespace Lightning.MAUI.Core.ViewModels.Reports;
 /// <summary>
 /// Free-text note page; edits are saved after typing pauses and again when the view disappears.

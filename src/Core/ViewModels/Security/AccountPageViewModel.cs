@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Extensions;
-using Lightning.MAUI.Core.Utilities;
 using Lightning.MAUI.Resources;
 using Microsoft.Maui.ApplicationModel;
 

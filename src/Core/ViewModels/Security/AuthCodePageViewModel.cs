@@ -49,7 +49,7 @@ public class AuthCodePageViewModel : BaseSecurityPageViewModel
             await DialogService.HideLoadingAsync();
             CanLogout = true;
 
-            if (result.Status == ServiceResultStatus.Ok)
+            if (result.Status == ServiceResultStatus.Success)
             {
                 // Only an Active user goes to the map; any other status is sent to set a new
                 // password first.
@@ -93,7 +93,7 @@ public class AuthCodePageViewModel : BaseSecurityPageViewModel
 
             var result = await AuthService.RequestAuthCodeAsync();
 
-            if (result.Status != ServiceResultStatus.Ok)
+            if (result.Status != ServiceResultStatus.Success)
             {
                 InlineError = result.Message;
             }

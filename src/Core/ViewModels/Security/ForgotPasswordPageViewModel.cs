@@ -73,7 +73,7 @@ public class ForgotPasswordPageViewModel : BaseSecurityPageViewModelResult<bool>
 
             // Hidden before the alert so the error is not covered by the overlay.
             await DialogService.HideLoadingAsync();
-            if (result.Status != ServiceResultStatus.Ok)
+            if (result.Status != ServiceResultStatus.Success)
             {
                 await DialogService.AlertAsync(AppResources.EmailErrorText, AppResources.Error, AppResources.Ok);
             }

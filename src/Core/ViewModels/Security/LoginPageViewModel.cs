@@ -11,7 +11,6 @@ using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Core.Services;
-using Lightning.MAUI.Core.ViewModels.Default;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.UI.Pages;
 using Microsoft.Maui.ApplicationModel;

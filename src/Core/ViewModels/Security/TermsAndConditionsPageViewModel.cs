@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Core.Services;
-using Lightning.MAUI.Core.ViewModels.Default;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.UI.Pages;
 using Lightning.MAUI.Core.Extensions;

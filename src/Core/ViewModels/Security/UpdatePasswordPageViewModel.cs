@@ -2,10 +2,7 @@ using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using Lightning.MAUI.Core.Contracts;
 using Lightning.MAUI.Core.Enums;
-using Lightning.MAUI.Core.Framework.Events;
 using Lightning.MAUI.Core.Plugins.Validation.Validators;
-using Lightning.MAUI.Core.ViewModels.States;
-using Lightning.MAUI.Plugins.EventAggregator;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.UI.Pages;
 

@@ -1,5 +1,7 @@
+using Lightning.MAUI.Core.Services;
 using Lightning.MAUI.Core.Services.Models.TimeNotesExpenses;
 using Lightning.MAUI.Core.Shared.Models.TimeNotesExpenses;
+using TneEntry = Lightning.MAUI.Core.Services.Models.TimeNotesExpenses.TneEntry;
 
 namespace Lightning.MAUI.Core.ViewModels.TimeNotesExpenses;
 

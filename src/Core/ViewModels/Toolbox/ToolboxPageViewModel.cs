@@ -1,3 +1,4 @@
+using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 #nullable enable
 
 using Lightning.MAUI.Core.Services;

@@ -1,4 +1,3 @@
-using Lightning.MAUI.Utils;
 
 namespace Lightning.MAUI.UI.Pages.ActivityLog;
 

@@ -3,7 +3,6 @@ using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.Input;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Services;
-using Lightning.MAUI.Core.ViewModels.Base;
 using Lightning.MAUI.Core.ViewModels.Gallery;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;

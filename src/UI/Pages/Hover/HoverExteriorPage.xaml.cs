@@ -1,14 +1,9 @@
 using Lightning.MAUI.Core.Infrastructure;
-using Lightning.MAUI.Core.Logging;
-using Lightning.MAUI.Core.Messaging;
 using Lightning.MAUI.Core.ViewModels.Hover;
-using Lightning.MAUI.Model.Details.Interfaces;
 using Lightning.MAUI.UI.Components;
 using Lightning.MAUI.UI.Infrastructure;
 using Lightning.MAUI.UI.Pages.Details;
-using Lightning.MAUI.UI.Services;
 using Lightning.MAUI.UI.Views.Details;
-using Lightning.MAUI.UI.Views.Details.Hover;
 
 namespace Lightning.MAUI.UI.Pages.Hover;
 

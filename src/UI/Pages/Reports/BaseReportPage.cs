@@ -8,6 +8,7 @@ using Lightning.MAUI.UI.Views;
 using Lightning.MAUI.UI.Views.Reports;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Graphics.Converters;
+using ReportPageViewModel = Lightning.MAUI.Core.ViewModels.Reports.BaseReportPageViewModel;
 
 namespace Lightning.MAUI.UI.Pages.Reports;
 

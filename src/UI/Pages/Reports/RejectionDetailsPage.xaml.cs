@@ -1,5 +1,3 @@
-using Lightning.MAUI.Core.Mediation;
-using Lightning.MAUI.Core.ViewModels.Claims;
 using Lightning.MAUI.Core.ViewModels.Details;
 using Lightning.MAUI.Core.ViewModels.Reports;
 using Lightning.MAUI.UI.Extensions;

@@ -120,7 +120,7 @@ namespace Lightning.MAUI.UI.Views.Details
         private void SetDateTime()
         {
             var date = DateTime ?? System.DateTime.Now;
-            var testDate = CreateDateTime(_datePicker.Date, _timePicker.Time);
+            var testDate = CreateDateTime(_datePicker.Date.GetValueOrDefault(), _timePicker.Time.GetValueOrDefault());
 
             if (testDate != date)
             {
@@ -166,23 +166,23 @@ namespace Lightning.MAUI.UI.Views.Details
 
         private void DateChanged(object? sender, DateChangedEventArgs e)
         {
-            if (_valueFromContext || (DateTime.HasValue && e.NewDate.Date == DateTime.Value.Date))
+            if (_valueFromContext || (DateTime.HasValue && e.NewDate?.Date == DateTime.Value.Date))
             {
                 return;
             }
 
-            DateTime = CreateDateTime(e.NewDate, _timePicker.Time);
+            DateTime = CreateDateTime(e.NewDate.GetValueOrDefault(), _timePicker.Time.GetValueOrDefault());
             DateTimeChanged?.Invoke(this, DateTime.Value);
         }
 
         private void TimeChanged(object? sender, TimeChangedEventArgs e)
         {
-            if (_valueFromContext || (DateTime.HasValue && e.NewTime.Ticks == (DateTime.Value.TimeOfDay).Ticks))
+            if (_valueFromContext || (DateTime.HasValue && e.NewTime?.Ticks == (DateTime.Value.TimeOfDay).Ticks))
             {
                 return;
             }
 
-            DateTime = CreateDateTime(_datePicker.Date, e.NewTime);
+            DateTime = CreateDateTime(_datePicker.Date.GetValueOrDefault(), e.NewTime.GetValueOrDefault());
             DateTimeChanged?.Invoke(this, DateTime.Value);
         }
 

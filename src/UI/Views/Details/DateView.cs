@@ -133,12 +133,12 @@ namespace Lightning.MAUI.UI.Views.Details
                 return;
             }
 
-            if (Date.HasValue && e.NewDate.Date == Date.Value.Date)
+            if (Date.HasValue && e.NewDate?.Date == Date.Value.Date)
             {
                 return;
             }
 
-            DateChanged?.Invoke(this, e.NewDate);
+            DateChanged?.Invoke(this, e.NewDate.GetValueOrDefault());
         }
     }
 }

@@ -30,7 +30,7 @@ public sealed class AddView : TitleView
         // The recognizer sits on the whole row, so a tap anywhere on it runs the command.
         GestureRecognizers.Add(_Tap);
 
-        Add(
+        this.Add(
             new CachedImage
                 {
                     HorizontalOptions = LayoutOptions.Start,

@@ -54,7 +54,7 @@ public abstract class BaseValueView : TitleView
             };
 
             // The value goes in column 2 and the edit arrow in column 3.
-            Add(ValueLabel, 2, 0);
+            this.Add(ValueLabel, 2, 0);
         }
 
         if (hasEditIcon)
@@ -68,7 +68,7 @@ public abstract class BaseValueView : TitleView
                 Margin = new Thickness(11, 0, 16, 0),
                 Source = ImageHelper.GetImagePath("disclosure_indicator")
             };
-            Add(EditImage, 3, 0);
+            this.Add(EditImage, 3, 0);
         }
     }
 

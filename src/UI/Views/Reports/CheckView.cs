@@ -42,7 +42,7 @@ public sealed class CheckView : BaseValueView
         };
 
         // The toggle tap sits on the checkbox container only, not on the whole row.
-        Add(new ContentView
+        this.Add(new ContentView
             {
                 Padding = new Thickness(-4, 0, 12, 0),
                 Content = _CheckboxImage, GestureRecognizers = { _ToggleStatusTap }

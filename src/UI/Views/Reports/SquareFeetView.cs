@@ -49,7 +49,7 @@ internal sealed class SquareFeetView : DotView
 				sqFootLabel
 			}
 		};
-		Children.Add(sqFtItem, 2, 0);
+		this.Add(sqFtItem, 2, 0);
 	}
 
 	public string SquareFeet

@@ -25,4 +25,11 @@ public sealed class ClaimAssetCategory : Shared.Models.Media.ClaimAssetCategory,
 
     [PrimaryKey]
     public override Guid Id { get; set; }
+
+    /// <summary>
+    /// Two instances are the same category when their Ids match.
+    /// </summary>
+    public override bool Equals(object obj) => obj is ClaimAssetCategory other && other.Id == Id;
+
+    public override int GetHashCode() => Id.GetHashCode();
 }

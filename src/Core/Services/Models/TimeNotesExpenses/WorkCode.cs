@@ -8,7 +8,7 @@ namespace Lightning.MAUI.Core.Services.Models.TimeNotesExpenses;
 /// Work code whose key is stored in a column named "Code"; the Code property is a read-only alias
 /// of Id, not stored or serialized.
 /// </summary>
-public sealed class WorkCode : Lightning.MAUI.Core.Shared.Models.TimeNotesExpenses.WorkCode
+public sealed class WorkCode : Lightning.MAUI.Core.Shared.Models.TimeNotesExpenses.WorkCode, ISharedModel<string>, IReadOnlyModel
 {
     /// <summary>
     /// Decimal places allowed per kind of value: quantity 0, hours 1, amount 2.

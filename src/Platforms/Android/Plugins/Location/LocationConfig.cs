@@ -1,6 +1,4 @@
 using Android.Content;
-using Android.Locations;
-using Java.Interop;
 using Lightning.MAUI.Core.Plugins.Location;
 using System;
 

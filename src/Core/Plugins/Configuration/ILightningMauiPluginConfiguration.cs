@@ -1,0 +1,8 @@
+namespace Lightning.MAUI.Core.Plugins.Configuration;
+
+/// <summary>
+/// Marks a plugin's configuration class (validation, analytics).
+/// </summary>
+public interface ILightningMauiPluginConfiguration
+{
+}

@@ -1,0 +1,8 @@
+namespace Lightning.MAUI.Core.Services.Models.Reporting;
+
+/// <summary>
+/// Marks a contents report.
+/// </summary>
+public interface IContentsReport
+{
+}

@@ -1,0 +1,22 @@
+namespace Lightning.MAUI.UI.CustomControls;
+
+/// <summary>
+/// The red inline error text under an input; hidden while it has no text.
+/// </summary>
+public class ErrorMessage : Label
+{
+    public ErrorMessage()
+    {
+        TextColor = Color.FromArgb("#F1291F");
+        FontSize = 13;
+        IsVisible = false;
+    }
+
+    protected override void OnPropertyChanged(string propertyName = null)
+    {
+        base.OnPropertyChanged(propertyName);
+
+        if (propertyName == TextProperty.PropertyName)
+            IsVisible = !string.IsNullOrEmpty(Text);
+    }
+}
