@@ -1,3 +1,4 @@
+using Microsoft.Maui.Handlers;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Views;

@@ -20,10 +20,13 @@ using Lightning.MAUI.Core.Plugins.Analytics.AppInsights;
 using Lightning.MAUI.Core.Plugins.Analytics.Sentry;
 using Lightning.MAUI.Core.Plugins.Biometric;
 using Lightning.MAUI.Core.Plugins.Dialogs;
+using Lightning.MAUI.Core.Plugins.Email;
 using Lightning.MAUI.Core.Plugins.Hardware;
 using Lightning.MAUI.Core.Plugins.Location;
 using Lightning.MAUI.Core.Plugins.LocalStorage;
+using Lightning.MAUI.Core.Plugins.Map;
 using Lightning.MAUI.Core.Plugins.Media;
+using Lightning.MAUI.Core.Plugins.PhoneDialer;
 using Lightning.MAUI.Core.Plugins.Network;
 using Lightning.MAUI.Core.Plugins.Network.Contracts;
 using Lightning.MAUI.Core.Plugins.Validation;
@@ -393,6 +396,9 @@ public static class MauiProgram
 		// Client synchronizers
 		mauiAppBuilder.Services.AddSingleton<ISynchronizerNew<TrackingNote, Guid?>, TrackingNoteSynchronizer>();
 		mauiAppBuilder.Services.AddSingleton<ISynchronizerNew<Tracking, Guid?>, TrackingSynchronizer>();
+		// SynchronizationService looks the tracking clients up by ICrudNew; both are the one tracking client.
+		mauiAppBuilder.Services.AddSingleton<ICrudNew<Tracking, Guid?>>(sp => sp.GetRequiredService<ITrackingServiceClient>());
+		mauiAppBuilder.Services.AddSingleton<ICrudNew<TrackingNote, Guid?>>(sp => sp.GetRequiredService<ITrackingServiceClient>());
 		mauiAppBuilder.Services.AddSingleton<IContentInventorySheetItemSynchronizer, ContentInventorySheetItemSynchronizer>();
 
 		// Core services

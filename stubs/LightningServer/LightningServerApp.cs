@@ -520,8 +520,8 @@ public static class LightningServerApp
 			}
 		});
 
-		app.MapPost($"{MEDIA}/MediaAssets", (HttpContext ctx) => SaveAsset(ctx, store, true));
-		app.MapPut($"{MEDIA}/MediaAssets", (HttpContext ctx) => SaveAsset(ctx, store, false));
+		app.MapPost($"{MEDIA}/MediaAssets", (Delegate)((HttpContext ctx) => SaveAsset(ctx, store, true)));
+		app.MapPut($"{MEDIA}/MediaAssets", (Delegate)((HttpContext ctx) => SaveAsset(ctx, store, false)));
 
 		app.MapPut($"{MEDIA}/MediaAssets/all", async (HttpContext ctx) =>
 		{
@@ -624,6 +624,8 @@ public static class LightningServerApp
 			var asset = AssetFromForm(form);
 			if (string.IsNullOrEmpty((string?)asset["ClaimAssetCategoryId"]))
 				return Fail(store, "ClaimAssetCategoryId is required.");
+			if (string.IsNullOrEmpty((string?)asset["Id"]))
+				asset["Id"] = NewId();
 			var stored = store["MediaAssets"].FirstOrDefault(a => Store.Same(a["Id"], (string?)asset["Id"]));
 			if (stored == null && !create)
 				return Fail(store, "Media asset not found.");
@@ -634,8 +636,12 @@ public static class LightningServerApp
 			foreach (var (name, bytes) in files)
 				store.Files[$"{asset["ClaimAssetCategoryId"]}/{name}"] = bytes;
 			asset["AdjusterAlias"] = (string?)stored?["AdjusterAlias"] ?? Me(ctx).Alias;
-			asset["Url"] = $"{{BaseUrl}}/{MEDIA}/MediaAssets/download?claimAssetCategoryId={asset["ClaimAssetCategoryId"]}&filename={asset["FileName"]}&type=Body";
-			return Ok(store, Upsert(store["MediaAssets"], asset));
+			if (stored != null)
+				stored.Merge(asset, new JsonMergeSettings { MergeNullValueHandling = MergeNullValueHandling.Merge });
+			else
+				store["MediaAssets"].Add(stored = asset);
+			stored["Url"] = $"{{BaseUrl}}/{MEDIA}/MediaAssets/download?claimAssetCategoryId={stored["ClaimAssetCategoryId"]}&filename={stored["FileName"]}&type=Body";
+			return Ok(store, stored);
 		}
 	}
 
@@ -657,6 +663,7 @@ public static class LightningServerApp
 			{
 				"Size" => long.TryParse(text, out var size) ? size : 0L,
 				"Order" or "ReportFlags" => int.TryParse(text, out var number) ? number : 0,
+				"Timestamp" => DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var time) ? time.ToString("o") : JValue.CreateNull(),
 				"Latitude" or "Longitude" => double.TryParse(text, CultureInfo.InvariantCulture, out var degrees) ? degrees : JValue.CreateNull(),
 				_ => text.Length == 0 && key != "Description" ? JValue.CreateNull() : (JToken)text,
 			};
@@ -699,10 +706,10 @@ public static class LightningServerApp
 				}
 			}
 
-			app.MapPost(url, (HttpContext ctx) => Save(ctx, false));
-			app.MapPut(url, (HttpContext ctx) => Save(ctx, false));
-			app.MapPost($"{url}/all", (HttpContext ctx) => Save(ctx, true));
-			app.MapPut($"{url}/all", (HttpContext ctx) => Save(ctx, true));
+			app.MapPost(url, (Delegate)((HttpContext ctx) => Save(ctx, false)));
+			app.MapPut(url, (Delegate)((HttpContext ctx) => Save(ctx, false)));
+			app.MapPost($"{url}/all", (Delegate)((HttpContext ctx) => Save(ctx, true)));
+			app.MapPut($"{url}/all", (Delegate)((HttpContext ctx) => Save(ctx, true)));
 			app.MapGet($"{url}/all", (HttpContext ctx) => { lock (store.Gate) return Ok(store, Rows(Mine(ctx))); });
 			app.MapGet($"{url}/all/{{claimId}}", (HttpContext ctx, string claimId) =>
 			{
@@ -766,8 +773,8 @@ public static class LightningServerApp
 					return store.ClaimOf(Me(ctx), (string?)row["ClaimId"]) == null ? Fail(store, "Claim not found.") : Ok(store, Upsert(store[name], row));
 			}
 
-			app.MapPost(url, Save);
-			app.MapPut(url, Save);
+			app.MapPost(url, (Delegate)Save);
+			app.MapPut(url, (Delegate)Save);
 			app.MapGet(url, (HttpContext ctx) => { lock (store.Gate) return Ok(store, Rows(Mine(ctx))); });
 			app.MapGet($"{url}/{{id}}", (HttpContext ctx, string id) =>
 			{

@@ -55,7 +55,7 @@ public sealed class Store
 	public const string ClientId = "lightning-maui";
 	public const string ClientSecret = "lightning-maui-secret";
 	public const string DuplicateTneMessage = "Description already exists. Please enter a new description to proceed";
-	public const string SupportEmail = "support@claimsco.example";
+	public const string SupportEmail = "support@claimsco.dev";
 	private const string ISSUER = "lightning-server";
 	private const string AUDIENCE = "webApi-mobile";
 

@@ -74,7 +74,7 @@ public class SharedRulesTests
 	}
 
 	[Theory]
-	[InlineData("adjuster@lightning.example", true)]
+	[InlineData("adjuster@lightning.com", true)]
 	[InlineData("first.last+tag@mail.co.uk", true)]
 	[InlineData("adjuster@lightning", false)]
 	[InlineData(null, false)]

@@ -3,6 +3,7 @@ using Lightning.MAUI.Core.Contracts;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Services.Contracts;
 using Lightning.MAUI.Core.Services.Models.ActivityLog;
+using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using Microsoft.Extensions.Logging;
 

@@ -134,14 +134,15 @@ public class AppService : IAppService
 		_Log.LogDebug($"Connectivity has changed - waiting for activity to settle ({DEBOUNCE_DELAY}ms...(Old value: {old})");
 		try
 		{
-			_StateDate = DateTime.Now;
+			var stamp = _StateDate = DateTime.Now;
 
 			await Task.Delay(DEBOUNCE_DELAY);
 
 			// Each call stamps _StateDate before its delay, so a call that finds a newer stamp
 			// less than DEBOUNCE_DELAY old returns and lets the later call decide. With changes at
-			// 0 ms and 300 ms, only the second call checks at 1000 ms.
-			if (DateTime.Now.Subtract(_StateDate).TotalMilliseconds < DEBOUNCE_DELAY)
+			// 0 ms and 300 ms, only the second call checks at 1000 ms. A call that finds its own
+			// stamp goes on, even when the timer woke it a little early.
+			if (_StateDate != stamp && DateTime.Now.Subtract(_StateDate).TotalMilliseconds < DEBOUNCE_DELAY)
 				return;
 
 			_Log.LogDebug($"Connectivity has changed...");

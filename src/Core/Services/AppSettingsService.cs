@@ -107,7 +107,7 @@ public sealed class AppSettingsService : IAppSettingsService
         // Blocks the calling thread until the server reply arrives.
         var appSettings = _legacyThreadDispatcher.RunTaskSynchronously(() => _appSettingsClient.GetApplicationSettings());
 
-        if (appSettings.Status == Shared.Enums.AppActionStatusEnum.Ok)
+        if (appSettings.Status == Shared.Enums.ServiceResultStatus.Success)
         {
             coreApplicationSettings = appSettings.Payload;
         }

@@ -671,7 +671,7 @@ namespace Lightning.MAUI.Core.Services
             // The running refresh already reads current state, so a second one is skipped.
             if (!_updatingStatus)
             {
-                _ = Task.Run(async () =>
+                Task.Run(async () =>
                 {
                     await UpdateStatus();
                 });

@@ -203,7 +203,7 @@ namespace Lightning.MAUI.Core.Services
 
             foreach (var asset in assets)
             {
-                await _mediaService.UpdateMediaAssetAsync(asset, verify: false, confirmUpdate: false);
+                await _mediaService.UpdateMediaAssetAsync(asset, false, false);
             }
            
         }

@@ -4,6 +4,7 @@ using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Services.Contracts;
 using Lightning.MAUI.Core.Services.Models.Hover;
+using Lightning.MAUI.Core.Shared.Enums;
 using Lightning.MAUI.Core.Shared.Models;
 using Lightning.MAUI.Core.ViewModels.Hover;
 using Microsoft.Extensions.Logging;
@@ -53,7 +54,7 @@ public sealed class HoverService : ObservableObject, IHoverService
             {
                 var hoverDeepLinkResult = await _hoverServiceClient.CreateHoverJob(hoverReport.ClaimId, hoverReport.ReportType);
 
-                if (hoverDeepLinkResult.Status == ResultStatus.Ok)
+                if (hoverDeepLinkResult.Status == ServiceResultStatus.Success)
                 {
                     hoverDeepLink = hoverDeepLinkResult.Payload;
 

@@ -1083,6 +1083,14 @@ namespace Lightning.MAUI.Core.Services
             }
         }
 
+        /// <summary>
+        /// What the last HasAnyToSync pass found waiting: the number of assets in each status.
+        /// </summary>
+        private string MediaSummary { get; set; }
+
+        private static string GetMediaSummary(IEnumerable<MediaAsset> assets) =>
+            string.Join(", ", assets.GroupBy(media => media.Status).Select(group => $"{group.Key}: {group.Count()}"));
+
         private async Task<bool> HasAnyToSync()
         {
             // Busy codeflow because updates of MediaAssets are wiped out if not done after GetIcon or PutIcon
@@ -1109,17 +1117,17 @@ namespace Lightning.MAUI.Core.Services
                         _Log.LogDebug("HasAnyToSync - start checking for changes");
                         var list = await _MediaAssetRepository
                             .WhereAsync(media => !string.IsNullOrEmpty(media.FileName) &&
-                                media.Status != (int?)MediaMetaStatus.Deleted &&
-                                media.Status != (int?)MediaMetaStatus.Updated &&
-                                media.Status != (int?)MediaMetaStatus.Current &&
-                                media.Status != (int?)MediaMetaStatus.Progressive);
+                                media.Status != MediaMetaStatus.Deleted &&
+                                media.Status != MediaMetaStatus.Updated &&
+                                media.Status != MediaMetaStatus.Current &&
+                                media.Status != MediaMetaStatus.Progressive);
 
                         // Assets whose claim report submission is in progress are dropped here, so
                         // they neither count as pending nor get synced.
                         var filteredList = (await FilterUpdatableMediaAssetsAsync(list)).ToArray();
                         if (filteredList.Length != 0)
                         {
-                            var incomingLength = filteredList.Where(media => media.Status == (int?)MediaMetaStatus.Incoming).Select(media => media.FileName).Count();
+                            var incomingLength = filteredList.Where(media => media.Status == MediaMetaStatus.Incoming).Select(media => media.FileName).Count();
                             _Log.LogDebug($"HasAnyToSync media assets {filteredList.Length} incoming media assets {incomingLength}");
                             result = true;
                         }
@@ -1663,14 +1671,14 @@ namespace Lightning.MAUI.Core.Services
                         _Log.LogDebug($"Save default asset category locally.");
                         await _ClaimAssetCategoryRepository.SaveAsync(cloudDefaultAssetCategory).ConfigureAwait(false);
 
-                        var assetsServerRequest = await _MediaServiceClient.GetMediaAssetsAsync(cloudClaimAssetCategories.Select(cat => cat.Id.ToString()).ToList(), includeAll: true);
+                        var assetsServerRequest = await _MediaServiceClient.GetMediaAssetsAsync(cloudClaimAssetCategories.Select(cat => cat.Id.ToString()).ToList(), true);
                         _Log.LogDebug($"Get media asset request: {assetsServerRequest?.Status}, {assetsServerRequest?.Payload}");
 
                         // Save assets
                         if (assetsServerRequest.Status == ServiceResultStatus.Success &&
                             assetsServerRequest.Payload?.Any() == true)
                         {
-                            assetsServerRequest.Payload.ForEach(m => m.IsMigrated = true);
+                            assetsServerRequest.Payload.ForEach(m => m.Status = MediaMetaStatus.Migrated);
                             await _MediaAssetRepository.InsertOrReplaceAllAsync(assetsServerRequest.Payload);
                         }
                         else
@@ -1819,7 +1827,7 @@ namespace Lightning.MAUI.Core.Services
                         case MediaMetaStatus.Rotated:
                             // The UI refresh is turned off for each asset; the whole batch is synced
                             // without redrawing per item.
-                            newOrRotatedMediaAssetsToUpdate.Add(UpdateMediaAssetAsync(item, isUpload: true, refreshUI: false));
+                            newOrRotatedMediaAssetsToUpdate.Add(UpdateMediaAssetAsync(item, dataChanged: true, refreshUI: false));
                             break;
                         case MediaMetaStatus.Updated:
                             // Updated and Migrated assets are handled the same way: they already exist

@@ -148,7 +148,7 @@ namespace Lightning.MAUI.Core.ViewModels
             set => SetProperty(ref _entryDescriptionInlineError, value);
         }
         
-        public override bool TopInfoMessageVisible => TopInfoMessageType != MenuInfoMessageState.None;
+        public override bool TopInfoMessageVisible => TopInfoMessageType != TopInfoMessageType.Empty;
 
         #endregion
 
@@ -156,7 +156,7 @@ namespace Lightning.MAUI.Core.ViewModels
 
         public void Prepare(ActivityCode activityCode)
         {
-            if(activityCode != ActivityCode.None)
+            if(activityCode != ActivityCode.Unset)
             {
                 // The enum's numeric value becomes the code string matched against WorkCode.Code,
                 // for example a value of 705 gives "705".

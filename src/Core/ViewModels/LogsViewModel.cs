@@ -132,7 +132,7 @@ namespace Lightning.MAUI.Core.ViewModels
 
                 var result = await _LogsClient.SendLogs(notification);
 
-                if (result.Status != Shared.Services.ServiceResultStatus.Success)
+                if (result.Status != Shared.Enums.ServiceResultStatus.Success)
                 {
                     await DialogService.AlertAsync("Unable to send log files.", AppResources.Error, AppResources.Ok);
                     return;
@@ -183,7 +183,7 @@ namespace Lightning.MAUI.Core.ViewModels
                     // A failed upload is only logged and skipped, so the send can go ahead with
                     // part of the selection; only when every upload fails does the user see "No
                     // files were uploaded."
-                    if (result.Status != Shared.Services.ServiceResultStatus.Success)
+                    if (result.Status != Shared.Enums.ServiceResultStatus.Success)
                     {
                         _Log.LogDebug(GetType().Name, $"Unable to upload log file {file.Path}", AppSettingsService.LogLevel);
                         continue;

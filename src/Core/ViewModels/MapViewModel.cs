@@ -483,7 +483,7 @@ namespace Lightning.MAUI.Core.ViewModels
                                 // when the last update is unknown or at least an hour old. For
                                 // example, an update 59 minutes ago is not forced, and one 61
                                 // minutes ago is.
-                                var lastClaimsUpdateDateTime = _localStorageService.Get<DateTime?>(LastClaimUpdatesTracker.LAST_CLAIMS_UPDATE_DATETIME);
+                                var lastClaimsUpdateDateTime = _localStorageService.Get<DateTime?>(AppConstants.LAST_CLAIMS_UPDATE_DATETIME);
                                 var force = lastClaimsUpdateDateTime == null || DateTime.UtcNow - lastClaimsUpdateDateTime >= TimeSpan.FromHours(1);
                                 await UpdateClaims(force);
                             }
@@ -588,7 +588,7 @@ namespace Lightning.MAUI.Core.ViewModels
         }
         public void LegendToggled(bool opened)
         {
-            string mapAnalyticsCategory = opened ? AnalyticsCategory.MAPSCREEN_LEGEND_OPEN : AnalyticsCategory.MAPSCREEN_LEGEND_CLOSE;
+            string mapAnalyticsCategory = opened ? AnalyticsHelper.AAction.MapLegendOpen : AnalyticsHelper.AAction.MapLegendClose;
             string mapAnalyticsLabel = opened ? "User opened map legend" : "User close map legend";
             AppInsightsService.TrackEvent("MAP", mapAnalyticsCategory,
                     mapAnalyticsLabel);
@@ -624,14 +624,14 @@ namespace Lightning.MAUI.Core.ViewModels
         /// </summary>
         public async Task OpenClaimPanel(Claim claim)
         {
-            AppInsightsService.TrackEvent(AnalyticsCategory.MAP, AnalyticsCategory.MAP_CLAIM_SELECTION,
+            AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.Map, AnalyticsHelper.AAction.MapClaimSelection,
                 "Sent when a user taps a pin/claim on the map");
             try
             {
                 await DialogService.ShowLoadingAsync();
                 if (claim == null || !claim.Id.HasValue)
                 {
-                    AppInsightsService.TrackEvent(AnalyticsCategory.MAP, AnalyticsAction.MAP_CLAIM_SUMMARY_FAIL);
+                    AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.Map, AnalyticsHelper.AAction.MapClaimSummaryFail);
                     await DialogService.HideLoadingAsync();
                     return;
                 }
@@ -648,7 +648,7 @@ namespace Lightning.MAUI.Core.ViewModels
                 }
                 if (_claimsService.SelectedClaim != null)
                     await _mediaService.Initialize(_claimsService.SelectedClaim.Id ?? Guid.Empty);
-                AppInsightsService.TrackEvent(AnalyticsCategory.MAP, AnalyticsAction.MAP_CLAIM_SUMMARY_LOAD);
+                AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.Map, AnalyticsHelper.AAction.MapClaimSummaryLoad);
             }
             finally
             {
@@ -681,7 +681,7 @@ namespace Lightning.MAUI.Core.ViewModels
         private void OpenPhone()
         {
             var phoneNumber = ClaimsService.SelectedClaim?.InsuredPhoneByLOB();
-            _phoneDialer.Call(phoneNumber, ClaimsService.SelectedClaim?.InsuredPhoneErrorByLOB(), new ValueTuple<string, string, string>("CONTACT", AnalyticsCategory.CLAIM_SUMMARY_PHONE_LAUNCH, "When a user launches email from the Claim Summary view"));
+            _phoneDialer.Call(phoneNumber, ClaimsService.SelectedClaim?.InsuredPhoneErrorByLOB(), new ValueTuple<string, string, string>("CONTACT", AnalyticsHelper.AAction.MapClaimsSummaryPhoneLaunch, "When a user launches email from the Claim Summary view"));
         }
 
         private async Task OpenDetailsPage()
@@ -699,8 +699,8 @@ namespace Lightning.MAUI.Core.ViewModels
 
         private void OpenSettings()
         {
-            AppInsightsService.TrackEvent(AnalyticsCategory.PERMISSION,
-                AnalyticsCategory.PERMISSION_ALLOW_LOCATION_OPEN_SETTINGS,
+            AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.Permission,
+                AnalyticsHelper.AAction.PermissionSettingsOpen,
                 "User opened settings to enable location services after previously denying permission.");
             _permissionService.OpenAppSettings();
         }
@@ -720,7 +720,7 @@ namespace Lightning.MAUI.Core.ViewModels
                 return;
 
             }
-            AppInsightsService.TrackEvent(AnalyticsCategory.INSPECTION, AnalyticsCategory.MAP_CLAIM_DETAILS_CAMERA,
+            AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.Inspection, AnalyticsHelper.AAction.DetailsCamera,
                 "When a user launches the camera from Claim Details");
             try
             {
@@ -749,8 +749,8 @@ namespace Lightning.MAUI.Core.ViewModels
             }
             else
             {
-                AppInsightsService.TrackEvent(AnalyticsCategory.INSPECTION,
-                    AnalyticsCategory.MAP_CLAIM_DETAILS_FIELD_REPORT,
+                AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.Inspection,
+                    AnalyticsHelper.AAction.DetailsFieldReport,
                     "When a user navigates to the Field Report");
 
                 await NavigationService.GoToAsync("FieldReportPage");
@@ -759,7 +759,7 @@ namespace Lightning.MAUI.Core.ViewModels
 
         private async Task About()
         {
-            AppInsightsService.TrackEvent(AnalyticsCategory.MY_PROFILE, AnalyticsCategory.MY_PROFILE_PAGE);
+            AppInsightsService.TrackEvent(AnalyticsHelper.ACategory.MyProfile, AnalyticsHelper.AAction.MyProfilePage);
             await NavigationService.GoToAsync(Routes.AccountPage);
         }
 
@@ -779,30 +779,30 @@ namespace Lightning.MAUI.Core.ViewModels
                 AskPermissionsMessage = AppResources.LocationPermissionMessage,
                 AskPermissionsHeader = AppResources.LocationPermissionHeader,
 
-                AnalyticsPreAskPermissionsCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsPreAskPermissionsAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_POPUP_OPENED,
+                AnalyticsPreAskPermissionsCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsPreAskPermissionsAction = AnalyticsHelper.AAction.PermissionRequestOpened,
                 AnalyticsPreAskPermissionsLabel = "Upon first login user is asked for permission for the app to use location services",
 
-                AnalyticsAskPermissionsCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsAskPermissionsAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_ALERT1_ALLOWED,
+                AnalyticsAskPermissionsCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsAskPermissionsAction = AnalyticsHelper.AAction.PermissionAlert1Allowed,
                 AnalyticsAskPermissionsLabel = "User allowed permission for app to use location services",
 
-                AnalyticsAskPermissionsCancelledCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsAskPermissionsCancelledAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_ALERT1_DENIED,
+                AnalyticsAskPermissionsCancelledCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsAskPermissionsCancelledAction = AnalyticsHelper.AAction.PermissionAlert1Denied,
                 AnalyticsAskPermissionsCancelledLabel = "User denied permission for app to use location services",
 
-                AnalyticsPermissionsGrantedCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsPermissionsGrantedAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_ALERT2_ALLOWED,
-                AnalyticsPermissionsDeniedCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsPermissionsDeniedAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_ALERT2_DENIED,
+                AnalyticsPermissionsGrantedCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsPermissionsGrantedAction = AnalyticsHelper.AAction.PermissionAlert2Allowed,
+                AnalyticsPermissionsDeniedCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsPermissionsDeniedAction = AnalyticsHelper.AAction.PermissionAlert2Denied,
 
                 GoToSettingsMessage = AppResources.LocationPermissionDeniedMessage,
                 GoToSettingsHeader = AppResources.LocationPermissionDeniedHeader,
 
-                AnalyticsSettingsCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsSettingsAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_ALERT3_ALLOWED,
-                AnalyticsSettingsCancelledCategory = AnalyticsCategory.PERMISSION,
-                AnalyticsSettingsCancelledAction = AnalyticsCategory.PERMISSION_ALLOW_LOCATION_ALERT3_ALLOWED
+                AnalyticsSettingsCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsSettingsAction = AnalyticsHelper.AAction.PermissionAlert3Allowed,
+                AnalyticsSettingsCancelledCategory = AnalyticsHelper.ACategory.Permission,
+                AnalyticsSettingsCancelledAction = AnalyticsHelper.AAction.PermissionAlert3Allowed
             };
 
             return await _permissionService.TryAcquirePermission(permissionArgs);

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Extensions;
 #nullable enable
 
 namespace Lightning.MAUI.Core.ViewModels;
@@ -40,7 +41,7 @@ public sealed class SplashPageViewModel : BasePageViewModel
       {
         await DialogService.HideLoadingAsync();
         // Runs in finally so a failed setup still leaves the splash screen for sign-in.
-        await NavigationService.GoToAsync(Pages.Routes.Login);
+        await NavigationService.GoToAsync(UI.Pages.Routes.Login);
       }
     }
     catch (Exception e)

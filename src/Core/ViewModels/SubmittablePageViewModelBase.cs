@@ -1,3 +1,6 @@
+using System.Reflection;
+using Lightning.MAUI.Core.Extensions;
+using Lightning.MAUI.Resources;
 using Lightning.MAUI.Core.Enums;
 #nullable enable
 

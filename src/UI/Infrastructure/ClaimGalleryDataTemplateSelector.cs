@@ -20,7 +20,7 @@ public class ClaimGalleryDataTemplateSelector : DataTemplateSelector
     /// </summary>
     protected override DataTemplate? OnSelectTemplate(object item, BindableObject container)
     {
-        return (item as ClaimGalleryMediaAssetModel)?.MediaAssetType == Core.Enum.MediaAssetType.Header
+        return (item as ClaimGalleryMediaAssetModel)?.ItemType == Core.Enums.ClaimGalleryItemType.Header
             ? HeaderMediaAssetTemplate
             : RegularMediaAssetTemplate;
     }

@@ -1,3 +1,5 @@
+using Lightning.MAUI.Core.Services;
+using Lightning.MAUI.Core.ViewModels;
 using System.Runtime.CompilerServices;
 using Microsoft.Maui.Controls;
 using Lightning.MAUI.UI.Components;
@@ -33,15 +35,15 @@ public abstract class BaseClaimDetailsPage : BaseSubmittablePage
 
         // Header bindings are relative to the view model, so they resolve only after
         // BindingContext is set, which is why they are made here.
-        string _claimPrefix = $"{nameof(BaseViewModel.ClaimsService)}.{nameof(IClaimsService.SelectedClaim)}";
+        string _claimPrefix = $"{nameof(BaseClaimDetailsPageViewModel.ClaimsService)}.{nameof(IClaimsService.SelectedClaim)}";
 
         HeaderView.SetBinding(ContactClaimHeader.ClaimProperty, _claimPrefix);
         // A claim number such as 1234 is displayed as "#1234".
         HeaderView.SetBinding(ContactClaimHeader.ClaimNumberProperty, $"{_claimPrefix}.ClaimNo", stringFormat: "#{0}");
 
-        HeaderView.SetBinding(ContactClaimHeader.ClaimOptionsProperty, nameof(BaseViewModel.ClaimHeaderOptions));
-        HeaderView.SetBinding(ContactClaimHeader.CommandProperty, nameof(BaseViewModel.DetailsCommand));
-        HeaderView.SetBinding(ContactClaimHeader.CommandTextProperty, nameof(BaseViewModel.DetailsCommandText));
+        HeaderView.SetBinding(ContactClaimHeader.ClaimOptionsProperty, nameof(BaseClaimDetailsPageViewModel.ClaimHeaderOptions));
+        HeaderView.SetBinding(ContactClaimHeader.CommandProperty, nameof(BaseClaimDetailsPageViewModel.DetailsCommand));
+        HeaderView.SetBinding(ContactClaimHeader.CommandTextProperty, nameof(BaseClaimDetailsPageViewModel.DetailsCommandText));
     }
 
     protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.ViewModels;
 using Microsoft.Maui.Controls;
 using Lightning.MAUI.UI.CustomControls;
 using Lightning.MAUI.UI.Extensions;
@@ -15,8 +16,8 @@ public abstract class BaseSubmittablePage : BasePage
 
         // Bindings are added on appearing and removed on disappearing so the banner only tracks
         // the view model while visible.
-        _TopInfoMessageView.SetBinding(TopInfoMessageView.TypeProperty, nameof(BaseViewModel.TopInfoMessageType));
-        _TopInfoMessageView.SetBinding(VisualElement.IsVisibleProperty, nameof(BaseViewModel.TopInfoMessageVisible));
+        _TopInfoMessageView.SetBinding(TopInfoMessageView.TypeProperty, nameof(SubmittablePageViewModelBase.TopInfoMessageType));
+        _TopInfoMessageView.SetBinding(VisualElement.IsVisibleProperty, nameof(SubmittablePageViewModelBase.TopInfoMessageVisible));
     }
 
     protected override void OnDisappearing()

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Framework.Threading;
 using Lightning.MAUI.Core.Services;
 using System.ComponentModel;
 using Lightning.MAUI.Core;

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Core.Framework.Threading;
 using Lightning.MAUI.Core.Model;
 using Lightning.MAUI.Core.Plugins.Location;

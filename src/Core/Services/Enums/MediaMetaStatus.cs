@@ -5,5 +5,5 @@ namespace Lightning.MAUI.Core.Services.Enums;
 /// </summary>
 public enum MediaMetaStatus
 {
-	None = 0, New = 1, Updated = 2, Deleted = 3, Rotated = 4, Migrated = 5, SyncRequired = 6, Synced = 7, Incoming = 8
+	None = 0, New = 1, Updated = 2, Deleted = 3, Rotated = 4, Migrated = 5, SyncRequired = 6, Synced = 7, Incoming = 8, Current = 9, Progressive = 10
 }

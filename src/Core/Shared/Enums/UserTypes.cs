@@ -16,5 +16,7 @@ public enum UserTypes
 	[Description("On Demand Adjuster")]
 	ODA = 20,
 	[Description("1099")]
-	_1099 = 1099
+	_1099 = 1099,
+	[Description("CW")]
+	CW = 30
 }

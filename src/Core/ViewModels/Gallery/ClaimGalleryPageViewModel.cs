@@ -1,3 +1,4 @@
+using Lightning.MAUI.UI.Pages.Gallery;
 using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -26,7 +27,7 @@ public sealed partial class ClaimGalleryPageViewModel : BaseClaimDetailsPageView
     public ClaimGalleryPageViewModel(
         IClaimsService claimsService,
         IMediaService mediaService,
-        IValidationService validationService): base(claimsService)
+        IValidationService validationService): base()
     {
         _mediaService = mediaService;
     }
@@ -473,7 +474,7 @@ public sealed partial class ClaimGalleryPageViewModel : BaseClaimDetailsPageView
 
         // The delete is started from the confirm callback and is not awaited, so Delete returns
         // before the asset is removed, and errors are handled inside DeleteMediaAsset.
-        await DialogService.ConfirmAsync(AppResources.PictureDeleteConfirmationMessage, null, AppResources.Yes, confirmAction: () => { DeleteMediaAsset(assetModel).ConfigureAwait(false); }, AppResources.Cancel);
+        await DialogService.ConfirmAsync(AppResources.PictureDeleteConfirmationMessage, null, AppResources.Yes, onPositive: () => { DeleteMediaAsset(assetModel).ConfigureAwait(false); }, AppResources.Cancel, null);
     }
 
     /// <summary>
@@ -593,7 +594,7 @@ public sealed partial class ClaimGalleryPageViewModel : BaseClaimDetailsPageView
 
         // Header rows are skipped because they carry no MediaAsset; only the visible list is
         // searched, so assets filtered out of view are not updated here.
-        var item = MediaAssetList.FirstOrDefault(x => x.ItemType == ClaimGalleryItemType.MediaAsset && x.MediaAsset.Id == e.Id);
+        var item = MediaAssetList.FirstOrDefault(x => x.ItemType == ClaimGalleryItemType.Media && x.MediaAsset.Id == e.Id);
 
         if (item != null)
         {

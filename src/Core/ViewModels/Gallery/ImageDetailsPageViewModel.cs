@@ -206,7 +206,7 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
 
             await DialogService.ConfirmAsync(MediaAssetViewModel.MediaAsset.PhotoType.HasFlag(PhotoType.Cover) ?
                 AppResources.CoverPictureDeleteConfirmationMessage :
-                AppResources.PictureDeleteConfirmationMessage, null, AppResources.Yes, () => DeleteMediaAsset().ConfigureAwait(false), AppResources.No);
+                AppResources.PictureDeleteConfirmationMessage, null, AppResources.Yes, () => DeleteMediaAsset().ConfigureAwait(false), AppResources.No, null);
         }
 
         private async Task DeleteMediaAsset()
@@ -289,7 +289,7 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
                     AppInsightsService.TrackEvent(
                         category: "PHOTOS",
                         action: "PHOTO_GALLERY_UPDATE_NAME",
-                        label: "Send when a photo name is edited");
+                        Label: "Send when a photo name is edited");
                 }
             }
             finally
@@ -307,7 +307,7 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
                 AppInsightsService.TrackEvent(
                     category: "PHOTOS",
                     action: "PHOTO_GALLERY_UPDATE_CAPTION",
-                    label: "Send when a photo caption is edited");
+                    Label: "Send when a photo caption is edited");
             }
         }
 

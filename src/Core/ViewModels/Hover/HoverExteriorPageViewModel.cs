@@ -1,3 +1,5 @@
+using Lightning.MAUI.Core.Enums;
+using Lightning.MAUI.Resources;
 using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 using Lightning.MAUI.Core.Plugins.Validation;
 using Lightning.MAUI.Core.Services;

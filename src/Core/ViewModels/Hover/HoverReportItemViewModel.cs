@@ -1,3 +1,4 @@
+using Lightning.MAUI.Resources;
 using Lightning.MAUI.Core.Enums;
 using Lightning.MAUI.Core.Infrastructure;
 using Lightning.MAUI.Core.Services;

@@ -155,7 +155,7 @@ public abstract class BaseReportPageViewModel : BasePageViewModel, IReportPageVi
                     { "Guid", InspectionService.CurrentClaimAssetCategoryId! }
                 });
                 break;
-            case InspectionView.NotSet:
+            case InspectionView.Undefined:
                 break;
             default:
                 // Every other view resolves to a route named after the enum value with a "Page"

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Contracts;
 using Lightning.MAUI.Core.Infrastructure;
 using Lightning.MAUI.Core.Plugins.LocalStorage;
@@ -656,7 +657,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
             return;
         }
 
-        if (photoCaptureResult.Result.Status == PhotoCaptureResult.StatusOption.Success)
+        if (photoCaptureResult.Result.Status == ServiceResultStatus.Success)
         {
             // The thumbnail is requested before the slot is set, so the getter raised below can
             // find ThumbnailFilename.
@@ -732,7 +733,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
             AppResources.SelectAction,
             AppResources.Delete,
             async () => await DeletePhotoAsync(photoType).ConfigureAwait(false),
-            AppResources.Cancel);
+            AppResources.Cancel, null);
     }
 
     /// <summary>

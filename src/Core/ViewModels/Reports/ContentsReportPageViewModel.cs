@@ -107,7 +107,7 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
             if (cisInProgress is not null && cisInProgress.IsInProgress())
             {
                 await DialogService.ConfirmAsync(AppResources.CISItemNotSavedWarning, AppResources.Warning, AppResources.Yes,
-                       async () => await SubmitSheetAsync(false), AppResources.No);
+                       async () => await SubmitSheetAsync(false), AppResources.No, null);
             }
             else
             {
@@ -175,12 +175,12 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
             // and offline always asks for confirmation before queuing.
             if (Connected && showMessage)
                 await DialogService.ConfirmAsync(AppResources.ConfirmContentsInventorySheet,
-                    AppResources.Confirmation, AppResources.Submit, async () => await OnSubmitContentsReportAsync(), AppResources.Cancel);
+                    AppResources.Confirmation, AppResources.Submit, async () => await OnSubmitContentsReportAsync(), AppResources.Cancel, null);
             else if (Connected)
                 await OnSubmitContentsReportAsync();
             else
                 await DialogService.ConfirmAsync(AppResources.OfflineConfirmContentsInventorySheet,
-                    AppResources.Confirmation, AppResources.Submit, async () => await OnSubmitContentsReportOfflineAsync(), AppResources.Cancel);
+                    AppResources.Confirmation, AppResources.Submit, async () => await OnSubmitContentsReportOfflineAsync(), AppResources.Cancel, null);
         }
 
         private async Task OnSubmitContentsReportOfflineAsync()

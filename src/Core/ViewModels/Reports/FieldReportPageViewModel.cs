@@ -386,7 +386,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
                 AppResources.FieldReportDialogMissingCaptionTitle,
                 AppResources.FieldReportDialogMissingCaptionPositiveButton,
                 () => { RevisitCaptions().ConfigureAwait(false); },
-                AppResources.FieldReportDialogMissingCaptionNegativeButton));
+                AppResources.FieldReportDialogMissingCaptionNegativeButton, null));
             return;
         }
 
@@ -546,7 +546,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
                     AppResources.FieldReportDialogMissingCaptionTitle,
                     AppResources.FieldReportDialogMissingCaptionPositiveButton,
                     () => { RevisitCaptions().ConfigureAwait(false); },
-                    AppResources.FieldReportDialogMissingCaptionNegativeButton));
+                    AppResources.FieldReportDialogMissingCaptionNegativeButton, null));
                 return;
             }
         }
@@ -1117,8 +1117,8 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
                         await SynchronizationService.SynchronizeClaimInspection(claimId);
                     }
                 },
-                maxAttempts: 60,
-                debounceDelay: 5000,
+                timeoutSeconds: 60,
+                pollIntervalMs: 5000,
                 cancellationToken: cancellationToken);
     }
 }

@@ -72,7 +72,7 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
             _logger.LogDebug($"Navigate to {view}.");
 
             // Check if the view is not an empty page
-            if (view != InspectionView.Empty)
+            if (view != InspectionView.Undefined)
             {
                 // Fetch the right page to navigate to based on view type
                 var type = view.ToPageViewModelType();

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Resources;
 using Lightning.MAUI.Core.Infrastructure;
 namespace Lightning.MAUI.Core.ViewModels.Reports;
 

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Shared.Enums;
 using CommunityToolkit.Mvvm.Input;
 using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Core.Plugins.Validation.Validators;

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Shared.Enums;
 using System;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -147,7 +147,7 @@ public class UpdatePasswordPageViewModel: BaseSecurityPageViewModel<bool>
 
             // On any status other than Ok the service message is shown inline under the new
             // password field, and the user stays on the page.
-            if (result.Status == Services.ResultStatus.Ok)
+            if (result.Status == Shared.Enums.ServiceResultStatus.Success)
             {
                 // The alert is awaited on the main thread before navigating, so the user has to
                 // dismiss it before the map opens.

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Resources;
 using MenuItem = Lightning.MAUI.Core.Helpers.MenuItem;
 #nullable enable
 

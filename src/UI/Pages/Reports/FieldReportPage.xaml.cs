@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.UI.Components;
 
 namespace Lightning.MAUI.UI.Pages.Reports;

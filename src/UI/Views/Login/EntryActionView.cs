@@ -94,7 +94,7 @@ public sealed class EntryActionView : BaseLightningView
                                                 : CalculateEntryWidth(2, 3);
                     break;
                 case nameof(ActionIcon):
-                    ActionButton.Source = Helpers.ImageHelper.GetImageSource(ActionIcon);
+                    ActionButton.Source = MAUI.Helpers.ImageHelper.GetImageSource(ActionIcon);
                     break;
                 case nameof(ActionCommand):
                     ActionButton.Command = ActionCommand;

@@ -17,5 +17,5 @@ public interface IAppInsightsService
 
     void RecordException(string exDescription, bool exFatal);
 
-    void RecordException(Exception exception, string description);
+    void RecordException(Exception exception, string description = null);
 }

@@ -1,3 +1,4 @@
+using Lightning.MAUI.Core.Plugins.Location;
 using Lightning.MAUI.Core.Services.Extensions;
 using Lightning.MAUI.Core.Shared.Enums;
 using Newtonsoft.Json;
@@ -61,6 +62,27 @@ public sealed class Claim : Lightning.MAUI.Core.Shared.Models.Claims.Claim, ICla
     [JsonIgnore]
     [Ignore]
     public bool IsGrossInitialEstimateVisible => IsGIEFromCTABSE != true;
+
+    /// <summary>
+    /// The loss street lines, joined by a space (the claim callout on the map).
+    /// </summary>
+    [JsonIgnore]
+    [Ignore]
+    public string FormattedStreetAddress => string.Join(" ", new[] { LossAddress1, LossAddress2 }.Where(s => !string.IsNullOrWhiteSpace(s)));
+
+    /// <summary>
+    /// The loss location as "City, State Zip".
+    /// </summary>
+    [JsonIgnore]
+    [Ignore]
+    public string FormattedCityZipLocation => string.Join(", ", new[] { City, $"{State} {Zip}".Trim() }.Where(s => !string.IsNullOrWhiteSpace(s)));
+
+    /// <summary>
+    /// The map's clustering key for the claim's coordinates, as StateGeoLocation computes it (0 without a location).
+    /// </summary>
+    [JsonIgnore]
+    [Ignore]
+    public long GeoKey => new StateGeoLocation { Latitude = Latitude, Longitude = Longitude }.GeoKey;
 
     public void SetStatusId(Guid statusId)
     {

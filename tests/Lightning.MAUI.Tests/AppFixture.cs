@@ -1,0 +1,57 @@
+using Lightning.MAUI.Host;
+using Lightning.MAUI.Core.Plugins.Network;
+using LightningServer;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Lightning.MAUI.Tests;
+
+/// <summary>
+/// The app as the host starts it: the device stand-ins and the main-thread dispatcher, the backend
+/// stand-in on a free loopback port, MauiProgram.CreateMauiApp() and the App's window with its
+/// lifecycle. One app per test run (App.ServiceProvider is static), shared by every test class.
+/// </summary>
+public sealed class AppFixture : IAsyncLifetime
+{
+	public WebApplication Server { get; private set; } = null!;
+	public Store Store { get; private set; } = null!;
+	public MauiApp App { get; private set; } = null!;
+	public IServiceProvider Services => App.Services;
+
+	public async Task InitializeAsync()
+	{
+		Server = LightningServerApp.Build(0);
+		await Server.StartAsync();
+		Store = Server.Services.GetRequiredService<Store>();
+		Console.WriteLine("[test] backend at " + Store.BaseUrl);
+		App = await HostPlatform.StartAsync(configure: app => app.Services.GetRequiredService<INetworkConfig>().BaseUrl = Store.BaseUrl);
+	}
+
+	public async Task DisposeAsync() => await Server.StopAsync();
+
+	/// <summary>Runs on the app's main thread, as a tap or a page event would.</summary>
+	public static Task<T> OnMain<T>(Func<Task<T>> action) => MainThread.InvokeOnMainThreadAsync(action);
+
+	public static Task OnMain(Func<Task> action) => MainThread.InvokeOnMainThreadAsync(action);
+
+	/// <summary>Waits until the condition holds (background work, navigation), or fails the test.</summary>
+	public static async Task WaitFor(Func<bool> condition, string what, int seconds = 20)
+	{
+		var until = DateTime.UtcNow.AddSeconds(seconds);
+		while (!await MainThread.InvokeOnMainThreadAsync(condition))
+		{
+			if (DateTime.UtcNow > until)
+				throw new TimeoutException("Timed out waiting for " + what);
+			await Task.Delay(100);
+		}
+	}
+
+	public static string Location => Shell.Current?.CurrentState?.Location?.OriginalString ?? "";
+}
+
+[CollectionDefinition(Name)]
+public sealed class AppCollection : ICollectionFixture<AppFixture>
+{
+	public const string Name = "app";
+}
