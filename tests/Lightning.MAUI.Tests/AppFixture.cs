@@ -48,6 +48,35 @@ public sealed class AppFixture : IAsyncLifetime
 	}
 
 	public static string Location => Shell.Current?.CurrentState?.Location?.OriginalString ?? "";
+
+	/// <summary>The view model of the page the user sees now, once that page is of type <typeparamref name="TPage"/>.</summary>
+	public static async Task<TViewModel> ViewModelOf<TPage, TViewModel>() where TPage : Page
+	{
+		await WaitFor(() => HostPlatform.CurrentPage(Shell.Current) is TPage { BindingContext: TViewModel }, typeof(TPage).Name);
+		return await MainThread.InvokeOnMainThreadAsync(() => (TViewModel)HostPlatform.CurrentPage(Shell.Current).BindingContext);
+	}
+
+	/// <summary>
+	/// Signs in on the Login page as the user would (email, password, Sign in), starting from the
+	/// Login page (signing out first when someone is signed in), and waits for the Map page.
+	/// </summary>
+	public async Task SignInAsync(string email = Adjuster, string password = Password)
+	{
+		if (!Location.Contains("LoginPage"))
+			await OnMain(() => Shell.Current.GoToAsync("//LoginPage"));
+		var login = await ViewModelOf<UI.Pages.Security.LoginPage, Core.ViewModels.Security.LoginPageViewModel>();
+		await WaitFor(() => Services.GetRequiredService<Core.Services.IAppService>().Connected, "the backend");
+		await OnMain(async () =>
+		{
+			login.Email = email;
+			login.Password = password;
+			await login.SubmitCommand.ExecuteAsync(null);
+		});
+		await WaitFor(() => Location.Contains("MapPage"), "the map page after signing in as " + email);
+	}
+
+	public const string Adjuster = "adjuster@claimsco.dev";
+	public const string Password = "Lightning#2024";
 }
 
 [CollectionDefinition(Name)]
