@@ -11,6 +11,7 @@ public static class HostPlatform
 {
 	static readonly MethodInfo _SendAppearing = typeof(Page).GetMethod("SendAppearing", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
 	static readonly MethodInfo _SendItemAppearing = typeof(BaseShellItem).GetMethod("SendAppearing", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
+	static readonly PropertyInfo _IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
 	static readonly MethodInfo _SendDisappearing = typeof(Page).GetMethod("SendDisappearing", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
 	static Page _Shown;
 
@@ -34,12 +35,13 @@ public static class HostPlatform
 			var mauiContext = new MauiContext(mauiApp.Services);
 			var window = application.CreateWindow(new ActivationState(mauiContext));
 			((Window)window).Handler = new WindowHandler(mauiContext);
-			var alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
-			alertManager.GetType().GetField("_subscription", BindingFlags.Instance | BindingFlags.NonPublic)!
-				.SetValue(alertManager, DispatchProxy.Create(alertManager.GetType().Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription")!, typeof(Dialogs)));
 			window.Created();
 			window.Activated();
 			window.Resumed();
+			// The activity answers the window's alerts, action sheets and prompts.
+			var alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
+			alertManager.GetType().GetField("_subscription", BindingFlags.Instance | BindingFlags.NonPublic)!
+				.SetValue(alertManager, DispatchProxy.Create(alertManager.GetType().Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription")!, typeof(Dialogs)));
 			if (Shell.Current is { } shell)
 			{
 				shell.Navigated += (_, e) => Console.WriteLine($"[host] navigated ({e.Source}): {e.Current?.Location}");
@@ -77,7 +79,11 @@ public static class HostPlatform
 			_SendDisappearing.Invoke(_Shown, null);
 		_Shown = page;
 		if (page != null)
+		{
+			// The page is on screen: its pending alerts and prompts now go to the window.
+			_IsPlatformEnabled.SetValue(page, true);
 			_SendAppearing.Invoke(page, null);
+		}
 	}
 
 	/// <summary>
@@ -92,7 +98,9 @@ public static class HostPlatform
 	{
 		protected override object Invoke(MethodInfo targetMethod, object[] args)
 		{
-			Answers.TryDequeue(out var answer);
+			object answer = null;
+			if (args[1] is not bool)
+				Answers.TryDequeue(out answer);
 			switch (args[1])
 			{
 				case Microsoft.Maui.Controls.Internals.AlertArguments alert:

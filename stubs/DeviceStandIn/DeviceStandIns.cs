@@ -67,3 +67,26 @@ public sealed class DeviceDisplayStandIn : IDeviceDisplay
 
     public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
 }
+
+/// <summary>
+/// The named font sizes (Device.GetNamedSize) that MAUI's Android platform registers as a dependency
+/// service, in Android's scaled points.
+/// </summary>
+#pragma warning disable CS0618
+public sealed class FontNamedSizeStandIn : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+{
+    public double GetNamedSize(Microsoft.Maui.Controls.NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        Microsoft.Maui.Controls.NamedSize.Micro => useOldSizes ? 9 : 10,
+        Microsoft.Maui.Controls.NamedSize.Small => useOldSizes ? 12 : 14,
+        Microsoft.Maui.Controls.NamedSize.Medium => useOldSizes ? 14 : 17,
+        Microsoft.Maui.Controls.NamedSize.Large => useOldSizes ? 18 : 22,
+        Microsoft.Maui.Controls.NamedSize.Body => 16,
+        Microsoft.Maui.Controls.NamedSize.Caption => 12,
+        Microsoft.Maui.Controls.NamedSize.Header => 96,
+        Microsoft.Maui.Controls.NamedSize.Title => 24,
+        Microsoft.Maui.Controls.NamedSize.Subtitle => 16,
+        _ => 14
+    };
+}
+#pragma warning restore CS0618

@@ -64,6 +64,10 @@ public static class StandIns
                 Hook(typeof(Email), "SetDefault", new EmailStandIn());
                 Hook(typeof(Map), "SetDefault", new MapStandIn());
                 Hook(typeof(MediaPicker), "SetDefault", new MediaPickerStandIn());
+                PermissionsStandIn.Install();
+#pragma warning disable CS0618
+                Microsoft.Maui.Controls.DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontNamedSizeStandIn());
+#pragma warning restore CS0618
             }
 
             Hook(typeof(Preferences), "SetDefault", new PreferencesStandIn(Path.Combine(Folder, "preferences.json")));

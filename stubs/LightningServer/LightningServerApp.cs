@@ -439,7 +439,7 @@ public static class LightningServerApp
 		var code = store["WorkCodes"].FirstOrDefault(w => Store.Same(w["CODE"], (string?)entry["WorkCode"]));
 		if (code == null)
 			return $"Unknown activity code {entry["WorkCode"]}.";
-		var value = (int)code["COD_TYP"]! switch { 1 => (decimal?)entry["Hours"], 2 => (decimal?)entry["Quantity"], _ => (decimal?)entry["Amount"] } ?? 0;
+		var value = (string?)code["COD_TYP"] switch { "HRS" => (decimal?)entry["Hours"], "QTY" => (decimal?)entry["Quantity"], _ => (decimal?)entry["Amount"] } ?? 0;
 		if (value < (decimal)code["MIN_AMT"]! || value > (decimal)code["MAX_AMT"]!)
 			return $"The value must be between {code["MIN_AMT"]} and {code["MAX_AMT"]}.";
 		if ((string?)code["DESC_FLG"] == "Y" && string.IsNullOrWhiteSpace((string?)entry["Description"]))
@@ -719,7 +719,7 @@ public static class LightningServerApp
 			app.MapGet($"{url}/{{id}}", (HttpContext ctx, string id) =>
 			{
 				lock (store.Gate)
-					return Mine(ctx).FirstOrDefault(r => Store.Same(r["Id"], id)) is { } row ? Ok(store, row) : Fail(store, $"{name} not found.");
+					return Ok(store, Mine(ctx).FirstOrDefault(r => Store.Same(r["Id"], id)));
 			});
 			app.MapDelete(url, (HttpContext ctx, string id) =>
 			{

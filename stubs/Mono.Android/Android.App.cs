@@ -28,6 +28,11 @@ public sealed class ApplicationAttribute : Attribute
 /// </summary>
 public class Activity : Context
 {
+	/// <summary>
+	/// The intent that started the activity; a tapped notification's intent carries its extras.
+	/// </summary>
+	public Intent? Intent { get; set; }
+
 	protected virtual void OnCreate(Bundle? savedInstanceState) { }
 
 	public virtual void OnCreate(Bundle? savedInstanceState, PersistableBundle? persistentState) => OnCreate(savedInstanceState);

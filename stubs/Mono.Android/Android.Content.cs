@@ -115,6 +115,8 @@ namespace Android.Content
 
 		public string? GetStringExtra(string name) => _extras.GetValueOrDefault(name);
 
+		public void RemoveExtra(string name) => _extras.Remove(name);
+
 		public ComponentName? ResolveActivity(PackageManager pm) => pm.ResolveActivity(this);
 
 		public override string ToString()

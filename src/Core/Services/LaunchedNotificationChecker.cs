@@ -13,7 +13,13 @@ public class LaunchedNotificationChecker : ILaunchedNotificationChecker
 	/// </summary>
 	/// <returns><see langword="null"/> if app is not launched from notification. <see cref="NotificationType"/> if Notification is launched.</returns>
 	public (NotificationType NotificationType, string Payload)? CheckLaunchedFromNotification() {
-		// Always answers no, so callers never take the notification launch path.
-		return null;
+		// A tapped notification starts the activity with the extras NotificationManager puts on its
+		// intent; they are taken off once read, so one launch is reported once.
+		var intent = Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.Intent;
+		if (!Enum.TryParse(intent?.GetStringExtra("notificationType"), out NotificationType notificationType))
+			return null;
+		var payload = intent!.GetStringExtra("payload");
+		intent.RemoveExtra("notificationType");
+		return (notificationType, payload);
 	}
 }

@@ -560,7 +560,7 @@ public class SynchronizationService : ISynchronizationService
                 Guid arg = Guid.Empty;
                 SourceOfTruth newSourceOfTruth = SourceOfTruth.Mobile;
                 sourceOfTruth = newSourceOfTruth;
-                claimInspectionResult = await SyncCompatibleTypes<IClaimInspectionModel, Guid?, Guid>(arg, newSourceOfTruth, true, false);
+                claimInspectionResult = await SyncCompatibleTypes<IClaimInspectionModel, Guid?, Guid>(arg, newSourceOfTruth, false, false);
             }
 
             checkForDataLoss = false;

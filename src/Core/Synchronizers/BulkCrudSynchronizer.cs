@@ -123,7 +123,7 @@ namespace Lightning.MAUI.Core.Synchronizers {
                 SyncLog($"Found {updatePairs.Count} pairs to update.");
             }
 
-            if (sourceOfTruth == SourceOfTruth.Mobile) {
+            if (sourceOfTruth == SourceOfTruth.Server) {
                 // An empty server with a non-empty device would wipe every local item. When
                 // checkForDataLoss is set, this stops before anything is written.
                 var dataLoss = !remoteItems.Any() && localItems.Any() && checkForDataLoss;

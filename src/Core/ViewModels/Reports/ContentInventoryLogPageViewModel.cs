@@ -69,7 +69,7 @@ public sealed class ContentInventoryLogPageViewModel : BaseClaimDetailsPageViewM
                 }
 
                 var claimContentInventoryLogs = await _contentInventoryLogRepository.WhereAsync(log => log.ClaimId == claimId.Value);
-                var localContentInventoryLogs = claimContentInventoryLogs.OrderByDescending(log => log.SubmissionDateTime);
+                var localContentInventoryLogs = claimContentInventoryLogs.OrderByDescending(log => DateTime.TryParseExact(log.SubmissionDateTime, "dd/MM/yyyy hh:mmtt", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var date) ? date : DateTime.MinValue);
                 var allContentInventoryDataIds = localContentInventoryLogs.Select(log => log.ContentInventoryDataId).ToList();
                 // All items for the claim's logs are fetched in one query and then split by
                 // ContentInventoryDataId in the loop.

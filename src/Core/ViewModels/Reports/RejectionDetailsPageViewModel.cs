@@ -43,6 +43,6 @@ public class RejectionDetailsPageViewModel : BasePageViewModel
     private void MakeEdits()
     {
         // The returned task is not awaited, so navigation errors are not observed here.
-        NavigationService.GoToAsync(nameof(FieldReportPageViewModel));
+        NavigationService.GoToAsync("FieldReportPage");
     }
 }

@@ -56,7 +56,7 @@ public class AuthCodePageViewModel : BaseSecurityPageViewModel
                 // password first.
                 if (result.Payload.Item1 == Shared.Enums.UserStatus.Active)
                 {
-                    await NavigationService.GoToAsync("MapPage", true);
+                    await NavigationService.GoToAsync("//MapPage", true);
                 }
                 else
                 {

@@ -31,7 +31,8 @@ public abstract class RepositoryBase<T> : IRepository<T> where T : new()
     /// </summary>
     public async Task Initialize(string storeFile)
     {
-        _connection = new SQLiteAsyncConnection(storeFile);
+        // Without FullMutex the shared connection's lock serializes every write and transaction.
+        _connection = new SQLiteAsyncConnection(storeFile, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
         await OnBeforeTableCreatedAsync();
         await _connection.CreateTableAsync<T>();
     }

@@ -4,11 +4,20 @@ using Microsoft.Extensions.Logging;
 
 namespace Lightning.MAUI.UI.Pages.Security;
 
+[QueryProperty(nameof(LoginFlow), "bool")]
 public partial class UpdatePasswordPage : BasePage
 {
     public UpdatePasswordPage()
     {
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// The login-flow flag the caller passes under "bool", handed to the view model's Prepare.
+    /// </summary>
+    public bool LoginFlow
+    {
+        set => ((UpdatePasswordPageViewModel)BindingContext).Prepare(value);
     }
 
     void OnNewPasswordEntryFocused(object sender, FocusEventArgs e)

@@ -1,0 +1,185 @@
+using Lightning.MAUI.Core.Services;
+using Lightning.MAUI.Core.Services.Models.Inspection;
+using Lightning.MAUI.Core.Shared.Models;
+using Lightning.MAUI.Core.ViewModels;
+using Lightning.MAUI.Core.ViewModels.Gallery;
+using Lightning.MAUI.Core.ViewModels.Reports;
+using Lightning.MAUI.Host;
+using Lightning.MAUI.Resources;
+using Lightning.MAUI.UI.Pages;
+using Lightning.MAUI.UI.Pages.Reports;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Lightning.MAUI.Tests;
+
+/// <summary>J17 field report, J18 its answer pages, J19 rejection details.</summary>
+[Collection(AppCollection.Name)]
+public class FieldReportTests(AppFixture app)
+{
+	const string PropertyClaim = "c0000000-0000-0000-0000-000000000001";
+	const string RejectedClaim = "c0000000-0000-0000-0000-000000000003";
+	const string LiabilityClaim = "c0000000-0000-0000-0000-000000000006";
+
+	/// <summary>J17: refused while the form is incomplete, then the complete report is submitted.</summary>
+	[Fact]
+	public async Task CompleteReportSubmitsAndMarksTheClaimFieldReportComplete()
+	{
+		var claim = ServerClaim(LiabilityClaim);
+		var saved = (JObject)claim.DeepClone();
+		lock (app.Store.Gate)
+		{
+			claim["GrossInitialEstimate"] = 4000.0;
+			claim["LastGIEUpdatedDate"] = DateTime.UtcNow;
+			app.Store["MediaAssets"].Add(new JObject { ["Id"] = Guid.NewGuid(), ["ClaimAssetCategoryId"] = "ca000000-0000-0000-0000-000000000006",
+				["FileName"] = "front.jpg", ["Type"] = "jpg", ["Description"] = "Store front", ["Order"] = 1, ["AdjusterAlias"] = "jadams" });
+		}
+		try
+		{
+			var report = await OpenFieldReportAsync(LiabilityClaim);
+			var ms = app.Services.GetRequiredService<IMediaService>();
+			var rr = await app.Services.GetRequiredService<Lightning.MAUI.Core.Services.Contracts.IMediaServiceClient>().GetMediaAssetsAsync(new List<string> { "ca000000-0000-0000-0000-000000000006" }, true);
+			Console.WriteLine($"[test] DIAG server {rr.Status} {rr.Message} {rr.Payload?.Count} " + string.Join(",", rr.Payload?.Select(a => a.Id + "/" + a.ClaimAssetCategoryId + "/" + a.Type) ?? []));
+			var repo = await app.Services.GetRequiredService<Lightning.MAUI.Core.Contracts.IRepository<Lightning.MAUI.Core.Services.Models.Media.MediaAsset>>().GetAllAsync();
+			Console.WriteLine("[test] DIAG repo " + string.Join(",", repo.Select(a => a.Id + "/" + a.ClaimAssetCategoryId + "/" + a.Status)));
+			Console.WriteLine("[test] DIAG cats " + string.Join(",", ms.ClaimAssetCategoriesForCurrentClaim.Select(c => c.Id + "/" + c.Status)) + " map " + string.Join(",", ms.ClaimCategoryMediaAssetMap.Select(k => k.Key + "=" + k.Value.Count)));
+			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
+			await AppFixture.WaitFor(() => report.Items.OfType<ReportErrorItemViewModel>().Any(), "the error row");
+			Assert.Equal(AppResources.SubmissionReportErrorMessage, report.Items.OfType<ReportErrorItemViewModel>().Single().ErrorMessage);
+			Assert.Equal("Appointment Made", (string)claim["ClaimStatus"]);
+
+			await FillLiabilityReportAsync(report);
+			Assert.Equal(ClaimInputCompletenessStatus.Complete, Form(report).Status);
+			Console.WriteLine("[test] DIAG filled");
+			HostPlatform.Answers.Enqueue(true);
+			HostPlatform.Answers.Enqueue(true);
+			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null)).WaitAsync(TimeSpan.FromSeconds(40));
+			Console.WriteLine("[test] DIAG submitted");
+			await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("MapPage"), "back on the map after the thank-you message");
+
+			Assert.Equal(ClaimStatusId.FieldReportComplete, app.Services.GetRequiredService<IClaimsService>().SelectedClaimStatus);
+			lock (app.Store.Gate)
+			{
+				Assert.Equal("Field Report Complete", (string)claim["ClaimStatus"]);
+				Assert.Contains(app.Store["ActivityLog"], l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Full Report"));
+			}
+			var data = app.Services.GetRequiredService<IInspectionDataManagerService>();
+			Assert.DoesNotContain(data.ClaimInputResults, r => r.ClaimId == Guid.Parse(LiabilityClaim) && r.Complete);
+		}
+		finally
+		{
+			lock (app.Store.Gate)
+			{
+				claim.Replace(saved);
+				app.Store["MediaAssets"].RemoveAll(a => (string)a["ClaimAssetCategoryId"]! == "ca000000-0000-0000-0000-000000000006");
+			}
+		}
+	}
+
+	/// <summary>J18: an answer page refuses an empty answer; a given one goes through SQLite and the sync to the backend.</summary>
+	[Fact]
+	public async Task TextAnswerIsRefusedWhenEmptyAndSyncedToTheBackend()
+	{
+		var report = await OpenFieldReportAsync(PropertyClaim);
+		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Adjuster Notes");
+		var text = await AppFixture.ViewModelOf<TextPage, TextPageViewModel>();
+		await AppFixture.WaitFor(() => text.IsInitialized, "the page's answer");
+
+		await AppFixture.OnMain(() => { text.Note = "   "; return Task.CompletedTask; });
+		Assert.False(text.CanComplete);
+		var note = "Roof checked " + Guid.NewGuid();
+		await AppFixture.OnMain(() => { text.Note = note; return text.CompleteOrContinueCommand.ExecuteAsync(null); });
+		await AppFixture.ViewModelOf<MandatorySelectPage, MandatorySelectPageViewModel>();
+		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ClaimInputResult"].Any(r => (string)r["Result"] == note && (bool?)r["Complete"] == true); },
+			"the answer on the backend");
+	}
+
+	/// <summary>J19: the reject reason and notes; "Make edits" opens the field report.</summary>
+	[Fact]
+	public async Task RejectionDetailsShowTheReasonAndMakeEditsOpensTheReport()
+	{
+		await SelectClaimAsync(RejectedClaim, map => map.OpenFieldReportPageCommand.ExecuteAsync(null));
+		var rejection = await AppFixture.ViewModelOf<RejectionDetailsPage, RejectionDetailsPageViewModel>();
+		Assert.Equal("MISSING_PHOTOS", rejection.RejectCode);
+		Assert.StartsWith("Please add photos", rejection.RejectDescription);
+
+		await AppFixture.OnMain(() => { rejection.MakeEditsCommand.Execute(null); return Task.CompletedTask; });
+		await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
+	}
+
+	#region Helpers
+
+	static FormItemViewModel Form(FieldReportPageViewModel report) => report.Items.OfType<FormItemViewModel>().Single();
+
+	JObject ServerClaim(string id)
+	{
+		lock (app.Store.Gate)
+			return app.Store["Claim"].First(c => (string)c["Id"]! == id);
+	}
+
+	static bool Store(JToken value, string id) => string.Equals((string)value!, id, StringComparison.OrdinalIgnoreCase);
+
+	/// <summary>Answers the Liability report through its pages: a note, a date and "No" injuries, then back to the report.</summary>
+	static async Task FillLiabilityReportAsync(FieldReportPageViewModel report)
+	{
+		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Incident Description");
+		var text = await AppFixture.ViewModelOf<TextPage, TextPageViewModel>();
+		await AppFixture.OnMain(() => { text.Note = "Customer slipped near the gate."; return text.CompleteOrContinueCommand.ExecuteAsync(null); });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Incident Date");
+		var date = await AppFixture.ViewModelOf<DateTimePage, DateTimePageViewModel>();
+		await AppFixture.OnMain(() => date.CompleteOrContinueCommand.ExecuteAsync(null));
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Injuries Reported");
+		var single = await AppFixture.ViewModelOf<SingleSelectPage, SingleSelectPageViewModel>();
+		await AppFixture.WaitFor(() => single.Items?.Any() == true, "the options");
+		await AppFixture.OnMain(async () =>
+		{
+			single.ItemSelectedCommand.Execute(single.Items.First(i => i.Option.OptionText == "No"));
+			await Task.Delay(300);
+			await single.CompleteOrContinueCommand.ExecuteAsync(null);
+		});
+		await AppFixture.ViewModelOf<MandatorySelectPage, MandatorySelectPageViewModel>();
+		Console.WriteLine("[test] DIAG back");
+		await AppFixture.OnMain(() => Shell.Current.GoToAsync(".."));
+		Console.WriteLine("[test] DIAG back done");
+		await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
+		await AppFixture.WaitFor(() => Form(report).Status == ClaimInputCompletenessStatus.Complete, "the form complete");
+	}
+
+	/// <summary>Taps the option row on a select page, as the user does (after the double-tap guard).</summary>
+	static async Task TapAsync<TPage, TViewModel>(string option) where TPage : Page where TViewModel : MandatorySelectPageViewModel
+	{
+		var page = await AppFixture.ViewModelOf<TPage, TViewModel>();
+		await AppFixture.WaitFor(() => page.Items?.Any(i => i.Option.OptionText == option) == true, option);
+		await Task.Delay(800);
+		await AppFixture.OnMain(() => page.ItemTappedCommand.ExecuteAsync(page.Items.First(i => i.Option.OptionText == option)));
+	}
+
+	/// <summary>Signs in, refreshes the claims list, taps the claim's pin and runs <paramref name="act"/> on the map.</summary>
+	async Task SelectClaimAsync(string claimId, Func<MapViewModel, Task> act)
+	{
+		await app.SignInAsync();
+		var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
+		await AppFixture.OnMain(() => map.RefreshClaimsCommand.ExecuteAsync(null));
+		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == Guid.Parse(claimId)), "the claim on the map");
+		await AppFixture.OnMain(async () =>
+		{
+			await map.OpenClaimPanel(map.AllClaims.First(c => c.Id == Guid.Parse(claimId)));
+			await act(map);
+		});
+	}
+
+	/// <summary>Selects the claim and opens its field report from the claim panel.</summary>
+	async Task<FieldReportPageViewModel> OpenFieldReportAsync(string claimId)
+	{
+		await SelectClaimAsync(claimId, map => map.OpenFieldReportPageCommand.ExecuteAsync(null));
+		var report = await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
+		await AppFixture.WaitFor(() => report.Items.OfType<FieldReportMenuItemViewModel>().Any(), "the forms and the gallery row");
+		await Task.Delay(1000);
+		return report;
+	}
+
+	#endregion
+}
