@@ -68,15 +68,16 @@ public static class HostPlatform
 
 	static void Show(Shell shell)
 	{
-		// The renderer shows the current item, section and content, then the page on top.
+		// The page that leaves disappears first; then the renderer shows the current item, section
+		// and content, then the page on top.
+		var page = CurrentPage(shell);
+		if (page != _Shown && _Shown != null)
+			_SendDisappearing.Invoke(_Shown, null);
 		foreach (BaseShellItem item in new BaseShellItem[] { shell.CurrentItem, shell.CurrentItem?.CurrentItem, shell.CurrentItem?.CurrentItem?.CurrentItem })
 			if (item != null)
 				_SendItemAppearing.Invoke(item, null);
-		var page = CurrentPage(shell);
 		if (page == _Shown)
 			return;
-		if (_Shown != null)
-			_SendDisappearing.Invoke(_Shown, null);
 		_Shown = page;
 		if (page != null)
 		{
@@ -93,6 +94,16 @@ public static class HostPlatform
 	/// </summary>
 	public static readonly System.Collections.Concurrent.ConcurrentQueue<object> Answers = new();
 
+	/// <summary>Every dialog shown so far, as printed ("alert 'title': message [accept|cancel] -> answer").</summary>
+	public static readonly List<string> Shown = new();
+
+	static void Print(string dialog)
+	{
+		lock (Shown)
+			Shown.Add(dialog);
+		Console.WriteLine("[host] " + dialog);
+	}
+
 	/// <summary>The dialogs the platform shows: each takes the next queued answer.</summary>
 	public class Dialogs : DispatchProxy
 	{
@@ -104,15 +115,15 @@ public static class HostPlatform
 			switch (args[1])
 			{
 				case Microsoft.Maui.Controls.Internals.AlertArguments alert:
-					Console.WriteLine($"[host] alert '{alert.Title}': {alert.Message} [{alert.Accept}|{alert.Cancel}] -> {answer ?? false}");
+					Print($"alert '{alert.Title}': {alert.Message} [{alert.Accept}|{alert.Cancel}] -> {answer ?? false}");
 					alert.SetResult(answer as bool? ?? false);
 					break;
 				case Microsoft.Maui.Controls.Internals.ActionSheetArguments sheet:
-					Console.WriteLine($"[host] action sheet '{sheet.Title}': [{string.Join("|", sheet.Buttons)}] -> {answer ?? sheet.Cancel}");
+					Print($"action sheet '{sheet.Title}': [{string.Join("|", sheet.Buttons)}] -> {answer ?? sheet.Cancel}");
 					sheet.SetResult(answer as string ?? sheet.Cancel);
 					break;
 				case Microsoft.Maui.Controls.Internals.PromptArguments prompt:
-					Console.WriteLine($"[host] prompt '{prompt.Title}': {prompt.Message} -> {answer}");
+					Print($"prompt '{prompt.Title}': {prompt.Message} -> {answer}");
 					prompt.SetResult(answer as string);
 					break;
 			}

@@ -278,7 +278,8 @@ public static class LightningServerApp
 
 		app.MapPost("notification/api/v1-notification/device-register", async (HttpContext ctx) =>
 		{
-			var body = (JObject)await Body(ctx);
+			if (await Body(ctx) is not JObject body)
+				return Fail(store, "No device information.");
 			lock (store.Gate)
 			{
 				body["Alias"] = Me(ctx).Alias;

@@ -27,11 +27,13 @@ public class ClaimsTests(AppFixture app)
 {
 	IClaimsService Claims => app.Services.GetRequiredService<IClaimsService>();
 
-	/// <summary>J9: the server's open claims of the user show as pins and in the list; search finds one by number; refresh picks up a new one.</summary>
+	/// <summary>J9: the server's open claims of the user sync when the map appears and show as pins and in the list; search finds one by number; refresh picks up a new one.</summary>
 	[Fact]
 	public async Task MapShowsSearchesAndRefreshesTheUsersOpenClaims()
 	{
-		var map = await OpenMapAsync();
+		await app.SignInAsync();
+		var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
+		await AppFixture.WaitFor(() => map.AllClaims.Select(c => c.ClaimNo).Order().SequenceEqual(ServerOpenClaimNos()), "the claims synced when the map appears");
 		var page = await AppFixture.OnMain(() => Task.FromResult((MapPage)HostPlatform.CurrentPage(Shell.Current)));
 		var pins = page.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Maps.Map>().Single().Pins;
 		var list = page.GetVisualTreeDescendants().OfType<ListView>().Single();
@@ -198,22 +200,15 @@ public class ClaimsTests(AppFixture app)
 		var appService = app.Services.GetRequiredService<IAppService>();
 		var rest = app.Services.GetRequiredService<IRestService>();
 		app.Store.TokenLifetime = TimeSpan.FromSeconds(61);
-		ClaimDetailsPageViewModel details;
 		try
 		{
-			details = await OpenDetailsAsync("CL-2025-1002");
-		}
-		finally
-		{
-			app.Store.TokenLifetime = TimeSpan.FromHours(1);
-		}
-		try
-		{
+			var details = await OpenDetailsAsync("CL-2025-1002");
 			StandIns.Connectivity.NetworkAccess = NetworkAccess.None;
 			await AppFixture.WaitFor(() => !appService.Connected && !details.Connected, "offline");
 			Assert.Equal(TopInfoMessageType.LostConnection, details.TopInfoMessageType);
-			var token = rest.AuthToken;
 			Assert.True(rest.ShouldRefreshToken);
+			var token = rest.AuthToken;
+			app.Store.TokenLifetime = TimeSpan.FromHours(1);
 
 			StandIns.Connectivity.NetworkAccess = NetworkAccess.Internet;
 			await AppFixture.WaitFor(() => appService.Connected && details.Connected, "online again");
@@ -222,6 +217,7 @@ public class ClaimsTests(AppFixture app)
 		}
 		finally
 		{
+			app.Store.TokenLifetime = TimeSpan.FromHours(1);
 			StandIns.Connectivity.NetworkAccess = NetworkAccess.Internet;
 			await AppFixture.WaitFor(() => appService.Connected, "online");
 		}

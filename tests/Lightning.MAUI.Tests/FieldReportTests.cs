@@ -7,6 +7,7 @@ using Lightning.MAUI.Core.ViewModels.Reports;
 using Lightning.MAUI.Host;
 using Lightning.MAUI.Resources;
 using Lightning.MAUI.UI.Pages;
+using Lightning.MAUI.UI.Pages.Gallery;
 using Lightning.MAUI.UI.Pages.Reports;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -26,24 +27,9 @@ public class FieldReportTests(AppFixture app)
 	[Fact]
 	public async Task CompleteReportSubmitsAndMarksTheClaimFieldReportComplete()
 	{
-		var claim = ServerClaim(LiabilityClaim);
-		var saved = (JObject)claim.DeepClone();
-		lock (app.Store.Gate)
-		{
-			claim["GrossInitialEstimate"] = 4000.0;
-			claim["LastGIEUpdatedDate"] = DateTime.UtcNow;
-			app.Store["MediaAssets"].Add(new JObject { ["Id"] = Guid.NewGuid(), ["ClaimAssetCategoryId"] = "ca000000-0000-0000-0000-000000000006",
-				["FileName"] = "front.jpg", ["Type"] = "jpg", ["Description"] = "Store front", ["Order"] = 1, ["AdjusterAlias"] = "jadams" });
-		}
-		try
+		await WithLiabilityPhotoAsync("Store front", async claim =>
 		{
 			var report = await OpenFieldReportAsync(LiabilityClaim);
-			var ms = app.Services.GetRequiredService<IMediaService>();
-			var rr = await app.Services.GetRequiredService<Lightning.MAUI.Core.Services.Contracts.IMediaServiceClient>().GetMediaAssetsAsync(new List<string> { "ca000000-0000-0000-0000-000000000006" }, true);
-			Console.WriteLine($"[test] DIAG server {rr.Status} {rr.Message} {rr.Payload?.Count} " + string.Join(",", rr.Payload?.Select(a => a.Id + "/" + a.ClaimAssetCategoryId + "/" + a.Type) ?? []));
-			var repo = await app.Services.GetRequiredService<Lightning.MAUI.Core.Contracts.IRepository<Lightning.MAUI.Core.Services.Models.Media.MediaAsset>>().GetAllAsync();
-			Console.WriteLine("[test] DIAG repo " + string.Join(",", repo.Select(a => a.Id + "/" + a.ClaimAssetCategoryId + "/" + a.Status)));
-			Console.WriteLine("[test] DIAG cats " + string.Join(",", ms.ClaimAssetCategoriesForCurrentClaim.Select(c => c.Id + "/" + c.Status)) + " map " + string.Join(",", ms.ClaimCategoryMediaAssetMap.Select(k => k.Key + "=" + k.Value.Count)));
 			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
 			await AppFixture.WaitFor(() => report.Items.OfType<ReportErrorItemViewModel>().Any(), "the error row");
 			Assert.Equal(AppResources.SubmissionReportErrorMessage, report.Items.OfType<ReportErrorItemViewModel>().Single().ErrorMessage);
@@ -51,11 +37,9 @@ public class FieldReportTests(AppFixture app)
 
 			await FillLiabilityReportAsync(report);
 			Assert.Equal(ClaimInputCompletenessStatus.Complete, Form(report).Status);
-			Console.WriteLine("[test] DIAG filled");
 			HostPlatform.Answers.Enqueue(true);
 			HostPlatform.Answers.Enqueue(true);
-			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null)).WaitAsync(TimeSpan.FromSeconds(40));
-			Console.WriteLine("[test] DIAG submitted");
+			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
 			await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("MapPage"), "back on the map after the thank-you message");
 
 			Assert.Equal(ClaimStatusId.FieldReportComplete, app.Services.GetRequiredService<IClaimsService>().SelectedClaimStatus);
@@ -66,15 +50,24 @@ public class FieldReportTests(AppFixture app)
 			}
 			var data = app.Services.GetRequiredService<IInspectionDataManagerService>();
 			Assert.DoesNotContain(data.ClaimInputResults, r => r.ClaimId == Guid.Parse(LiabilityClaim) && r.Complete);
-		}
-		finally
+		});
+	}
+
+	/// <summary>J17: a photo without a caption stops the submit, and "revisit captions" opens the gallery.</summary>
+	[Fact]
+	public async Task UncaptionedPhotoStopsTheSubmitAndOpensTheGallery()
+	{
+		await WithLiabilityPhotoAsync(null, async claim =>
 		{
+			var report = await OpenFieldReportAsync(LiabilityClaim);
+			await FillLiabilityReportAsync(report);
+			HostPlatform.Answers.Enqueue(true);
+			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
+			await AppFixture.ViewModelOf<ClaimGalleryPage, ClaimGalleryPageViewModel>();
 			lock (app.Store.Gate)
-			{
-				claim.Replace(saved);
-				app.Store["MediaAssets"].RemoveAll(a => (string)a["ClaimAssetCategoryId"]! == "ca000000-0000-0000-0000-000000000006");
-			}
-		}
+				Assert.Equal("Appointment Made", (string)claim["ClaimStatus"]);
+			await AppFixture.OnMain(() => app.Services.GetRequiredService<IInspectionService>().ClearClaimInputResultsFromClaim(false));
+		});
 	}
 
 	/// <summary>J18: an answer page refuses an empty answer; a given one goes through SQLite and the sync to the backend.</summary>
@@ -96,6 +89,68 @@ public class FieldReportTests(AppFixture app)
 			"the answer on the backend");
 	}
 
+	/// <summary>J18: an area added through the title prompt (a blank or repeated title is asked again) reaches the backend, and removing it removes it there.</summary>
+	[Fact]
+	public async Task AddedAreaIsSyncedAndRemovedAndBlankOrRepeatedTitlesAreAskedAgain()
+	{
+		var report = await OpenFieldReportAsync(PropertyClaim);
+		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Areas Inspected");
+		var areas = await AppFixture.ViewModelOf<MandatorySelectAddPage, MandatorySelectAddPageViewModel>();
+		var name = "Kitchen " + Guid.NewGuid().ToString()[..4];
+		bool OnServer() { lock (app.Store.Gate) return app.Store["ClaimFormInput"].Any(r => (string?)r["Name"] == name); }
+
+		HostPlatform.Answers.Enqueue("  ");
+		HostPlatform.Answers.Enqueue(name);
+		await AppFixture.OnMain(() => { areas.AddItemCommand.Execute(null); return Task.CompletedTask; });
+		await AppFixture.WaitFor(() => areas.Items.Any(i => i.Option.OptionText == name), "the new area");
+		await AppFixture.WaitFor(OnServer, "the new area on the backend");
+
+		HostPlatform.Answers.Enqueue(" " + name.ToUpperInvariant() + " ");
+		await AppFixture.OnMain(() => { areas.AddItemCommand.Execute(null); return Task.CompletedTask; });
+		await AppFixture.WaitFor(() => HostPlatform.Answers.IsEmpty, "the repeated title asked");
+		await Task.Delay(500);
+		var added = (RemoveItemViewModel)areas.Items.Single(i => i.Option.OptionText.Trim().Equals(name, StringComparison.OrdinalIgnoreCase));
+		await AppFixture.OnMain(() => { added.RemoveCommand.Execute(null); return Task.CompletedTask; });
+		await AppFixture.WaitFor(() => !areas.Items.Any(i => i.Option.OptionText == name), "the area removed");
+		await AppFixture.WaitFor(() => !OnServer(), "the area removed on the backend");
+	}
+
+	/// <summary>J18: the inches entry caps a foot or more at 11.9 and clears what is not a number; the length is kept as "feet,inches".</summary>
+	[Fact]
+	public async Task LengthCapsInchesBelowAFootAndIsKeptAsFeetAndInches()
+	{
+		var report = await OpenFieldReportAsync(PropertyClaim);
+		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Areas Inspected");
+		var areas = await AppFixture.ViewModelOf<MandatorySelectAddPage, MandatorySelectAddPageViewModel>();
+		var name = "Hall " + Guid.NewGuid().ToString()[..4];
+		HostPlatform.Answers.Enqueue(name);
+		await AppFixture.OnMain(() => { areas.AddItemCommand.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectAddPage, MandatorySelectAddPageViewModel>(name);
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Damage");
+		var damage = await AppFixture.ViewModelOf<MultiSelectPage, MultiSelectPageViewModel>();
+		await AppFixture.WaitFor(() => damage.Items?.Any() == true, "the damaged elements");
+		await AppFixture.OnMain(async () =>
+		{
+			((MultiSelectItemViewModel)damage.Items.First(i => i.Option.OptionText == "Ceiling")).ToggleSelectedCommand.Execute(null);
+			await Task.Delay(800);
+			await damage.ItemTappedCommand.ExecuteAsync(damage.Items.First(i => i.Option.OptionText == "Ceiling"));
+		});
+		var length = await AppFixture.ViewModelOf<LengthPage, LengthPageViewModel>();
+		await AppFixture.WaitFor(() => length.IsInitialized, "the length page");
+		var entries = await AppFixture.OnMain(() => Task.FromResult(HostPlatform.CurrentPage(Shell.Current).GetVisualTreeDescendants().OfType<Entry>().ToList()));
+
+		await AppFixture.OnMain(() => { entries[1].Text = "abc"; return Task.CompletedTask; });
+		Assert.Equal("", entries[1].Text);
+		Assert.False(length.CanComplete);
+		await AppFixture.OnMain(() => { entries[0].Text = "6"; entries[1].Text = "15"; return Task.CompletedTask; });
+		Assert.Equal((6d, 11.9), (length.Feet, length.Inches));
+		await AppFixture.OnMain(() => length.CompleteOrContinueCommand.ExecuteAsync(null));
+		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ClaimInputResult"].Any(r => (string?)r["Result"] == "6,11.9" && (bool?)r["Complete"] == true); },
+			"the length on the backend");
+	}
+
 	/// <summary>J19: the reject reason and notes; "Make edits" opens the field report.</summary>
 	[Fact]
 	public async Task RejectionDetailsShowTheReasonAndMakeEditsOpensTheReport()
@@ -110,6 +165,33 @@ public class FieldReportTests(AppFixture app)
 	}
 
 	#region Helpers
+
+	/// <summary>Gives claim 6 an estimate and one photo (with the caption given) on the backend, runs <paramref name="act"/>, then restores both.</summary>
+	async Task WithLiabilityPhotoAsync(string? caption, Func<JObject, Task> act)
+	{
+		const string area = "ca000000-0000-0000-0000-000000000006";
+		var claim = ServerClaim(LiabilityClaim);
+		var saved = (JObject)claim.DeepClone();
+		lock (app.Store.Gate)
+		{
+			claim["GrossInitialEstimate"] = 4000.0;
+			claim["LastGIEUpdatedDate"] = DateTime.UtcNow;
+			app.Store["MediaAssets"].Add(new JObject { ["Id"] = Guid.NewGuid(), ["ClaimAssetCategoryId"] = area, ["FileName"] = "front.jpg",
+				["Type"] = "jpg", ["Description"] = caption, ["Order"] = 1, ["AdjusterAlias"] = "jadams" });
+		}
+		try
+		{
+			await act(claim);
+		}
+		finally
+		{
+			lock (app.Store.Gate)
+			{
+				claim.Replace(saved);
+				app.Store["MediaAssets"].RemoveAll(a => (string)a["ClaimAssetCategoryId"]! == area);
+			}
+		}
+	}
 
 	static FormItemViewModel Form(FieldReportPageViewModel report) => report.Items.OfType<FormItemViewModel>().Single();
 
@@ -141,9 +223,7 @@ public class FieldReportTests(AppFixture app)
 			await single.CompleteOrContinueCommand.ExecuteAsync(null);
 		});
 		await AppFixture.ViewModelOf<MandatorySelectPage, MandatorySelectPageViewModel>();
-		Console.WriteLine("[test] DIAG back");
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync(".."));
-		Console.WriteLine("[test] DIAG back done");
 		await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
 		await AppFixture.WaitFor(() => Form(report).Status == ClaimInputCompletenessStatus.Complete, "the form complete");
 	}

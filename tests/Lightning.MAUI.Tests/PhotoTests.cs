@@ -132,12 +132,12 @@ public class PhotoTests(AppFixture app)
 		var taken = await TakePhotosAsync(3);
 		var gallery = await OpenGalleryAsync();
 		await AppFixture.WaitFor(() => taken.All(t => gallery.MediaAssetList.Any(m => m.MediaAsset?.Id == t.Id)), "the photos in the gallery");
-		Assert.All(gallery.MediaAssetList.Where(m => taken.Any(t => t.Id == m.MediaAsset.Id)), m => Assert.Equal(Media.GetDecryptedFileData(m.MediaAsset.ThumbnailFilename), m.MediaAssetThumbnailData));
+		Assert.All(gallery.MediaAssetList.Where(m => m.MediaAsset != null && taken.Any(t => t.Id == m.MediaAsset.Id)), m => Assert.Equal(Media.GetDecryptedFileData(m.MediaAsset.ThumbnailFilename), m.MediaAssetThumbnailData));
 
-		// filter: the cover filter shows only cover photos (none yet)
+		// filter: the cover filter shows only cover photos (none of these)
 		var area = gallery.SelectedFilter;
 		await AppFixture.OnMain(() => { gallery.SelectedFilter = gallery.GalleryFilters!.First(f => f.FilterType == Core.Enums.ClaimGalleryFilterType.Cover); return Task.CompletedTask; });
-		await AppFixture.WaitFor(() => !gallery.HasPhotos, "the cover filter");
+		await AppFixture.WaitFor(() => gallery.MediaAssetList.All(m => m.MediaAsset.PhotoType.HasFlag(PhotoType.Cover) && taken.All(t => t.Id != m.MediaAsset.Id)), "the cover filter");
 		await AppFixture.OnMain(() => { gallery.SelectedFilter = area; return Task.CompletedTask; });
 		await AppFixture.WaitFor(() => gallery.MediaAssetList.Count >= 3, "the area filter");
 
@@ -187,8 +187,9 @@ public class PhotoTests(AppFixture app)
 		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && (string?)a["Description"] == "Hail marks on the siding" && (string?)a["Name"] == "Front elevation", "the caption on the server");
 		await AppFixture.WaitFor(() => Media.CoverMediaAsset?.Id == photo.Id && details.IsCover, "the cover");
 
+		HostPlatform.Answers.Enqueue(true); // a cover photo stops being the cover when excluded
 		await AppFixture.OnMain(() => { details.IsExcluded = true; return Task.CompletedTask; });
-		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && ((PhotoType)(int)a["PhotoType"]!).HasFlag(PhotoType.Excluded), "the exclusion on the server");
+		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && ((PhotoType)(a["PhotoType"]?.ToObject<int>() ?? 0)).HasFlag(PhotoType.Excluded), "the exclusion on the server");
 
 		await AppFixture.OnMain(() => { details.SelectedClaimAssetCategory = details.ClaimAssetCategories.First(c => c.ClaimAssetCategory.Id == kitchen.Id); return Task.CompletedTask; });
 		HostPlatform.Answers.Enqueue(true);

@@ -123,7 +123,7 @@ public class SyncTests(AppFixture app)
 		await SignInAndSyncAsync();
 		var id = NewServerClaim();
 		Push(NotificationType.ClaimAssignedNotification, id);
-		await AppFixture.WaitFor(() => Repo<Claim>().AnyAsync(c => c.Id == id).Result, "the assigned claim");
+		await Until(() => Repo<Claim>().AnyAsync(c => c.Id == id), "the assigned claim");
 		lock (app.Store.Gate)
 			app.Store["Claim"].First(c => Store.Same(c["Id"], id.ToString()))["AdjusterAlias"] = "someone-else";
 
@@ -137,7 +137,7 @@ public class SyncTests(AppFixture app)
 			}
 			Push(NotificationType.ClaimUnassignedNotification, id);
 
-			await AppFixture.WaitFor(() => !Repo<Claim>().AnyAsync(c => c.Id == id).Result, "the claim to leave the device");
+			await Until(async () => !await Repo<Claim>().AnyAsync(c => c.Id == id), "the claim to leave the device");
 			if (online)
 			{
 				var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
@@ -158,6 +158,14 @@ public class SyncTests(AppFixture app)
 	IAuthenticationService Auth => app.Services.GetRequiredService<IAuthenticationService>();
 
 	IRepository<T> Repo<T>() => app.Services.GetRequiredService<IRepository<T>>();
+
+	/// <summary>Waits, off the main thread, until the database query holds.</summary>
+	static async Task Until(Func<Task<bool>> condition, string what)
+	{
+		for (var until = DateTime.UtcNow.AddSeconds(20); !await condition(); await Task.Delay(100))
+			if (DateTime.UtcNow > until)
+				throw new TimeoutException("Timed out waiting for " + what);
+	}
 
 	List<JObject> ServerClaims()
 	{

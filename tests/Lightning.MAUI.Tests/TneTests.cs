@@ -126,8 +126,48 @@ public class TneTests(AppFixture app)
 		var entry = await WaitForServerEntryAsync("Field time edited " + tag);
 		Assert.Equal(2m, (decimal)entry["Hours"]!);
 		Assert.DoesNotContain(ServerEntries(), e => (string?)e["Description"] == "Mileage dropped " + tag);
-		await AppFixture.WaitFor(() => LocalEntriesAsync(tag).Result.Count == 0, "the local entry deleted after the sync");
+		for (var i = 0; i < 100 && (await LocalEntriesAsync(tag)).Count > 0; i++)
+			await Task.Delay(100);
+		Assert.Empty(await LocalEntriesAsync(tag));
 		await AppFixture.WaitFor(() => Posted().Any(n => n.Id == (int)NotificationType.TneSyncNotification && n.Notification.ContentTitle == AppResources.TnESyncSuccess), "the sync notification");
+	}
+
+	[Fact]
+	public async Task J15_AnOfflineDuplicateIsRefusedAndAnEntryTheServerRefusesStaysListedWithItsError()
+	{
+		var description = "Expenses tolls " + Guid.NewGuid().ToString("N")[..8];
+		var capture = await OpenCaptureAsync();
+		await FillAsync(capture, "300", 20m, description);
+		await AppFixture.OnMain(() => capture.SubmitCommand.ExecuteAsync(null));
+		await WaitForServerEntryAsync(description);
+		var posted = Posted().Count;
+		try
+		{
+			await SetOnlineAsync(false);
+			capture = await TapCaptureAsync();
+			await FillAsync(capture, "300", 25m, description);
+			await AppFixture.OnMain(() => capture.SubmitCommand.ExecuteAsync(null));
+			capture = await TapCaptureAsync();
+			await FillAsync(capture, "300", 30m, description);
+			var printed = await PrintedWhile(() => AppFixture.OnMain(() => capture.SubmitCommand.ExecuteAsync(null)));
+			Assert.Contains(AppResources.TnEDuplicateEntry, printed);
+			Assert.Equal(25m, Assert.Single(await LocalEntriesAsync(description)).Amount);
+		}
+		finally
+		{
+			await SetOnlineAsync(true);
+		}
+
+		await AppFixture.WaitFor(() => Posted().Skip(posted).Any(n => n.Notification.ContentTitle == AppResources.TnESyncFailure), "the sync failure notification");
+		Assert.Equal(AppResources.TnEDuplicateEntry, Assert.Single(await LocalEntriesAsync(description)).ErrorMessage);
+		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+		var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
+		await AppFixture.OnMain(() => map.ShowTneOffLineCommand.ExecuteAsync(null));
+		var list = await AppFixture.ViewModelOf<TneViewPage, TneViewViewModel>();
+		await AppFixture.WaitFor(() => list.TneRecords.Any(r => r.TneEntry.Description == description), "the refused entry in the list");
+		Assert.True(list.InvalidEntries >= 1);
+		await AppFixture.OnMain(() => { list.RemoveItemCommand!.Execute(list.TneRecords.Single(r => r.TneEntry.Description == description)); return Task.CompletedTask; });
+		await AppFixture.WaitFor(() => list.TneRecords.All(r => r.TneEntry.Description != description), "the refused entry deleted");
 	}
 
 	#region Helpers
@@ -174,8 +214,9 @@ public class TneTests(AppFixture app)
 		await AppFixture.WaitFor(() => app.Services.GetRequiredService<IAppService>().Connected == online, online ? "the connection" : "losing the connection");
 	}
 
-	async Task<List<Core.Services.Models.TimeNotesExpenses.TneEntry>> LocalEntriesAsync(string tag)
-		=> (await app.Services.GetRequiredService<ITneEntryService>().GetAllAsync()).Where(e => e.Description?.EndsWith(tag) == true).ToList();
+	/// <summary>The entries kept on the device whose description ends with <paramref name="text"/>.</summary>
+	async Task<List<Core.Services.Models.TimeNotesExpenses.TneEntry>> LocalEntriesAsync(string text)
+		=> (await app.Services.GetRequiredService<ITneEntryService>().GetAllAsync()).Where(e => e.Description?.EndsWith(text) == true).ToList();
 
 	static List<(int Id, Android.App.Notification Notification)> Posted()
 	{

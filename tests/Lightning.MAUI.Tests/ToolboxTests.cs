@@ -127,11 +127,12 @@ public class ToolboxTests(AppFixture app)
 
 		HostPlatform.Answers.Enqueue(true); // "Open" in the confirm dialog
 		await AppFixture.WaitFor(() => interior.IsEnabled, "the interior row");
+		var opened = LauncherStandIn.Opened.Count;
 		await AppFixture.OnMain(() => { interior.Command.Execute(null); return Task.CompletedTask; });
 
-		await AppFixture.WaitFor(() => LauncherStandIn.Opened.Any(l => l.StartsWith("hover://")), "the Hover app");
+		await AppFixture.WaitFor(() => LauncherStandIn.Opened.Count > opened, "the Hover app");
 		var job = ServerRows("HoverJob", "c0000000-0000-0000-0000-000000000001").Single(j => (int)j["ReportType"]! == 8);
-		Assert.Contains((string)job["HoverDeepLink"]!, LauncherStandIn.Opened);
+		Assert.Equal((string)job["HoverDeepLink"]!, LauncherStandIn.Opened[opened]);
 		var local = await app.Services.GetRequiredService<IRepository<HoverJob>>().WhereAsync(j => j.ReportType == HoverReportType.Interior);
 		Assert.Contains(local, j => j.HoverDeepLink == (string)job["HoverDeepLink"]!);
 	}
@@ -165,6 +166,10 @@ public class ToolboxTests(AppFixture app)
 		var full = (HoverReportItemViewModel)exterior.Items.First(i => i.ReportType == HoverReportType.FullExterior);
 		await AppFixture.WaitFor(() => roof.IsEnabled && full.IsEnabled, "both exterior rows");
 
+		var hoverService = app.Services.GetRequiredService<IHoverService>();
+		var submitted = hoverService.GetType().GetField(nameof(IHoverService.HoverJobSubmitted), BindingFlags.Instance | BindingFlags.NonPublic)!;
+		await AppFixture.WaitFor(() => ((Delegate?)submitted.GetValue(hoverService))?.GetInvocationList().Any(d => d.Target == exterior) == true, "the page to finish initializing");
+
 		HostPlatform.Answers.Enqueue(true);
 		await AppFixture.OnMain(() => { roof.Command.Execute(null); return Task.CompletedTask; });
 		await AppFixture.WaitFor(() => !full.IsEnabled, "Full Exterior to be disabled");
@@ -188,6 +193,7 @@ public class ToolboxTests(AppFixture app)
 		var items = app.Services.GetRequiredService<IRepository<ContentInventorySheetItem>>();
 		var saved = (await items.WhereAsync(i => i.ItemName == "Sofa")).Single();
 		Assert.Equal((ItemStatus.ReadyToSubmit, 2, "Living room", "5", ItemConditions.Good), (saved.ItemStatus, saved.Quantity, saved.LocationByRoom, saved.AgeInYears, saved.Condition));
+		Assert.NotEmpty(saved.Photo1Base64);
 
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync(".."));
 		report = await AppFixture.ViewModelOf<ContentsReportPage, ContentsReportPageViewModel>();
@@ -198,7 +204,8 @@ public class ToolboxTests(AppFixture app)
 
 		await AppFixture.WaitFor(() => ServerRows("ContentInventorySheetItem", "c0000000-0000-0000-0000-000000000002").Any(i => (string?)i["ItemName"] == "Sofa"), "the sheet on the server");
 		var sent = ServerRows("ContentInventorySheetItem", "c0000000-0000-0000-0000-000000000002").Single(i => (string?)i["ItemName"] == "Sofa");
-		Assert.False(string.IsNullOrEmpty((string?)sent["Photo1Base64"]));
+		Assert.Equal((saved.Photo1, saved.Photo1FileName), ((string?)sent["Photo1"], (string?)sent["Photo1FileName"])); // the photo goes by name, its bytes stay local
+		Assert.False(string.IsNullOrEmpty(saved.Photo1));
 		await AppFixture.WaitFor(() => items.FirstOrDefaultAsync(i => i.Id == saved.Id).Result?.ItemStatus == ItemStatus.Submitted, "the item marked Submitted");
 	}
 
@@ -348,7 +355,9 @@ public class ToolboxTests(AppFixture app)
 		await AppFixture.OnMain(() => { toolbox.Items.OfType<ContentsReportItemViewModel>().Single().Command.Execute(null); return Task.CompletedTask; });
 		var report = await AppFixture.ViewModelOf<ContentsReportPage, ContentsReportPageViewModel>();
 		await AppFixture.OnMain(() => { report.Items.OfType<ContentInventorySheetItemViewModel>().Single().Command.Execute(null); return Task.CompletedTask; });
-		return (report, await AppFixture.ViewModelOf<ContentInventorySheetPage, ContentInventorySheetPageViewModel>());
+		var sheet = await AppFixture.ViewModelOf<ContentInventorySheetPage, ContentInventorySheetPageViewModel>();
+		await AppFixture.WaitFor(() => !string.IsNullOrEmpty(sheet.SaveButtonText), "the sheet to load"); // the loading dialog is up until then
+		return (report, sheet);
 	}
 
 	/// <summary>Types the item's fields, picks its condition and takes the front photo with the camera.</summary>

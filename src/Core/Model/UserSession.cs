@@ -31,12 +31,11 @@ namespace Lightning.MAUI.Core.Model
         public readonly long ValidationCodeEnteredDate;
 
         /// <summary>
-        /// Newtonsoft maps JSON by constructor parameter name, so renaming endCooldownDate,
-        /// lockDate or lastConnectedDate changes which stored values fill CooldownEndDate,
-        /// SoftLockDate and LastActivityDate.
+        /// Newtonsoft maps JSON by constructor parameter name, so each parameter carries the name
+        /// of the field it fills, as the stored JSON does.
         /// </summary>
         [JsonConstructor]
-        public UserSession(string username, string passwordHash, long expiresAt, string alias, UserStatus userStatus, DeviceStatus deviceStatus, string refreshToken, int loginCounter = 0, long endCooldownDate = 0, long lockDate = 0, long lastConnectedDate = 0, long validationCodeEnteredDate = 0, bool isMainDevice = false)
+        public UserSession(string username, string passwordHash, long expiresAt, string alias, UserStatus userStatus, DeviceStatus deviceStatus, string refreshToken, int loginCounter = 0, long cooldownEndDate = 0, long softLockDate = 0, long lastActivityDate = 0, long validationCodeEnteredDate = 0, bool isMainDevice = false)
         {
             Username = username;
             PasswordHash = passwordHash;
@@ -46,9 +45,9 @@ namespace Lightning.MAUI.Core.Model
             DeviceStatus = deviceStatus;
             RefreshToken = refreshToken;
             LoginCounter = loginCounter;
-            CooldownEndDate = endCooldownDate;
-            SoftLockDate = lockDate;
-            LastActivityDate = lastConnectedDate;
+            CooldownEndDate = cooldownEndDate;
+            SoftLockDate = softLockDate;
+            LastActivityDate = lastActivityDate;
             ValidationCodeEnteredDate = validationCodeEnteredDate;
             IsMainDevice = isMainDevice;
         }

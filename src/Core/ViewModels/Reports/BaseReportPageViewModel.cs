@@ -180,7 +180,7 @@ public abstract class BaseReportPageViewModel : BasePageViewModel, IReportPageVi
                 case InspectionView.Gallery:
                     await NavigationService.GoToAsync("ClaimGalleryPage", true, new Dictionary<string, object>()
                     {
-                        { "guid", InspectionService.CurrentClaimAssetCategoryId! }
+                        { "Guid", InspectionService.CurrentClaimAssetCategoryId! }
                     });
                     break;
                 default:

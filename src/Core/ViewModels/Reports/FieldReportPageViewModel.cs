@@ -768,7 +768,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
         var claimGalleryId = MediaService.ClaimCategoryMediaAssetMap
             .FirstOrDefault(x => x.Value.Any(y => !y.HasValidDescription())).Key;
         await NavigationService.GoToAsync("ClaimGalleryPage", true,
-            new Dictionary<string, object> { { "guid", claimGalleryId } });
+            new Dictionary<string, object> { { "Guid", claimGalleryId } });
     }
 
     private async Task SubmitPartialDocumentAsync()
