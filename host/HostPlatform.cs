@@ -58,21 +58,21 @@ public static class HostPlatform
 	}
 
 	/// <summary>The page the user sees now: the top of the current section's stack, or its content.</summary>
-	public static Page CurrentPage(Shell shell)
+	public static Page CurrentPage(Shell shell, bool create = true)
 	{
 		var section = shell.CurrentItem?.CurrentItem;
 		if (section?.Stack.LastOrDefault() is Page pushed)
 			return pushed;
-		return section?.CurrentItem is IShellContentController content ? content.GetOrCreateContent() : null;
+		return section?.CurrentItem is IShellContentController content ? (create ? content.GetOrCreateContent() : content.Page) : null;
 	}
 
 	static void Show(Shell shell)
 	{
 		// The page that leaves disappears first; then the renderer shows the current item, section
-		// and content, then the page on top.
-		var page = CurrentPage(shell);
-		if (page != _Shown && _Shown != null)
+		// and content, then the page on top (creating the content page already raises its Appearing).
+		if (_Shown != null && _Shown != CurrentPage(shell, false))
 			_SendDisappearing.Invoke(_Shown, null);
+		var page = CurrentPage(shell);
 		foreach (BaseShellItem item in new BaseShellItem[] { shell.CurrentItem, shell.CurrentItem?.CurrentItem, shell.CurrentItem?.CurrentItem?.CurrentItem })
 			if (item != null)
 				_SendItemAppearing.Invoke(item, null);

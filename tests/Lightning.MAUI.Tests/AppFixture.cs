@@ -62,8 +62,13 @@ public sealed class AppFixture : IAsyncLifetime
 	/// </summary>
 	public async Task SignInAsync(string email = Adjuster, string password = Password)
 	{
-		if (!Location.Contains("LoginPage"))
-			await OnMain(() => Shell.Current.GoToAsync("//LoginPage"));
+		if (!Location.EndsWith("//LoginPage"))
+			await OnMain(async () =>
+			{
+				// Shell keeps each section's pushed pages: the user backs out to the Login page itself.
+				await Shell.Current.GoToAsync("//LoginPage");
+				await Shell.Current.Navigation.PopToRootAsync(false);
+			});
 		var login = await ViewModelOf<UI.Pages.Security.LoginPage, Core.ViewModels.Security.LoginPageViewModel>();
 		await WaitFor(() => Services.GetRequiredService<Core.Services.IAppService>().Connected, "the backend");
 		await OnMain(async () =>

@@ -53,6 +53,27 @@ public class FieldReportTests(AppFixture app)
 		});
 	}
 
+	/// <summary>J17 (FTE users): a partial submit with the photo sheet picked sends that report alone and leaves the claim's status.</summary>
+	[Fact]
+	public async Task PartialSubmitSendsOnlyThePickedReport()
+	{
+		await WithLiabilityPhotoAsync("Store front", async claim =>
+		{
+			var report = await OpenFieldReportAsync(LiabilityClaim);
+			await AppFixture.OnMain(() => { report.Items.OfType<PartialSubmissionItemViewModel>().Single().IsPartialSubmissionToggled = true; return Task.CompletedTask; });
+			await AppFixture.OnMain(() => { report.PartialReportItems.Single(r => r.ReportDescription == AppResources.PhotoSheet).IsPartialReportToggled = true; return Task.CompletedTask; });
+			HostPlatform.Answers.Enqueue(true);
+			await AppFixture.OnMain(() => { report.SubmitPartialReportCommand.Execute(null); return Task.CompletedTask; });
+			await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ActivityLog"].Any(l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Partial Report")); },
+				"the partial report on the backend");
+			lock (app.Store.Gate)
+			{
+				Assert.Equal("PhotosheetReportBuilder", (string?)app.Store["ActivityLog"].Last(l => Store(l["ClaimId"], LiabilityClaim))["ReportName"]);
+				Assert.Equal("Appointment Made", (string)claim["ClaimStatus"]);
+			}
+		});
+	}
+
 	/// <summary>J17: a photo without a caption stops the submit, and "revisit captions" opens the gallery.</summary>
 	[Fact]
 	public async Task UncaptionedPhotoStopsTheSubmitAndOpensTheGallery()
@@ -114,6 +135,32 @@ public class FieldReportTests(AppFixture app)
 		await AppFixture.OnMain(() => { added.RemoveCommand.Execute(null); return Task.CompletedTask; });
 		await AppFixture.WaitFor(() => !areas.Items.Any(i => i.Option.OptionText == name), "the area removed");
 		await AppFixture.WaitFor(() => !OnServer(), "the area removed on the backend");
+	}
+
+	/// <summary>J18: a structure picked from the add list reaches the backend; a rename asks again for a blank name; removing asks first.</summary>
+	[Fact]
+	public async Task PickedStructureIsRenamedAndRemovedOnTheBackend()
+	{
+		var report = await OpenFieldReportAsync(PropertyClaim);
+		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Other Structures");
+		var structures = await AppFixture.ViewModelOf<MultiSelectAddPage, MultiSelectAddPageViewModel>();
+		await AppFixture.WaitFor(() => structures.AllItems?.Any(i => i.Name == "Shed") == true && structures.Items != null, "the addable structures");
+		var before = structures.Items.Select(i => i.Option.Id).ToList();
+		// The add picker's SelectedIndexChanged hands the picked entry to AddItem.
+		await AppFixture.OnMain(() => structures.AddItem(structures.AllItems.First(i => i.Name == "Shed")));
+		await AppFixture.WaitFor(() => structures.Items.Any(i => !before.Contains(i.Option.Id)), "the picked structure");
+		var shed = (EditItemViewModel)structures.Items.Single(i => !before.Contains(i.Option.Id));
+		var name = "Shed " + Guid.NewGuid().ToString()[..4];
+		bool OnServer() { lock (app.Store.Gate) return app.Store["ClaimFormInput"].Any(r => (string?)r["Name"] == name); }
+
+		HostPlatform.Answers.Enqueue(" ");
+		HostPlatform.Answers.Enqueue(name);
+		await AppFixture.OnMain(() => { shed.EditCommand.Execute(null); return Task.CompletedTask; });
+		await AppFixture.WaitFor(OnServer, "the new name on the backend");
+		HostPlatform.Answers.Enqueue(true);
+		await AppFixture.OnMain(() => { shed.RemoveCommand.Execute(null); return Task.CompletedTask; });
+		await AppFixture.WaitFor(() => !structures.Items.Contains(shed) && !OnServer(), "the structure removed here and on the backend");
 	}
 
 	/// <summary>J18: the inches entry caps a foot or more at 11.9 and clears what is not a number; the length is kept as "feet,inches".</summary>

@@ -146,7 +146,7 @@ public class LoginTests(AppFixture app)
 	/// <summary>The Login page as the user sees it once the backend (or its absence) is known.</summary>
 	internal static async Task<LoginPageViewModel> LoginPageAsync(AppFixture app)
 	{
-		if (!AppFixture.Location.Contains("LoginPage"))
+		if (!AppFixture.Location.EndsWith("//LoginPage"))
 			await AppFixture.OnMain(() => Shell.Current.GoToAsync("//LoginPage"));
 		var login = await AppFixture.ViewModelOf<LoginPage, LoginPageViewModel>();
 		await AppFixture.WaitFor(() => app.Services.GetRequiredService<IAppService>().Connected, "the backend");
@@ -177,6 +177,17 @@ public class LoginTests(AppFixture app)
 			return user;
 		}
 	}
+
+	/// <summary>
+	/// Pops the pages pushed on a top-level section (auth code, new password on Login): Shell keeps
+	/// them when the app jumps to another top-level page, and shows them again on coming back.
+	/// </summary>
+	internal static Task PopLoginStackAsync(string route = "LoginPage") => AppFixture.OnMain(async () =>
+	{
+		var section = Shell.Current.Items.SelectMany(i => i.Items).First(s => s.CurrentItem?.Route == route);
+		if (section.Stack.Count > 1)
+			await section.Navigation.PopToRootAsync(false);
+	});
 
 	/// <summary>Map → My account.</summary>
 	internal static async Task<AccountPageViewModel> AccountPageAsync()

@@ -165,10 +165,10 @@ public class PhotoTests(AppFixture app)
 	[Fact]
 	public async Task ImageDetailsSavesItsEditsAndDownloadsTheFullImage()
 	{
-		await OpenClaimAsync("CL-2025-1001");
+		await OpenClaimAsync("CL-2025-1002");
 		var photo = (await TakePhotosAsync(1))[0];
 		await WaitForServerAsync(photo, true);
-		var kitchen = Media.ClaimAssetCategoriesForCurrentClaim.FirstOrDefault(c => c.Name == "Garage")
+		var garage = Media.ClaimAssetCategoriesForCurrentClaim.FirstOrDefault(c => c.Name == "Garage")
 			?? await Media.AddClaimsAssetCategory(new Guid("ac000000-0000-0000-0000-000000000002"), "Garage");
 		// as on a device that has not got the full image yet
 		Files.Delete(photo.FileName);
@@ -189,11 +189,13 @@ public class PhotoTests(AppFixture app)
 
 		HostPlatform.Answers.Enqueue(true); // a cover photo stops being the cover when excluded
 		await AppFixture.OnMain(() => { details.IsExcluded = true; return Task.CompletedTask; });
-		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && ((PhotoType)(a["PhotoType"]?.ToObject<int>() ?? 0)).HasFlag(PhotoType.Excluded), "the exclusion on the server");
+		// PhotoType travels as ReportFlags
+		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && (PhotoType)(int)a["ReportFlags"]! == PhotoType.Excluded, "the exclusion on the server");
+		Assert.Null(Media.CoverMediaAsset);
 
-		await AppFixture.OnMain(() => { details.SelectedClaimAssetCategory = details.ClaimAssetCategories.First(c => c.ClaimAssetCategory.Id == kitchen.Id); return Task.CompletedTask; });
-		HostPlatform.Answers.Enqueue(true);
-		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && Guid.Parse((string)a["ClaimAssetCategoryId"]!) == kitchen.Id, "the move on the server");
+		HostPlatform.Answers.Enqueue(true); // an excluded photo is moved only when confirmed
+		await AppFixture.OnMain(() => { details.SelectedClaimAssetCategory = details.ClaimAssetCategories.First(c => c.ClaimAssetCategory.Id == garage.Id); return Task.CompletedTask; });
+		await AppFixture.WaitFor(() => ServerAsset(photo.Id) is { } a && Guid.Parse((string)a["ClaimAssetCategoryId"]!) == garage.Id, "the move on the server");
 	}
 
 	/// <summary>J16 rule: a name that fails its check is refused with an alert and the stored name stays.</summary>

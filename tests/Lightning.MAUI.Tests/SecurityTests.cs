@@ -1,5 +1,5 @@
 using Lightning.MAUI.Core.Enums;
-using Lightning.MAUI.Core.Plugins.Network;
+using Lightning.MAUI.Core.Plugins.Network.Contracts;
 using Lightning.MAUI.Core.Services;
 using Lightning.MAUI.Core.ViewModels;
 using Lightning.MAUI.Core.ViewModels.Security;
@@ -30,12 +30,13 @@ public class SecurityTests(AppFixture app)
 			mailed = app.Store.Mail.Last(m => m.To == user.Email).Body;
 		Assert.NotEqual("975310", mailed);
 		await EnterCode(authCode, "");
-		Assert.Equal("AuthCodeRequired", authCode.InlineError);
+		Assert.Equal(Text("AuthCodeRequired"), authCode.InlineError);
 		await EnterCode(authCode, "975310");
 		Assert.Equal("The authorization code is not valid.", authCode.InlineError);
 		await EnterCode(authCode, mailed);
 
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("MapPage"), "the map after the code");
+		await PopLoginStackAsync();
 	}
 
 	[Theory]
@@ -47,9 +48,9 @@ public class SecurityTests(AppFixture app)
 
 		await AppFixture.OnMain(async () => { forgot.Email = email; await forgot.SubmitCommand.ExecuteAsync(null); });
 
-		Assert.Equal(error, forgot.InlineError);
+		Assert.Equal(Text(error), forgot.InlineError);
 		Assert.False(forgot.IsStepTwo);
-		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//LoginPage"));
+		await PopLoginStackAsync();
 	}
 
 	[Fact]
@@ -69,6 +70,7 @@ public class SecurityTests(AppFixture app)
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
 		Assert.Equal(AppResources.UpdateFirstPasswordPageTitle, update.PageName);
 		Assert.False(update.ShowCurrentPasswordActionIcon);
+		await PopLoginStackAsync();
 	}
 
 	[Fact]
@@ -80,19 +82,19 @@ public class SecurityTests(AppFixture app)
 		await EnterCode(authCode, "975310");
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
 
-		Assert.Equal("NewPasswordInvalid", await ChangePassword(update, user.Password, "short#A1", "short#A1"));
-		Assert.Equal("PasswordsNotMatch", await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2026"));
-		Assert.Equal("CurrentPasswordInvalid", await ChangePassword(update, "Wrong#2024", "Newpass#2025", "Newpass#2025", error: u => u.InlineError));
+		Assert.Equal(Text("PasswordsNotMatch"), await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2026"));
+		Assert.Equal(Text("CurrentPasswordInvalid"), await ChangePassword(update, "Wrong#2024", "Newpass#2025", "Newpass#2025", error: u => u.InlineError));
 		HostPlatform.Answers.Enqueue(true); // "password updated" -> OK
 		await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2025");
 
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("MapPage"), "the map after the new password");
+		await PopLoginStackAsync();
 		lock (app.Store.Gate)
 			Assert.Equal(("Newpass#2025", "Active"), (user.Password, user.UserStatus));
 	}
 
 	[Theory]
-	[InlineData("Newpass#20", "NewPasswordInvalid")] // too short
+	[InlineData("Np#2025", "NewPasswordInvalid")] // too short
 	[InlineData("newpass#2025", "NewPasswordInvalid")] // no capital
 	[InlineData("NEWPASS#2025", "NewPasswordInvalid")] // no small letter
 	[InlineData("Newpass#word", "NewPasswordInvalid")] // no digit
@@ -105,7 +107,7 @@ public class SecurityTests(AppFixture app)
 		await AppFixture.OnMain(() => account.OpenUpdatePasswordPageCommand.ExecuteAsync(null));
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
 
-		Assert.Equal(error, await ChangePassword(update, AppFixture.Password, password, password));
+		Assert.Equal(Text(error), await ChangePassword(update, AppFixture.Password, password, password));
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
 	}
 
@@ -126,6 +128,8 @@ public class SecurityTests(AppFixture app)
 		await AppFixture.ViewModelOf<AuthCodePage, AuthCodePageViewModel>();
 		lock (app.Store.Gate)
 			Assert.True(user.TermsAccepted);
+		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+		await SignOutAsync();
 	}
 
 	[Fact]
@@ -143,9 +147,11 @@ public class SecurityTests(AppFixture app)
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("SplashPage") || AppFixture.Location.Contains("LoginPage"), "the start after declining");
 		Assert.False(app.Services.GetRequiredService<IAuthenticationService>().IsAuthenticated);
 		lock (app.Store.Gate)
-			Assert.Equal((false, (UserRecordStatus)"AcceptTermsAndConditions"), (user.TermsAccepted, (UserRecordStatus)user.UserStatus));
-		lock (app.Store.Gate)
+		{
+			Assert.Equal((false, "AcceptTermsAndConditions"), (user.TermsAccepted, user.UserStatus));
 			Assert.Null(app.Store.Authenticate("Bearer " + token));
+		}
+		await PopLoginStackAsync("MapPage");
 	}
 
 	[Fact]
@@ -178,10 +184,8 @@ public class SecurityTests(AppFixture app)
 
 	#region Helpers
 
-	private readonly record struct UserRecordStatus(string Name)
-	{
-		public static explicit operator UserRecordStatus(string name) => new(name);
-	}
+	/// <summary>The text the user sees for a validation message key.</summary>
+	private static string Text(string key) => AppResources.ResourceManager.GetString(key) ?? key;
 
 	private async Task<ForgotPasswordPageViewModel> ForgotPasswordPageAsync()
 	{

@@ -537,7 +537,7 @@ public sealed partial class ClaimGalleryPageViewModel : BaseClaimDetailsPageView
                         .ToList();
                     // The new order is copied into every asset before the save, so the rebuilt
                     // filtered list below sorts by the saved values.
-                    MediaAssetList.ForEach(x => x.UpdateAssetOrder());
+                    MediaAssetList.Where(x => x.ItemType != ClaimGalleryItemType.Header).ToList().ForEach(x => x.UpdateAssetOrder());
                     await _mediaService.UpdateMediaAssetsAsync(modifiedMediaAssets);
 
                     // The filtered list is rebuilt without raising change events, so the next

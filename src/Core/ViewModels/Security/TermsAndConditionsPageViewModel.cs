@@ -138,13 +138,13 @@ public partial class TermsAndConditionsPageViewModel : BaseBioSecurityPageViewMo
             {
                 await AuthService.LogoutAsync(false);
                 await BiometricService.ResetAsync();
-                await NavigationService.GoBackAsync("SplashPage");
+                await NavigationService.GoBackAsync("//SplashPage");
             }
             else
             {
                 await AuthService.LogoutAsync(false);
                 await BiometricService.ResetAsync();
-                await NavigationService.GoBackAsync("SplashPage");
+                await NavigationService.GoBackAsync("//SplashPage");
             }
 
         }
