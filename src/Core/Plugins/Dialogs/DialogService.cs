@@ -146,11 +146,10 @@ public class DialogService : IDialogService
         return Task.CompletedTask;
     }
 
-    public Task HideLoadingAsync()
-    {
-        Close(ref _loading);
-        return Task.CompletedTask;
-    }
+    /// <summary>
+    /// Hides on the main thread (after the work queued there before it) and completes once hidden.
+    /// </summary>
+    public Task HideLoadingAsync() => MainThread.InvokeOnMainThreadAsync(() => Close(ref _loading));
 
     public Task ShowProgressAsync() => ShowProgressAsync(null, 0);
 
