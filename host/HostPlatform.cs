@@ -44,6 +44,8 @@ public static class HostPlatform
 				.SetValue(alertManager, DispatchProxy.Create(alertManager.GetType().Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription")!, typeof(Dialogs)));
 			if (Shell.Current is { } shell)
 			{
+				// The Shell is on screen too: alerts shown on it (Windows[0].Page) go to the window.
+				_IsPlatformEnabled.SetValue(shell, true);
 				shell.Navigated += (_, e) => Console.WriteLine($"[host] navigated ({e.Source}): {e.Current?.Location}");
 				shell.PropertyChanged += (_, e) =>
 				{
@@ -69,11 +71,13 @@ public static class HostPlatform
 	static void Show(Shell shell)
 	{
 		// The page that leaves disappears first; then the renderer shows the current item, section
-		// and content, then the page on top (creating the content page already raises its Appearing).
+		// and content (not when a page is pushed over it), then the page on top (creating the
+		// content page already raises its Appearing).
 		if (_Shown != null && _Shown != CurrentPage(shell, false))
 			_SendDisappearing.Invoke(_Shown, null);
 		var page = CurrentPage(shell);
-		foreach (BaseShellItem item in new BaseShellItem[] { shell.CurrentItem, shell.CurrentItem?.CurrentItem, shell.CurrentItem?.CurrentItem?.CurrentItem })
+		var section = shell.CurrentItem?.CurrentItem;
+		foreach (BaseShellItem item in new BaseShellItem[] { shell.CurrentItem, section, section?.Stack.Count > 1 ? null : section?.CurrentItem })
 			if (item != null)
 				_SendItemAppearing.Invoke(item, null);
 		if (page == _Shown)

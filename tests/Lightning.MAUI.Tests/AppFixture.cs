@@ -62,6 +62,8 @@ public sealed class AppFixture : IAsyncLifetime
 	/// </summary>
 	public async Task SignInAsync(string email = Adjuster, string password = Password)
 	{
+		// The splash page (after a sign-out) goes on to the Login page by itself: the user waits for it.
+		await WaitFor(() => !Location.Contains("SplashPage"), "the splash page to go on");
 		if (!Location.EndsWith("//LoginPage"))
 			await OnMain(async () =>
 			{

@@ -37,6 +37,7 @@ public class FieldReportTests(AppFixture app)
 
 			await FillLiabilityReportAsync(report);
 			Assert.Equal(ClaimInputCompletenessStatus.Complete, Form(report).Status);
+			var before = Activity();
 			HostPlatform.Answers.Enqueue(true);
 			HostPlatform.Answers.Enqueue(true);
 			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
@@ -46,7 +47,7 @@ public class FieldReportTests(AppFixture app)
 			lock (app.Store.Gate)
 			{
 				Assert.Equal("Field Report Complete", (string)claim["ClaimStatus"]);
-				Assert.Contains(app.Store["ActivityLog"], l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Full Report"));
+				Assert.Contains(Activity().Except(before), l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Full Report"));
 			}
 			var data = app.Services.GetRequiredService<IInspectionDataManagerService>();
 			Assert.DoesNotContain(data.ClaimInputResults, r => r.ClaimId == Guid.Parse(LiabilityClaim) && r.Complete);
@@ -62,13 +63,14 @@ public class FieldReportTests(AppFixture app)
 			var report = await OpenFieldReportAsync(LiabilityClaim);
 			await AppFixture.OnMain(() => { report.Items.OfType<PartialSubmissionItemViewModel>().Single().IsPartialSubmissionToggled = true; return Task.CompletedTask; });
 			await AppFixture.OnMain(() => { report.PartialReportItems.Single(r => r.ReportDescription == AppResources.PhotoSheet).IsPartialReportToggled = true; return Task.CompletedTask; });
+			var before = Activity();
 			HostPlatform.Answers.Enqueue(true);
 			await AppFixture.OnMain(() => { report.SubmitPartialReportCommand.Execute(null); return Task.CompletedTask; });
-			await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ActivityLog"].Any(l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Partial Report")); },
+			await AppFixture.WaitFor(() => Activity().Except(before).Any(l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Partial Report")),
 				"the partial report on the backend");
 			lock (app.Store.Gate)
 			{
-				Assert.Equal("PhotosheetReportBuilder", (string?)app.Store["ActivityLog"].Last(l => Store(l["ClaimId"], LiabilityClaim))["ReportName"]);
+				Assert.Equal("PhotosheetReportBuilder", (string?)Assert.Single(Activity().Except(before), l => Store(l["ClaimId"], LiabilityClaim))["ReportName"]);
 				Assert.Equal("Appointment Made", (string)claim["ClaimStatus"]);
 			}
 		});
@@ -219,6 +221,7 @@ public class FieldReportTests(AppFixture app)
 		const string area = "ca000000-0000-0000-0000-000000000006";
 		var claim = ServerClaim(LiabilityClaim);
 		var saved = (JObject)claim.DeepClone();
+		var activity = Activity();
 		lock (app.Store.Gate)
 		{
 			claim["GrossInitialEstimate"] = 4000.0;
@@ -236,6 +239,7 @@ public class FieldReportTests(AppFixture app)
 			{
 				claim.Replace(saved);
 				app.Store["MediaAssets"].RemoveAll(a => (string)a["ClaimAssetCategoryId"]! == area);
+				app.Store["ActivityLog"].RemoveAll(l => !activity.Contains(l));
 			}
 		}
 	}
@@ -246,6 +250,13 @@ public class FieldReportTests(AppFixture app)
 	{
 		lock (app.Store.Gate)
 			return app.Store["Claim"].First(c => (string)c["Id"]! == id);
+	}
+
+	/// <summary>The backend's activity log rows now (the rows themselves, to tell the ones a submit adds).</summary>
+	List<JObject> Activity()
+	{
+		lock (app.Store.Gate)
+			return app.Store["ActivityLog"].ToList();
 	}
 
 	static bool Store(JToken value, string id) => string.Equals((string)value!, id, StringComparison.OrdinalIgnoreCase);

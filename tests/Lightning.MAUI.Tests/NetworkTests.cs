@@ -207,7 +207,8 @@ public class NetworkTests(AppFixture app)
 
 		var claims = app.Services.GetRequiredService<IReadyOnlyClient<Claim, Guid?>>();
 		var all = await claims.RetrieveAll();
-		Assert.Equal(6, all.Payload.Count);
+		lock (app.Store.Gate)
+			Assert.Equal(app.Store.ClaimsOf(app.Store.FindUser(AppFixture.Adjuster)!).Select(c => Guid.Parse((string)c["Id"]!)).Order(), all.Payload.Select(c => c.Id!.Value).Order());
 		var claim = all.Payload[0];
 		Assert.Equal(claim.ClaimNo, (await claims.Retrieve(claim.Id)).Payload.ClaimNo);
 		Assert.NotEqual(ServiceResultStatus.Success, (await claims.Retrieve(Guid.NewGuid())).Status);

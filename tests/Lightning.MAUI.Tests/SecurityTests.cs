@@ -84,7 +84,6 @@ public class SecurityTests(AppFixture app)
 
 		Assert.Equal(Text("PasswordsNotMatch"), await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2026"));
 		Assert.Equal(Text("CurrentPasswordInvalid"), await ChangePassword(update, "Wrong#2024", "Newpass#2025", "Newpass#2025", error: u => u.InlineError));
-		HostPlatform.Answers.Enqueue(true); // "password updated" -> OK
 		await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2025");
 
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("MapPage"), "the map after the new password");

@@ -43,16 +43,23 @@ public class SyncTests(AppFixture app)
 				["Active"] = false, ["Start"] = "2025-03-02T10:00:00Z", ["End"] = "2025-03-02T11:00:00Z",
 			});
 
-		await OnAnotherMainDevice(SignInAndSyncAsync);
-
-		Assert.True(Auth.IsMainDevice);
-		Assert.Equal(ServerClaims().Select(c => (Guid)c["Id"]!).Order(), (await Repo<Claim>().GetAllAsync()).Select(c => c.Id!.Value).Order());
-		lock (app.Store.Gate)
+		try
 		{
-			Assert.Equal(app.Store["Form"].Count, Repo<Form>().GetAllAsync().Result.Count);
-			Assert.Equal(app.Store["WorkCodes"].Count, Repo<WorkCode>().GetAllAsync().Result.Count);
+			await OnAnotherMainDevice(SignInAndSyncAsync);
+
+			Assert.True(Auth.IsMainDevice);
+			Assert.Equal(ServerClaims().Select(c => (Guid)c["Id"]!).Order(), (await Repo<Claim>().GetAllAsync()).Select(c => c.Id!.Value).Order());
+			lock (app.Store.Gate)
+			{
+				Assert.Equal(app.Store["Form"].Count, Repo<Form>().GetAllAsync().Result.Count);
+				Assert.Equal(app.Store["WorkCodes"].Count, Repo<WorkCode>().GetAllAsync().Result.Count);
+			}
+			Assert.Contains(await Repo<Tracking>().GetAllAsync(), t => t.Id == trackingId);
 		}
-		Assert.Contains(await Repo<Tracking>().GetAllAsync(), t => t.Id == trackingId);
+		finally
+		{
+			RemoveServerRows("Tracking", trackingId);
+		}
 	}
 
 	/// <summary>
@@ -108,10 +115,17 @@ public class SyncTests(AppFixture app)
 		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["DeviceRegistration"].Any(r => Store.Same(r["handle"], "fcm-token-j27") && Store.Same(r["Alias"], "jadams")); }, "the device registration");
 
 		var id = NewServerClaim();
-		Push(NotificationType.ClaimAssignedNotification, id);
+		try
+		{
+			Push(NotificationType.ClaimAssignedNotification, id);
 
-		var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
-		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == id), "the assigned claim in the list");
+			var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
+			await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == id), "the assigned claim in the list");
+		}
+		finally
+		{
+			RemoveServerRows("Claim", id);
+		}
 	}
 
 	/// <summary>An unassigned claim leaves the device: through the claim sync online, at once offline.</summary>
@@ -150,6 +164,7 @@ public class SyncTests(AppFixture app)
 		{
 			DeviceStandIn.StandIns.Connectivity.NetworkAccess = NetworkAccess.Internet;
 			await AppFixture.WaitFor(() => appService.Connected, "online again");
+			RemoveServerRows("Claim", id);
 		}
 	}
 
@@ -185,6 +200,12 @@ public class SyncTests(AppFixture app)
 			app.Store["Claim"].Add(claim);
 		}
 		return id;
+	}
+
+	void RemoveServerRows(string table, Guid id)
+	{
+		lock (app.Store.Gate)
+			app.Store[table].RemoveAll(r => Store.Same(r["Id"], id.ToString()));
 	}
 
 	/// <summary>A push message for the claim, as the server sends it.</summary>

@@ -56,15 +56,19 @@ public class ToolboxTests(AppFixture app)
 	[Fact]
 	public async Task SubmissionLogGroupsByTypeInTwoMinuteBucketsAtUtcMinusFive()
 	{
-		AddServerRows("ActivityLog", "c0000000-0000-0000-0000-000000000006",
+		var added = AddServerRows("ActivityLog", "c0000000-0000-0000-0000-000000000006",
 			Row("SubmissionDate", "2025-03-10T10:00:10Z", "ReportType", "Full Report", "ReportName", "A"),
 			Row("SubmissionDate", "2025-03-10T10:01:50Z", "ReportType", "Full Report", "ReportName", "B"),
 			Row("SubmissionDate", "2025-03-10T10:01:55Z", "ReportType", "Partial Report", "ReportName", "C"),
 			Row("SubmissionDate", "2025-03-10T10:02:01Z", "ReportType", "Full Report", "ReportName", "D"));
-		var log = await OpenSubmissionLogAsync("CL-2025-1006");
+		try
+		{
+			var log = await OpenSubmissionLogAsync("CL-2025-1006");
 
-		var groups = log.Logs.Select(l => $"{l.ReportType} {l.SubmissionDate:HH:mm:ss} {string.Join("+", l.ReportNames)}").OrderBy(g => g);
-		Assert.Equal(new[] { "Full Report 05:00:10 A+B", "Full Report 05:02:01 D", "Partial Report 05:01:55 C" }, groups);
+			var groups = log.Logs.Select(l => $"{l.ReportType} {l.SubmissionDate:HH:mm:ss} {string.Join("+", l.ReportNames)}").OrderBy(g => g);
+			Assert.Equal(new[] { "Full Report 05:00:10 A+B", "Full Report 05:02:01 D", "Partial Report 05:01:55 C" }, groups);
+		}
+		finally { RemoveServerRows("ActivityLog", added); }
 	}
 
 	[Fact]
@@ -73,7 +77,7 @@ public class ToolboxTests(AppFixture app)
 		var online = await OpenSubmissionLogAsync("CL-2025-1001");
 		var shown = online.Logs.Count;
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync(".."));
-		AddServerRows("ActivityLog", "c0000000-0000-0000-0000-000000000001", Row("SubmissionDate", "2025-03-11T10:00:00Z", "ReportType", "Full Report", "ReportName", "Later"));
+		var added = AddServerRows("ActivityLog", "c0000000-0000-0000-0000-000000000001", Row("SubmissionDate", "2025-03-11T10:00:00Z", "ReportType", "Full Report", "ReportName", "Later"));
 		try
 		{
 			await GoOfflineAsync();
@@ -82,7 +86,11 @@ public class ToolboxTests(AppFixture app)
 			await AppFixture.WaitFor(() => offline != online && offline.Logs.Count == shown && offline.IsListEmpty == (shown == 0), "the stored rows");
 			Assert.DoesNotContain(offline.Logs, l => l.ReportNames.Contains("Later"));
 		}
-		finally { await GoOnlineAsync(); }
+		finally
+		{
+			RemoveServerRows("ActivityLog", added);
+			await GoOnlineAsync();
+		}
 	}
 
 	#endregion
@@ -256,21 +264,25 @@ public class ToolboxTests(AppFixture app)
 	[Fact]
 	public async Task ContentInventoryLogShowsSubmissionsNewestFirstAndExpands()
 	{
-		AddServerRows("ContentInventoryLog", "c0000000-0000-0000-0000-000000000004",
+		var added = AddServerRows("ContentInventoryLog", "c0000000-0000-0000-0000-000000000004",
 			Row("SubmissionDateTime", "28/02/2025 09:00AM", "ContentInventoryDataId", Guid.NewGuid().ToString(), "ContentInventories", new JArray(Item("Chair"))),
 			Row("SubmissionDateTime", "05/03/2025 09:00AM", "ContentInventoryDataId", Guid.NewGuid().ToString(), "ContentInventories", new JArray(Item("Desk"), Item("Shelf"))));
-		var (_, sheet) = await OpenSheetAsync("CL-2025-1004");
-		await Tap(Menu.ContentsInventoryLogMenuItem);
-		var log = await AppFixture.ViewModelOf<ContentInventoryLogPage, ContentInventoryLogPageViewModel>();
-		await AppFixture.WaitFor(() => log.ContentInventoryLogs.Count == 2, "the two submissions");
+		try
+		{
+			var (_, sheet) = await OpenSheetAsync("CL-2025-1004");
+			await Tap(Menu.ContentsInventoryLogMenuItem);
+			var log = await AppFixture.ViewModelOf<ContentInventoryLogPage, ContentInventoryLogPageViewModel>();
+			await AppFixture.WaitFor(() => log.ContentInventoryLogs.Count == 2, "the two submissions");
 
-		var (newest, oldest) = (log.ContentInventoryLogs[0], log.ContentInventoryLogs[1]);
-		Assert.StartsWith("Chair", oldest.Description);
-		Assert.Empty(newest);
-		await AppFixture.OnMain(() => { log.ExpandOrCollapseGroupCommand.Execute(newest); return Task.CompletedTask; });
-		await AppFixture.WaitFor(() => newest.Count == 2, "the group to expand");
-		await AppFixture.OnMain(() => { log.ExpandOrCollapseGroupCommand.Execute(newest); return Task.CompletedTask; });
-		await AppFixture.WaitFor(() => newest.Count == 0, "the group to collapse");
+			var (newest, oldest) = (log.ContentInventoryLogs[0], log.ContentInventoryLogs[1]);
+			Assert.StartsWith("Chair", oldest.Description);
+			Assert.Empty(newest);
+			await AppFixture.OnMain(() => { log.ExpandOrCollapseGroupCommand.Execute(newest); return Task.CompletedTask; });
+			await AppFixture.WaitFor(() => newest.Count == 2, "the group to expand");
+			await AppFixture.OnMain(() => { log.ExpandOrCollapseGroupCommand.Execute(newest); return Task.CompletedTask; });
+			await AppFixture.WaitFor(() => newest.Count == 0, "the group to collapse");
+		}
+		finally { RemoveServerRows("ContentInventoryLog", added); }
 	}
 
 	#endregion
@@ -407,11 +419,18 @@ public class ToolboxTests(AppFixture app)
 			return app.Store[table].Where(r => string.Equals((string?)r["ClaimId"], claimId, StringComparison.OrdinalIgnoreCase)).ToList();
 	}
 
-	void AddServerRows(string table, string claimId, params JObject[] rows)
+	JObject[] AddServerRows(string table, string claimId, params JObject[] rows)
 	{
 		lock (app.Store.Gate)
 			foreach (var row in rows)
 				app.Store[table].Add(row.With("ClaimId", claimId).With("Id", Guid.NewGuid().ToString()));
+		return rows;
+	}
+
+	void RemoveServerRows(string table, JObject[] rows)
+	{
+		lock (app.Store.Gate)
+			app.Store[table].RemoveAll(r => rows.Contains(r));
 	}
 
 	static JObject Row(params object[] pairs)
