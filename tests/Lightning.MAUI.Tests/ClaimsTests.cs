@@ -206,7 +206,7 @@ public class ClaimsTests(AppFixture app)
 			StandIns.Connectivity.NetworkAccess = NetworkAccess.None;
 			await AppFixture.WaitFor(() => !appService.Connected && !details.Connected, "offline");
 			Assert.Equal(TopInfoMessageType.LostConnection, details.TopInfoMessageType);
-			Assert.True(rest.ShouldRefreshToken);
+			await AppFixture.WaitFor(() => rest.ShouldRefreshToken, "the token to fall due");
 			var token = rest.AuthToken;
 			app.Store.TokenLifetime = TimeSpan.FromHours(1);
 

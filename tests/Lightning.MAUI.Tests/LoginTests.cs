@@ -87,6 +87,8 @@ public class LoginTests(AppFixture app)
 		finally
 		{
 			await SetOnline(app, true);
+			// The Login page keeps showing the last user's cooldown until another sign-in is tried.
+			await Submit(login, "nobody@claimsco.dev", "x");
 		}
 	}
 
