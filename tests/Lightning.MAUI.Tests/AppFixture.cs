@@ -80,6 +80,10 @@ public sealed class AppFixture : IAsyncLifetime
 			await login.SubmitCommand.ExecuteAsync(null);
 		});
 		await WaitFor(() => Location.Contains("MapPage"), "the map page after signing in as " + email);
+		// Pages the last user left pushed over the map: the user backs out to the map itself.
+		if (!Location.EndsWith("//MapPage"))
+			await OnMain(() => Shell.Current.Navigation.PopToRootAsync(false));
+		await WaitFor(() => Location.EndsWith("//MapPage"), "the map page");
 	}
 
 	public const string Adjuster = "adjuster@claimsco.dev";

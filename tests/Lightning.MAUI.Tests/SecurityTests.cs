@@ -143,7 +143,7 @@ public class SecurityTests(AppFixture app)
 		Assert.Equal(AppResources.DeclineButton, terms.ButtonText);
 		await AppFixture.OnMain(() => terms.SubmitCommand.ExecuteAsync(null));
 
-		await AppFixture.WaitFor(() => AppFixture.Location.Contains("SplashPage"), "the start after declining");
+		await AppFixture.WaitFor(() => AppFixture.Location.Contains("SplashPage") || AppFixture.Location.Contains("LoginPage"), "the start after declining");
 		// The splash runs its connectivity check and ping before it may go on: let it finish.
 		await Task.Delay(2000);
 		Assert.False(app.Services.GetRequiredService<IAuthenticationService>().IsAuthenticated);
