@@ -97,19 +97,22 @@ public class FieldReportTests(AppFixture app)
 	[Fact]
 	public async Task TextAnswerIsRefusedWhenEmptyAndSyncedToTheBackend()
 	{
-		var report = await OpenFieldReportAsync(PropertyClaim);
-		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
-		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Adjuster Notes");
-		var text = await AppFixture.ViewModelOf<TextPage, TextPageViewModel>();
-		await AppFixture.WaitFor(() => text.IsInitialized, "the page's answer");
+		await WithInspectionRestoredAsync(async () =>
+		{
+			var report = await OpenFieldReportAsync(PropertyClaim);
+			await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+			await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Adjuster Notes");
+			var text = await AppFixture.ViewModelOf<TextPage, TextPageViewModel>();
+			await AppFixture.WaitFor(() => text.IsInitialized, "the page's answer");
 
-		await AppFixture.OnMain(() => { text.Note = "   "; return Task.CompletedTask; });
-		Assert.False(text.CanComplete);
-		var note = "Roof checked " + Guid.NewGuid();
-		await AppFixture.OnMain(() => { text.Note = note; return text.CompleteOrContinueCommand.ExecuteAsync(null); });
-		await AppFixture.ViewModelOf<MandatorySelectPage, MandatorySelectPageViewModel>();
-		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ClaimInputResult"].Any(r => (string)r["Result"] == note && (bool?)r["Complete"] == true); },
-			"the answer on the backend");
+			await AppFixture.OnMain(() => { text.Note = "   "; return Task.CompletedTask; });
+			Assert.False(text.CanComplete);
+			var note = "Roof checked " + Guid.NewGuid();
+			await AppFixture.OnMain(() => { text.Note = note; return text.CompleteOrContinueCommand.ExecuteAsync(null); });
+			await AppFixture.ViewModelOf<MandatorySelectPage, MandatorySelectPageViewModel>();
+			await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ClaimInputResult"].Any(r => (string)r["Result"] == note && (bool?)r["Complete"] == true); },
+				"the answer on the backend");
+		});
 	}
 
 	/// <summary>J18: an area added through the title prompt (a blank or repeated title is asked again) reaches the backend, and removing it removes it there.</summary>
@@ -169,35 +172,107 @@ public class FieldReportTests(AppFixture app)
 	[Fact]
 	public async Task LengthCapsInchesBelowAFootAndIsKeptAsFeetAndInches()
 	{
-		var report = await OpenFieldReportAsync(PropertyClaim);
-		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
-		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Areas Inspected");
-		var areas = await AppFixture.ViewModelOf<MandatorySelectAddPage, MandatorySelectAddPageViewModel>();
-		var name = "Hall " + Guid.NewGuid().ToString()[..4];
-		HostPlatform.Answers.Enqueue(name);
-		await AppFixture.OnMain(() => { areas.AddItemCommand.Execute(null); return Task.CompletedTask; });
-		await TapAsync<MandatorySelectAddPage, MandatorySelectAddPageViewModel>(name);
-		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Damage");
-		var damage = await AppFixture.ViewModelOf<MultiSelectPage, MultiSelectPageViewModel>();
-		await AppFixture.WaitFor(() => damage.Items?.Any() == true, "the damaged elements");
-		await AppFixture.OnMain(async () =>
+		await WithInspectionRestoredAsync(async () =>
 		{
-			((MultiSelectItemViewModel)damage.Items.First(i => i.Option.OptionText == "Ceiling")).ToggleSelectedCommand.Execute(null);
-			await Task.Delay(800);
-			await damage.ItemTappedCommand.ExecuteAsync(damage.Items.First(i => i.Option.OptionText == "Ceiling"));
-		});
-		var length = await AppFixture.ViewModelOf<LengthPage, LengthPageViewModel>();
-		await AppFixture.WaitFor(() => length.IsInitialized, "the length page");
-		var entries = await AppFixture.OnMain(() => Task.FromResult(HostPlatform.CurrentPage(Shell.Current).GetVisualTreeDescendants().OfType<Entry>().ToList()));
+			var report = await OpenFieldReportAsync(PropertyClaim);
+			await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+			await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Areas Inspected");
+			var areas = await AppFixture.ViewModelOf<MandatorySelectAddPage, MandatorySelectAddPageViewModel>();
+			var name = "Hall " + Guid.NewGuid().ToString()[..4];
+			HostPlatform.Answers.Enqueue(name);
+			await AppFixture.OnMain(() => { areas.AddItemCommand.Execute(null); return Task.CompletedTask; });
+			await TapAsync<MandatorySelectAddPage, MandatorySelectAddPageViewModel>(name);
+			await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>("Damage");
+			var damage = await AppFixture.ViewModelOf<MultiSelectPage, MultiSelectPageViewModel>();
+			await AppFixture.WaitFor(() => damage.Items?.Any() == true, "the damaged elements");
+			await AppFixture.OnMain(async () =>
+			{
+				((MultiSelectItemViewModel)damage.Items.First(i => i.Option.OptionText == "Ceiling")).ToggleSelectedCommand.Execute(null);
+				await Task.Delay(800);
+				await damage.ItemTappedCommand.ExecuteAsync(damage.Items.First(i => i.Option.OptionText == "Ceiling"));
+			});
+			var length = await AppFixture.ViewModelOf<LengthPage, LengthPageViewModel>();
+			await AppFixture.WaitFor(() => length.IsInitialized, "the length page");
+			var entries = await AppFixture.OnMain(() => Task.FromResult(HostPlatform.CurrentPage(Shell.Current).GetVisualTreeDescendants().OfType<Entry>().ToList()));
 
-		await AppFixture.OnMain(() => { entries[1].Text = "abc"; return Task.CompletedTask; });
-		Assert.Equal("", entries[1].Text);
-		Assert.False(length.CanComplete);
-		await AppFixture.OnMain(() => { entries[0].Text = "6"; entries[1].Text = "15"; return Task.CompletedTask; });
-		Assert.Equal((6d, 11.9), (length.Feet, length.Inches));
-		await AppFixture.OnMain(() => length.CompleteOrContinueCommand.ExecuteAsync(null));
-		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ClaimInputResult"].Any(r => (string?)r["Result"] == "6,11.9" && (bool?)r["Complete"] == true); },
-			"the length on the backend");
+			await AppFixture.OnMain(() => { entries[1].Text = "abc"; return Task.CompletedTask; });
+			Assert.Equal("", entries[1].Text);
+			Assert.False(length.CanComplete);
+			await AppFixture.OnMain(() => { entries[0].Text = "6"; entries[1].Text = "15"; return Task.CompletedTask; });
+			Assert.Equal((6d, 11.9), (length.Feet, length.Inches));
+			await AppFixture.OnMain(() => length.CompleteOrContinueCommand.ExecuteAsync(null));
+			await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["ClaimInputResult"].Any(r => (string?)r["Result"] == "6,11.9" && (bool?)r["Complete"] == true); },
+				"the length on the backend");
+		});
+	}
+
+	/// <summary>J18: a measured or dated answer refuses an empty value where the page has that rule, reaches the backend, and "complete" goes back.</summary>
+	[Theory]
+	[InlineData("Area", "120.5")]
+	[InlineData("Dimension", "12,6;10,0")]
+	[InlineData("DateTime", "2026-03-14T09:30:00.0000000")]
+	public async Task EnteredAnswerIsSyncedAndCompleteGoesBack(string page, string result)
+	{
+		await WithInspectionRestoredAsync(async () =>
+		{
+			BaseReportPageViewModel answer = page switch
+			{
+				"Area" => await OpenDamageAsync<AreaPage, AreaPageViewModel>("Walls"),
+				"Dimension" => await OpenRoomAsync<DimensionPage, DimensionPageViewModel>("Dimensions"),
+				_ => await OpenPropertyAsync<DateTimePage, DateTimePageViewModel>("Inspection Date"),
+			};
+			await AppFixture.WaitFor(() => answer.IsInitialized, "the page's answer");
+			await AppFixture.OnMain(() =>
+			{
+				if (answer is AreaPageViewModel area)
+				{
+					area.SquareFeet = 0;
+					Assert.False(area.CanComplete);
+					area.SquareFeet = 120.5;
+				}
+				else if (answer is DimensionPageViewModel dimension)
+				{
+					Assert.False(dimension.CanComplete);
+					(dimension.WidthFeet, dimension.WidthInches, dimension.LengthFeet) = (12, 6, 10);
+				}
+				else
+					((DateTimePageViewModel)answer).DateTime = new DateTime(2026, 3, 14, 9, 30, 0);
+				return answer.CompleteOrContinueCommand.ExecuteAsync(null);
+			});
+			await AppFixture.WaitFor(() => HostPlatform.CurrentPage(Shell.Current).BindingContext is MandatorySelectPageViewModel or MultiSelectPageViewModel, "back on the select page");
+			await AppFixture.WaitFor(() => Results().Any(r => (string?)r["Result"] == result && (bool?)r["Complete"] == true), "the answer on the backend");
+		});
+	}
+
+	/// <summary>J18: a picked option (a single choice refused while none is picked) reaches the backend and its page opens.</summary>
+	[Theory]
+	[InlineData("SingleSelect", "f4000000-0000-0000-0000-000000000009")]
+	[InlineData("MultiSelect", "f4000000-0000-0000-0000-000000000022")]
+	[InlineData("MandatorySelect", "f4000000-0000-0000-0000-000000000016")]
+	public async Task PickedOptionIsSyncedAndItsPageOpens(string page, string option)
+	{
+		await WithInspectionRestoredAsync(async () =>
+		{
+			switch (page)
+			{
+				case "SingleSelect":
+					var single = await OpenPropertyAsync<SingleSelectPage, SingleSelectPageViewModel>("Cause of Loss");
+					await AppFixture.WaitFor(() => single.Items?.Any() == true, "the options");
+					Assert.False(single.CanComplete);
+					await AppFixture.OnMain(() => { single.ItemSelectedCommand.Execute(single.Items.First(i => i.Option.OptionText == "Water")); return Task.CompletedTask; });
+					await AppFixture.ViewModelOf<TextPage, TextPageViewModel>();
+					break;
+				case "MultiSelect":
+					var damage = await CheckDamageAsync("Walls");
+					await AppFixture.OnMain(() => damage.CompleteOrContinueCommand.ExecuteAsync(null));
+					await AppFixture.ViewModelOf<AreaPage, AreaPageViewModel>();
+					break;
+				default:
+					await OpenRoomAsync<SingleSelectPage, SingleSelectPageViewModel>("Flooring");
+					break;
+			}
+			await AppFixture.WaitFor(() => Results().Any(r => Store(r["FormOptionId"]!, option)), "the option on the backend");
+		});
 	}
 
 	/// <summary>J19: the reject reason and notes; "Make edits" opens the field report.</summary>
@@ -214,6 +289,78 @@ public class FieldReportTests(AppFixture app)
 	}
 
 	#region Helpers
+
+	/// <summary>The backend's claim input results now.</summary>
+	List<JObject> Results()
+	{
+		lock (app.Store.Gate)
+			return app.Store["ClaimInputResult"].ToList();
+	}
+
+	/// <summary>Runs <paramref name="act"/>, then puts the backend's inspection rows back as they were.</summary>
+	async Task WithInspectionRestoredAsync(Func<Task> act)
+	{
+		var tables = new[] { "ClaimFormInput", "ClaimInputResult", "ClaimResult" };
+		List<JObject>[] saved;
+		lock (app.Store.Gate)
+			saved = tables.Select(t => app.Store[t].Select(r => (JObject)r.DeepClone()).ToList()).ToArray();
+		try
+		{
+			await act();
+		}
+		finally
+		{
+			await Task.Delay(1500);
+			lock (app.Store.Gate)
+				for (var i = 0; i < tables.Length; i++)
+				{
+					app.Store[tables[i]].Clear();
+					app.Store[tables[i]].AddRange(saved[i]);
+				}
+		}
+	}
+
+	/// <summary>Opens the claim's property report and taps <paramref name="option"/> on its first page.</summary>
+	async Task<TViewModel> OpenPropertyAsync<TPage, TViewModel>(string option) where TPage : Page where TViewModel : BaseReportPageViewModel
+	{
+		var report = await OpenFieldReportAsync(PropertyClaim);
+		await AppFixture.OnMain(() => { Form(report).Command.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>(option);
+		return await AppFixture.ViewModelOf<TPage, TViewModel>();
+	}
+
+	/// <summary>Adds a room under "Areas Inspected", opens it and taps <paramref name="option"/> there.</summary>
+	async Task<TViewModel> OpenRoomAsync<TPage, TViewModel>(string option) where TPage : Page where TViewModel : BaseReportPageViewModel
+	{
+		var areas = await OpenPropertyAsync<MandatorySelectAddPage, MandatorySelectAddPageViewModel>("Areas Inspected");
+		var name = "Den " + Guid.NewGuid().ToString()[..4];
+		HostPlatform.Answers.Enqueue(name);
+		await AppFixture.OnMain(() => { areas.AddItemCommand.Execute(null); return Task.CompletedTask; });
+		await TapAsync<MandatorySelectAddPage, MandatorySelectAddPageViewModel>(name);
+		await TapAsync<MandatorySelectPage, MandatorySelectPageViewModel>(option);
+		return await AppFixture.ViewModelOf<TPage, TViewModel>();
+	}
+
+	/// <summary>Opens a new room's damaged elements and checks <paramref name="element"/>.</summary>
+	async Task<MultiSelectPageViewModel> CheckDamageAsync(string element)
+	{
+		var damage = await OpenRoomAsync<MultiSelectPage, MultiSelectPageViewModel>("Damage");
+		await AppFixture.WaitFor(() => damage.Items?.Any() == true, "the damaged elements");
+		await AppFixture.OnMain(async () =>
+		{
+			((MultiSelectItemViewModel)damage.Items.First(i => i.Option.OptionText == element)).ToggleSelectedCommand.Execute(null);
+			await Task.Delay(800);
+		});
+		return damage;
+	}
+
+	/// <summary>Checks <paramref name="element"/> among a new room's damaged elements and opens its page.</summary>
+	async Task<TViewModel> OpenDamageAsync<TPage, TViewModel>(string element) where TPage : Page where TViewModel : BaseReportPageViewModel
+	{
+		var damage = await CheckDamageAsync(element);
+		await AppFixture.OnMain(() => damage.ItemTappedCommand.ExecuteAsync(damage.Items.First(i => i.Option.OptionText == element)));
+		return await AppFixture.ViewModelOf<TPage, TViewModel>();
+	}
 
 	/// <summary>Gives claim 6 an estimate and one photo (with the caption given) on the backend, runs <paramref name="act"/>, then restores both.</summary>
 	async Task WithLiabilityPhotoAsync(string? caption, Func<JObject, Task> act)
