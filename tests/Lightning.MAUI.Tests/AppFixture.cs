@@ -47,6 +47,13 @@ public sealed class AppFixture : IAsyncLifetime
 		}
 	}
 
+	/// <summary>Turns the device's network off or on and waits until the app has seen it.</summary>
+	public async Task SetOnlineAsync(bool online)
+	{
+		DeviceStandIn.StandIns.Connectivity.NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
+		await WaitFor(() => Services.GetRequiredService<Core.Services.IAppService>().Connected == online, online ? "online" : "offline");
+	}
+
 	public static string Location => Shell.Current?.CurrentState?.Location?.OriginalString ?? "";
 
 	/// <summary>The view model of the page the user sees now, once that page is of type <typeparamref name="TPage"/>.</summary>

@@ -49,7 +49,7 @@ public class LoginTests(AppFixture app)
 		var login = await LoginPageAsync(app);
 		try
 		{
-			await SetOnline(app, false);
+			await app.SetOnlineAsync(false);
 
 			await Submit(login, user.Email, "Wrong#2024");
 			Assert.Equal(AppResources.EmailPasswordsWrong, login.InlineError);
@@ -60,7 +60,7 @@ public class LoginTests(AppFixture app)
 		}
 		finally
 		{
-			await SetOnline(app, true);
+			await app.SetOnlineAsync(true);
 		}
 	}
 
@@ -72,7 +72,7 @@ public class LoginTests(AppFixture app)
 		var login = await LoginPageAsync(app);
 		try
 		{
-			await SetOnline(app, false);
+			await app.SetOnlineAsync(false);
 			for (var attempt = 1; attempt <= 3; attempt++)
 			{
 				Assert.False(login.UserHasCooldown);
@@ -86,7 +86,7 @@ public class LoginTests(AppFixture app)
 		}
 		finally
 		{
-			await SetOnline(app, true);
+			await app.SetOnlineAsync(true);
 			// The Login page keeps showing the last user's cooldown until another sign-in is tried.
 			await Submit(login, "nobody@claimsco.dev", "x");
 		}
@@ -205,13 +205,6 @@ public class LoginTests(AppFixture app)
 		var account = await AccountPageAsync();
 		await AppFixture.OnMain(() => account.LogoutCommand.ExecuteAsync(null));
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("LoginPage"), "the login page after signing out");
-	}
-
-	/// <summary>Turns the device's network off or on and waits until the app has seen it.</summary>
-	internal static async Task SetOnline(AppFixture app, bool online)
-	{
-		StandIns.Connectivity.NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
-		await AppFixture.WaitFor(() => app.Services.GetRequiredService<IAppService>().Connected == online, online ? "online" : "offline");
 	}
 
 	#endregion

@@ -36,7 +36,7 @@ public class PhotoTests(AppFixture app)
 	{
 		await OpenClaimAsync("CL-2025-1006");
 		StandIns.Geolocation.Location = new Location(32.7791, -96.8041);
-		await SetOnlineAsync(false);
+		await app.SetOnlineAsync(false);
 		try
 		{
 			var taken = await TakePhotosAsync(2);
@@ -58,7 +58,7 @@ public class PhotoTests(AppFixture app)
 		}
 		finally
 		{
-			await SetOnlineAsync(true);
+			await app.SetOnlineAsync(true);
 		}
 	}
 
@@ -101,7 +101,7 @@ public class PhotoTests(AppFixture app)
 		var gone = (await TakePhotosAsync(1))[0];
 		await WaitForServerAsync(gone, true);
 		await AppFixture.WaitFor(() => Assets.FirstOrDefaultAsync(a => a.Id == gone.Id).Result?.Status == MediaMetaStatus.None, "the upload to be recorded");
-		await SetOnlineAsync(false);
+		await app.SetOnlineAsync(false);
 		try
 		{
 			var kept = (await TakePhotosAsync(1))[0];
@@ -109,7 +109,7 @@ public class PhotoTests(AppFixture app)
 			Assert.Equal(MediaMetaStatus.Deleted, (await Assets.FirstOrDefaultAsync(a => a.Id == gone.Id)).Status);
 			var area = await Media.AddClaimsAssetCategory(new Guid("ac000000-0000-0000-0000-000000000001"), "Kitchen");
 
-			await SetOnlineAsync(true);
+			await app.SetOnlineAsync(true);
 
 			var server = await WaitForServerAsync(kept, true);
 			Assert.Equal(Media.SelectedCategory.Id.ToString(), (string)server["ClaimAssetCategoryId"]!, ignoreCase: true);
@@ -120,7 +120,7 @@ public class PhotoTests(AppFixture app)
 		}
 		finally
 		{
-			await SetOnlineAsync(true);
+			await app.SetOnlineAsync(true);
 		}
 	}
 
@@ -272,12 +272,6 @@ public class PhotoTests(AppFixture app)
 		var details = await AppFixture.ViewModelOf<ImageDetailsPage, ImageDetailsPageViewModel>();
 		await AppFixture.WaitFor(() => details.MediaAssetViewModel?.MediaAsset.Id == id, "the image details");
 		return details;
-	}
-
-	async Task SetOnlineAsync(bool online)
-	{
-		StandIns.Connectivity.NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
-		await AppFixture.WaitFor(() => app.Services.GetRequiredService<IAppService>().Connected == online, online ? "online" : "offline");
 	}
 
 	Newtonsoft.Json.Linq.JObject? ServerAsset(Guid id)

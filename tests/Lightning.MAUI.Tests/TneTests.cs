@@ -83,7 +83,7 @@ public class TneTests(AppFixture app)
 		var capture = await OpenCaptureAsync();
 		try
 		{
-			await SetOnlineAsync(false);
+			await app.SetOnlineAsync(false);
 			await FillAsync(capture, "100", 1.5m, "Field time kept " + tag);
 			await AppFixture.OnMain(() => capture.SubmitCommand.ExecuteAsync(null));
 			capture = await TapCaptureAsync();
@@ -119,7 +119,7 @@ public class TneTests(AppFixture app)
 		}
 		finally
 		{
-			await SetOnlineAsync(true);
+			await app.SetOnlineAsync(true);
 		}
 
 		// Back online, the TNE sync sends the entry, deletes it here and tells the user.
@@ -143,7 +143,7 @@ public class TneTests(AppFixture app)
 		var posted = Posted().Count;
 		try
 		{
-			await SetOnlineAsync(false);
+			await app.SetOnlineAsync(false);
 			capture = await TapCaptureAsync();
 			await FillAsync(capture, "300", 25m, description);
 			await AppFixture.OnMain(() => capture.SubmitCommand.ExecuteAsync(null));
@@ -155,7 +155,7 @@ public class TneTests(AppFixture app)
 		}
 		finally
 		{
-			await SetOnlineAsync(true);
+			await app.SetOnlineAsync(true);
 		}
 
 		await AppFixture.WaitFor(() => Posted().Skip(posted).Any(n => n.Notification.ContentTitle == AppResources.TnESyncFailure), "the sync failure notification");
@@ -206,13 +206,6 @@ public class TneTests(AppFixture app)
 		capture.EntryDescription = description;
 		return Task.CompletedTask;
 	});
-
-	/// <summary>Turns the device's network off or on and waits until the app sees it.</summary>
-	async Task SetOnlineAsync(bool online)
-	{
-		StandIns.Connectivity.NetworkAccess = online ? NetworkAccess.Internet : NetworkAccess.None;
-		await AppFixture.WaitFor(() => app.Services.GetRequiredService<IAppService>().Connected == online, online ? "the connection" : "losing the connection");
-	}
 
 	/// <summary>The entries kept on the device whose description ends with <paramref name="text"/>.</summary>
 	async Task<List<Core.Services.Models.TimeNotesExpenses.TneEntry>> LocalEntriesAsync(string text)

@@ -80,7 +80,7 @@ public class ToolboxTests(AppFixture app)
 		var added = AddServerRows("ActivityLog", "c0000000-0000-0000-0000-000000000001", Row("SubmissionDate", "2025-03-11T10:00:00Z", "ReportType", "Full Report", "ReportName", "Later"));
 		try
 		{
-			await GoOfflineAsync();
+			await app.SetOnlineAsync(false);
 			await OpenFromActivityLogAsync();
 			var offline = await AppFixture.ViewModelOf<SubmissionLogPage, SubmissionLogPageViewModel>();
 			await AppFixture.WaitFor(() => offline != online && offline.Logs.Count == shown && offline.IsListEmpty == (shown == 0), "the stored rows");
@@ -89,7 +89,7 @@ public class ToolboxTests(AppFixture app)
 		finally
 		{
 			RemoveServerRows("ActivityLog", added);
-			await GoOnlineAsync();
+			await app.SetOnlineAsync(true);
 		}
 	}
 
@@ -244,14 +244,14 @@ public class ToolboxTests(AppFixture app)
 		var items = app.Services.GetRequiredService<IRepository<ContentInventorySheetItem>>();
 		try
 		{
-			await GoOfflineAsync();
+			await app.SetOnlineAsync(false);
 			await AppFixture.OnMain(() => { report.Items.OfType<ContentInventorySheetToggleViewModel>().Single().IsContentInventorySheetToggled = true; return Task.CompletedTask; });
 			HostPlatform.Answers.Enqueue(true);
 			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
 			await AppFixture.WaitFor(() => items.FirstOrDefaultAsync(i => i.ItemName == "Television").Result?.ItemStatus == ItemStatus.QueuedForSync, "the item queued");
 			Assert.DoesNotContain(ServerRows("ContentInventorySheetItem", "c0000000-0000-0000-0000-000000000001"), i => (string?)i["ItemName"] == "Television");
 		}
-		finally { await GoOnlineAsync(); }
+		finally { await app.SetOnlineAsync(true); }
 
 		await AppFixture.WaitFor(() => ServerRows("ContentInventorySheetItem", "c0000000-0000-0000-0000-000000000001").Any(i => (string?)i["ItemName"] == "Television"), "the queued item sent", 40);
 		await AppFixture.WaitFor(() => items.FirstOrDefaultAsync(i => i.ItemName == "Television").Result?.ItemStatus == ItemStatus.Submitted, "the item marked Submitted");
@@ -393,18 +393,6 @@ public class ToolboxTests(AppFixture app)
 			});
 			await AppFixture.WaitFor(() => HostPlatform.CurrentPage(Shell.Current) is ContentInventorySheetPage && sheet.FrontPhotoThumbnailData != null, "the front photo");
 		}
-	}
-
-	async Task GoOfflineAsync()
-	{
-		StandIns.Connectivity.NetworkAccess = NetworkAccess.None;
-		await AppFixture.WaitFor(() => !app.Services.GetRequiredService<IAppService>().Connected, "offline");
-	}
-
-	async Task GoOnlineAsync()
-	{
-		StandIns.Connectivity.NetworkAccess = NetworkAccess.Internet;
-		await AppFixture.WaitFor(() => app.Services.GetRequiredService<IAppService>().Connected, "online");
 	}
 
 	JObject ServerClaim(string id)
