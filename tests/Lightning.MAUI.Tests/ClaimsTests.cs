@@ -172,7 +172,7 @@ public class ClaimsTests(AppFixture app)
 		await BackToMapAsync();
 	}
 
-	/// <summary>J11: the first contact, inspection date and estimate fields open time and expense capture with their activity code.</summary>
+	/// <summary>J11: the first contact, inspection date and estimate fields open time and expense capture with their activity code, locked; recorded offline, the date shows as pending.</summary>
 	[Theory]
 	[InlineData(ActivityCode.FirstContact)]
 	[InlineData(ActivityCode.ActualInspectionDate)]
@@ -190,6 +190,28 @@ public class ClaimsTests(AppFixture app)
 		await AppFixture.OnMain(() => command.ExecuteAsync(null));
 		var tne = await AppFixture.ViewModelOf<CaptureTimeNotesExpensePage, CaptureTimeNotesExpenseViewModel>();
 		await AppFixture.WaitFor(() => tne.SelectedActivityCode?.Code == ((int)code).ToString(), "the activity code " + code);
+		await Task.Delay(1000);
+		Assert.False(tne.CanChangeActivityCode);
+
+		var entries = app.Services.GetRequiredService<ITneEntryService>();
+		try
+		{
+			await app.SetOnlineAsync(false);
+			await AppFixture.OnMain(() => { tne.EntryValue = 1m; return tne.SubmitCommand.ExecuteAsync(null); });
+			await AppFixture.WaitFor(() => code switch
+			{
+				ActivityCode.FirstContact => details.IsFirstContactDatePending,
+				ActivityCode.ActualInspectionDate => details.InspectionDatePending,
+				_ => details.IsGrossInitialEstimatePending
+			}, "the pending date on details");
+			Assert.False(command.CanExecute(null));
+		}
+		finally
+		{
+			foreach (var entry in await entries.GetTneEntriesForClaim(Claims.SelectedClaim.ClaimUniqueID))
+				await entries.DeleteTneEntry(entry);
+			await app.SetOnlineAsync(true);
+		}
 		await BackToMapAsync();
 	}
 

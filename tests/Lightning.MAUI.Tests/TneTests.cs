@@ -53,6 +53,7 @@ public class TneTests(AppFixture app)
 
 		var error = (string)typeof(CaptureTimeNotesExpenseViewModel).GetProperty(errorProperty)!.GetValue(capture)!;
 		Assert.False(string.IsNullOrEmpty(error));
+		Assert.DoesNotContain("Validation_", error);
 		Assert.Equal(before, ServerEntries().Count);
 		Assert.Contains("CaptureTimeNotesExpensePage", AppFixture.Location);
 	}
@@ -106,11 +107,10 @@ public class TneTests(AppFixture app)
 			await AppFixture.OnMain(() =>
 			{
 				capture.EntryValue = 2m;
-				capture.EntryDescription = "Field time edited " + tag;
 				return capture.SubmitCommand.ExecuteAsync(null);
 			});
 			list = await AppFixture.ViewModelOf<TneViewPage, TneViewViewModel>();
-			await AppFixture.WaitFor(() => list.TneRecords.Any(r => r.TneEntry.Description == "Field time edited " + tag), "the edited entry in the list");
+			await AppFixture.WaitFor(() => list.TneRecords.Any(r => r.TneEntry.Description == "Field time kept " + tag && r.TneEntry.Hours == 2m), "the edited entry in the list");
 			var dropped = list.TneRecords.Single(r => r.TneEntry.Description.StartsWith("Mileage dropped"));
 			await AppFixture.OnMain(() => { list.RemoveItemCommand!.Execute(dropped); return Task.CompletedTask; });
 			await AppFixture.WaitFor(() => !list.TneRecords.Contains(dropped), "the deleted entry leaving the list");
@@ -123,7 +123,7 @@ public class TneTests(AppFixture app)
 		}
 
 		// Back online, the TNE sync sends the entry, deletes it here and tells the user.
-		var entry = await WaitForServerEntryAsync("Field time edited " + tag);
+		var entry = await WaitForServerEntryAsync("Field time kept " + tag);
 		Assert.Equal(2m, (decimal)entry["Hours"]!);
 		Assert.DoesNotContain(ServerEntries(), e => (string?)e["Description"] == "Mileage dropped " + tag);
 		for (var i = 0; i < 100 && (await LocalEntriesAsync(tag)).Count > 0; i++)

@@ -40,7 +40,7 @@ namespace Lightning.MAUI.Core.ViewModels
         private DateTime _transactionDate;
         private string _transactionDateInlineError;
         private TneEntry _tneEntry;
-        private bool _canChangeActivityCode;
+        private bool _canChangeActivityCode = true;
 
 
 
@@ -245,11 +245,10 @@ namespace Lightning.MAUI.Core.ViewModels
 
                 var preSelectedActivityCode = ActivityCodes.FirstOrDefault(x => x.Code == _preSelectedActivityCode);
 
-                CanChangeActivityCode = true;
                 if (preSelectedActivityCode != null)
                 {
                     // A preselected code outside the selectable set becomes the only choice and
-                    // the picker is locked.
+                    // the picker is locked; a repeated Initialize leaves it locked.
                     if (!SelectableActivityCodes.Contains(preSelectedActivityCode))
                     {
                         SelectableActivityCodes.Clear();
@@ -349,6 +348,11 @@ namespace Lightning.MAUI.Core.ViewModels
         /// </summary>
         private void SelectedActivityCodeChanged(WorkCode oldWorkCode, WorkCode newWorkCode)
         {
+            if (oldWorkCode == newWorkCode)
+            {
+                return;
+            }
+
             var description = EntryDescription?.Trim() ?? string.Empty;
             if (oldWorkCode != null)
             {

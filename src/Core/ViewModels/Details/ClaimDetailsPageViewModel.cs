@@ -361,7 +361,7 @@ public class ClaimDetailsPageViewModel : BaseClaimDetailsPageViewModel
         }
         else
         {
-            var firstContactTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.FirstContact.ToString());
+            var firstContactTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.FirstContact.ToString("D"));
             IsFirstContactDatePending = firstContactTne != null;
             FirstContactDate = firstContactTne?.TransactionDate.LocalDateTime;
         }
@@ -378,7 +378,7 @@ public class ClaimDetailsPageViewModel : BaseClaimDetailsPageViewModel
         }
         else
         {
-            var inspectionDateTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.ActualInspectionDate.ToString());
+            var inspectionDateTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.ActualInspectionDate.ToString("D"));
             InspectionDatePending = inspectionDateTne != null;
             InspectionDate = inspectionDateTne?.TransactionDate.LocalDateTime;
         }
@@ -394,7 +394,7 @@ public class ClaimDetailsPageViewModel : BaseClaimDetailsPageViewModel
         }
         else
         {
-            var grossInitialEstimateTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.GrossInitialEstimate.ToString());
+            var grossInitialEstimateTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.GrossInitialEstimate.ToString("D"));
             IsGrossInitialEstimatePending = grossInitialEstimateTne != null;
             GrossInitialEstimate = grossInitialEstimateTne?.Amount;
         }
@@ -413,7 +413,7 @@ public class ClaimDetailsPageViewModel : BaseClaimDetailsPageViewModel
         }
         else
         {
-            var initialEstimateDateTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.GrossInitialEstimate.ToString());
+            var initialEstimateDateTne = _tneEntries.FirstOrDefault(x => x.WorkCode == ActivityCode.GrossInitialEstimate.ToString("D"));
             GrossInitialEstimateDate = initialEstimateDateTne?.TransactionDate.LocalDateTime;
         }
 
