@@ -17,11 +17,12 @@ public static class AppBuilderExtensions
 	public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
 
 	/// <summary>
-	/// Registers the camera provider that camera views and view models ask for.
+	/// Registers the camera provider that camera views and view models ask for, and the camera view's handler.
 	/// </summary>
 	public static MauiAppBuilder UseMauiCommunityToolkitCamera(this MauiAppBuilder builder)
 	{
 		builder.Services.AddSingleton<ICameraProvider, CameraProvider>();
+		builder.ConfigureMauiHandlers(handlers => handlers.AddHandler<Views.CameraView, Views.CameraViewHandler>());
 		return builder;
 	}
 }

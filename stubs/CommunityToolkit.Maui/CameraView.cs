@@ -1,6 +1,11 @@
-// Stand-in for CommunityToolkit.Maui.Views.CameraView (CommunityToolkit.Maui.Camera).
+// Stand-in for CommunityToolkit.Maui.Views.CameraView (CommunityToolkit.Maui.Camera) and its handler.
+// The camera gets ready as on the platform: when its page is shown (the view is in a window and
+// Loaded), its handler is made from the window's MauiContext, which raises HandlerChanged. The
+// handler draws no preview.
 using CommunityToolkit.Maui.Core;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Platform;
 using SkiaSharp;
 
 namespace CommunityToolkit.Maui.Views;
@@ -39,6 +44,15 @@ public class CameraView : View
 	public Size ImageCaptureResolution { get; set; }
 
 	public event EventHandler<MediaCaptureFailedEventArgs>? MediaCaptureFailed;
+
+	public CameraView()
+	{
+		Loaded += (_, _) =>
+		{
+			if (Handler is null && Window?.Handler?.MauiContext is { } context)
+				this.ToHandler(context);
+		};
+	}
 
 	ICameraProvider CameraProvider => IPlatformApplication.Current?.Services.GetService<ICameraProvider>() ?? (_cameraProvider ??= new CameraProvider());
 	ICameraProvider? _cameraProvider;
@@ -81,4 +95,12 @@ public class CameraView : View
 			throw;
 		}
 	}
+}
+
+/// <summary>
+/// The camera view's handler, registered by UseMauiCommunityToolkitCamera; no platform preview.
+/// </summary>
+public class CameraViewHandler() : ViewHandler<CameraView, object>(new PropertyMapper<CameraView, CameraViewHandler>())
+{
+	protected override object CreatePlatformView() => new();
 }

@@ -243,6 +243,7 @@ public class PhotoTests(AppFixture app)
 		var shutter = await AppFixture.OnMain(() => Task.FromResult(((PhotoCapturePage)HostPlatform.CurrentPage(Shell.Current)).GetVisualTreeDescendants().OfType<ImageButton>().First()));
 		for (var i = 1; i <= count; i++)
 		{
+			await AppFixture.WaitFor(() => shutter.IsVisible, "the shutter");
 			await AppFixture.OnMain(() => { ((IButtonController)shutter).SendClicked(); return Task.CompletedTask; });
 			await AppFixture.WaitFor(() => Media.MediaAssets.Count(a => !before.Contains(a.Id)) == i && !camera.IsPictureTaking, $"photo {i}");
 		}

@@ -315,7 +315,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
         // already saved for this claim are compared.
         if (_contentInventoryItems.Any(item => string.Equals(item.ItemName, ItemName, StringComparison.OrdinalIgnoreCase)))
         {
-            await DialogService.AlertAsync(AppResources.Duplicate, AppResources.DuplicateCISNameMessage, AppResources.Ok);
+            await DialogService.AlertAsync(AppResources.DuplicateCISNameMessage, AppResources.Duplicate, AppResources.Ok);
             return;
         }
 

@@ -254,6 +254,7 @@ public partial class PhotoCapturePage
             SetImageCaptureResolution();
 
             _isCameraInitialized = true;
+            _vm.IsCameraReady = true;
         }
         catch (Exception exception)
         {
