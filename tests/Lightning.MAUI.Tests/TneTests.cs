@@ -104,6 +104,7 @@ public class TneTests(AppFixture app)
 			await AppFixture.OnMain(() => { list.EditItemCommand!.Execute(kept); return Task.CompletedTask; });
 			capture = await AppFixture.ViewModelOf<CaptureTimeNotesExpensePage, CaptureTimeNotesExpenseViewModel>();
 			await AppFixture.WaitFor(() => capture.SelectedActivityCode?.Code == "100" && capture.EntryValue == 1.5m, "the entry in the form");
+			await Task.Delay(1000); // the page's own Initialize and Prepare's both fill the form
 			await AppFixture.OnMain(() =>
 			{
 				capture.EntryValue = 2m;
