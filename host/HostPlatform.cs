@@ -1,6 +1,7 @@
-// The platform's part of showing Lightning.MAUI, as MAUI on Android does it: the activity creates the
-// App's window and raises its lifecycle, and the Shell renderer realizes the current page and raises
-// its Appearing/Disappearing as the user navigates. No page is drawn: there are no platform handlers.
+// The platform's part of showing Lightning.MAUI, as MAUI on Android does it: the launcher starts the
+// app's activity, which creates the App's window and raises its lifecycle, and the Shell renderer
+// realizes the current page and raises its Appearing/Disappearing as the user navigates. No page is
+// drawn: there are no platform handlers.
 using System.Reflection;
 using DeviceStandIn;
 using Microsoft.Extensions.DependencyInjection;
@@ -31,7 +32,8 @@ public static class HostPlatform
 			configure?.Invoke(mauiApp);
 			var application = mauiApp.Services.GetRequiredService<IApplication>();
 
-			// The activity: its window, then the window's lifecycle.
+			// The launcher starts the app's activity: its window, then the window's lifecycle.
+			Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(MainActivity)));
 			var mauiContext = new MauiContext(mauiApp.Services);
 			var window = application.CreateWindow(new ActivationState(mauiContext));
 			((Window)window).Handler = new WindowHandler(mauiContext);

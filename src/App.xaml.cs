@@ -1,4 +1,5 @@
 using System;
+using Lightning.MAUI.Core.Services;
 using Lightning.MAUI.Resources.Styles;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -41,11 +42,16 @@ namespace Lightning.MAUI
         }
 
         /// <summary>
-        /// Each new window gets its own AppShell instance.
+        /// Each new window gets its own AppShell instance. The window's stop and resume (the
+        /// activity's) are the app's entering background and foreground.
         /// </summary>
         protected override Window CreateWindow(IActivationState activationState)
         {
-            return new Window(new AppShell());
+            var window = new Window(new AppShell());
+            var appService = ServiceProvider.GetRequiredService<IAppService>();
+            window.Stopped += (_, _) => appService.RaiseEnterBackground();
+            window.Resumed += (_, _) => appService.RaiseEnterForeground();
+            return window;
         }
     }
 }

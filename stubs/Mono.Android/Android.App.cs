@@ -1,5 +1,6 @@
 // Stand-in for Android.App (Mono.Android): Activity, Application, the Activity/Application attributes,
-// NotificationManager, Notification and PendingIntent.
+// NotificationManager, Notification and PendingIntent (whose Send is a tap on its notification).
+using System.Reflection;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -16,6 +17,7 @@ public sealed class ActivityAttribute : Attribute
 	public bool Exported { get; set; }
 	public string? Name { get; set; }
 	public ConfigChanges ConfigurationChanges { get; set; }
+	public LaunchMode LaunchMode { get; set; }
 }
 
 [AttributeUsage(AttributeTargets.Class)]
@@ -33,7 +35,34 @@ public class Activity : Context
 	/// </summary>
 	public Intent? Intent { get; set; }
 
-	protected virtual void OnCreate(Bundle? savedInstanceState) { }
+	/// <summary>
+	/// The activity in front, once one has been created (Platform.CurrentActivity).
+	/// </summary>
+	internal static Activity? Running { get; set; }
+
+	protected virtual void OnCreate(Bundle? savedInstanceState) => Running = this;
+
+	/// <summary>
+	/// Takes an intent started for this running single-top activity; Intent stays as it was unless the activity sets it.
+	/// </summary>
+	protected virtual void OnNewIntent(Intent? intent) { }
+
+	/// <summary>
+	/// Brings an explicit intent to its activity as Android does: the running activity of its class
+	/// takes it as a new intent when that class is single-top; otherwise a new activity is created with it.
+	/// </summary>
+	internal static void Deliver(Intent intent)
+	{
+		var type = intent.ActivityType!;
+		if (Running?.GetType() == type && type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTop)
+		{
+			Running.OnNewIntent(intent);
+			return;
+		}
+		var activity = (Activity)Activator.CreateInstance(type)!;
+		activity.Intent = intent;
+		activity.OnCreate(null);
+	}
 
 	public virtual void OnCreate(Bundle? savedInstanceState, PersistableBundle? persistentState) => OnCreate(savedInstanceState);
 
@@ -90,6 +119,11 @@ public sealed class PendingIntent
 
 	public static PendingIntent GetActivity(Context? context, int requestCode, Intent intent, PendingIntentFlags flags)
 		=> new() { Intent = intent, RequestCode = requestCode, Flags = flags };
+
+	/// <summary>
+	/// Performs the intent, as tapping its notification does: its activity is started.
+	/// </summary>
+	public void Send() => Application.Context.StartActivity(Intent);
 }
 
 /// <summary>

@@ -35,7 +35,8 @@ namespace Android.Content
 		public virtual object? GetSystemService(string name) => name == NotificationService ? Android.App.NotificationManager.Instance : null;
 
 		/// <summary>
-		/// Starts the activity the intent resolves to; records and prints it.
+		/// Starts the activity the intent resolves to; records and prints it. An intent naming one of
+		/// the app's activities is brought to it.
 		/// </summary>
 		public virtual void StartActivity(Intent intent)
 		{
@@ -43,6 +44,8 @@ namespace Android.Content
 			lock (StartedIntents)
 				StartedIntents.Add(intent);
 			Console.WriteLine($"[Android] StartActivity {intent} -> {component}");
+			if (intent.ActivityType != null)
+				Android.App.Activity.Deliver(intent);
 		}
 	}
 
@@ -76,7 +79,16 @@ namespace Android.Content
 
 		public Intent() { }
 
-		public Intent(Context packageContext, Type type) => Component = new ComponentName(packageContext.PackageName ?? string.Empty, type.FullName!);
+		public Intent(Context packageContext, Type type)
+		{
+			Component = new ComponentName(packageContext.PackageName ?? string.Empty, type.FullName!);
+			ActivityType = type;
+		}
+
+		/// <summary>
+		/// The activity class an explicit intent names.
+		/// </summary>
+		internal Type? ActivityType { get; }
 
 		public Intent(string action, Android.Net.Uri? uri)
 		{
@@ -126,6 +138,12 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
+	public enum LaunchMode
+	{
+		Multiple,
+		SingleTop
+	}
+
 	[Flags]
 	public enum ConfigChanges
 	{

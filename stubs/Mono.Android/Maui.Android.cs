@@ -28,14 +28,12 @@ namespace Microsoft.Maui.ApplicationModel
 {
 	public static class AndroidPlatformExtensions
 	{
-		static Activity? _currentActivity;
-
 		extension(Platform)
 		{
 			/// <summary>
-			/// The activity in front. The host stands for MAUI's activity, so it is a MauiAppCompatActivity made on first use.
+			/// The activity in front: the last one created, or a MauiAppCompatActivity made on first use before any.
 			/// </summary>
-			public static Activity? CurrentActivity => _currentActivity ??= new MauiAppCompatActivity();
+			public static Activity? CurrentActivity => Activity.Running ??= new MauiAppCompatActivity();
 		}
 	}
 }

@@ -259,6 +259,31 @@ public class ClaimsTests(AppFixture app)
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("LoginPage"), "the idle time-out", 90);
 	}
 
+	/// <summary>J28: location denied, the map shows its overlay; granted in Settings while the app is stopped, resuming it loads the claims.</summary>
+	[Fact]
+	public async Task ResumingAfterLocationIsGrantedInSettingsReloadsTheMap()
+	{
+		PermissionsStandIn.Status = PermissionStatus.Denied;
+		var added = AddServerClaim("CL-2025-1098");
+		try
+		{
+			await app.SignInAsync();
+			var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
+			await AppFixture.WaitFor(() => map.OverlayVisible, "the permission overlay");
+			var window = (IWindow)Application.Current!.Windows[0];
+			await AppFixture.OnMain(() => { window.Stopped(); return Task.CompletedTask; });
+			PermissionsStandIn.Status = PermissionStatus.Granted;
+			await AppFixture.OnMain(() => { window.Resumed(); return Task.CompletedTask; });
+			await AppFixture.WaitFor(() => !map.OverlayVisible && map.AllClaims.Any(c => c.ClaimNo == "CL-2025-1098"), "the claims after resuming");
+		}
+		finally
+		{
+			PermissionsStandIn.Status = PermissionStatus.Granted;
+			lock (app.Store.Gate)
+				app.Store["Claim"].Remove(added);
+		}
+	}
+
 	#region Helpers
 
 	/// <summary>Signs in and taps refresh on the map, as the user does to load the claims.</summary>

@@ -25,8 +25,6 @@ namespace Lightning.MAUI.Tests;
 
 /// <summary>
 /// J26: the device sync after sign-in. J27: push registration, push messages and a tapped notification.
-/// Tests run by name: the app takes a tapped notification's launch only while it holds no other
-/// notification, as on a fresh start, so that test runs before the tests that push messages.
 /// </summary>
 [Collection(AppCollection.Name)]
 [TestCaseOrderer("Lightning.MAUI.Tests.SyncTests+ByName", "Lightning.MAUI.Tests")]
@@ -108,11 +106,30 @@ public class SyncTests(AppFixture app)
 	}
 
 	[Fact]
+	public async Task J27_D_TappingANotificationWhileTheAppRunsOpensItsRejectionDetails()
+	{
+		await SignInAndSyncAsync();
+		var claim = ServerClaims()[1];
+		var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
+		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == (Guid)claim["Id"]!), "the claims on the map");
+		await app.Services.GetRequiredService<INotificationManager>().SendNotificationAsync(NotificationType.ClaimRejectedNotification,
+			"Claim rejected", "Report rejected", new ClaimRejectedPayload { ClaimId = (Guid)claim["Id"]!, ClaimNo = (string)claim["ClaimNo"]! });
+		lock (Android.App.NotificationManager.Posted)
+			Android.App.NotificationManager.Posted.Last().Notification.ContentIntent!.Send();
+
+		await AppFixture.WaitFor(() => AppFixture.Location.Contains("RejectionDetailsPage"), "the rejection details");
+		Assert.Equal((Guid)claim["Id"]!, app.Services.GetRequiredService<IClaimsService>().SelectedClaim?.Id);
+		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+	}
+
+	[Fact]
 	public async Task J27_B_TheDeviceRegistersForPushesAndAnAssignedClaimAppearsInTheList()
 	{
 		FirebaseMessagingService.DeliverToken("fcm-token-j27");
 		await SignInAndSyncAsync();
 		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["DeviceRegistration"].Any(r => Store.Same(r["handle"], "fcm-token-j27") && Store.Same(r["Alias"], "jadams")); }, "the device registration");
+		FirebaseMessagingService.DeliverToken("fcm-token-j27-new");
+		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["DeviceRegistration"].Any(r => Store.Same(r["handle"], "fcm-token-j27-new") && Store.Same(r["Alias"], "jadams")); }, "the new token's registration");
 
 		var id = NewServerClaim();
 		try

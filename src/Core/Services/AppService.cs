@@ -409,7 +409,7 @@ public class AppService : IAppService
 
 		OnTneSyncNotification?.Invoke(this, notification);
 	}
-	async Task<ServiceResult> RegisterForPushNotificationsAsync()
+	public async Task<ServiceResult> RegisterForPushNotificationsAsync()
 	{
 		using var _ = _Log.LogInOut();
 
@@ -601,8 +601,8 @@ public class AppService : IAppService
 
 		var launchedNotification = _LaunchedNotificationChecker.CheckLaunchedFromNotification();
 		// A notification that launched the app is parsed silently, so no claim event fires, and it
-		// is returned only while no other notification is recorded.
-		if (launchedNotification != null && _LastNotification == null)
+		// is returned even when another notification is recorded.
+		if (launchedNotification != null)
 		{
 			RaiseNotificationReceived(launchedNotification.Value.NotificationType, launchedNotification.Value.Payload, true);
 

@@ -65,6 +65,11 @@ public interface IAppService
 
     void SetUserRespondedToNotification();
 
+    /// <summary>
+    /// Registers the device's push token with the server for the signed-in user.
+    /// </summary>
+    Task<ServiceResult> RegisterForPushNotificationsAsync();
+
     (NotificationType NotificationType, BasePayload BasePayload)? GetLastInteractedNotification(bool popResult = false);
 
     /// <summary>

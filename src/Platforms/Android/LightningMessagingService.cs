@@ -14,10 +14,14 @@ namespace Lightning.MAUI.Platforms.Android
     public class LightningMessagingService : FirebaseMessagingService
     {
         /// <summary>
-        /// The token is what the device registers with the server after sign-in.
+        /// The token is what the device registers with the server after sign-in; a new token while a
+        /// user is signed in is registered at once.
         /// </summary>
         public override void OnNewToken(string token)
-            => App.ServiceProvider.GetRequiredService<IAuthenticationService>().DeviceInfo = new DeviceInfo { Platform = DeviceType.Fcm, Handle = token };
+        {
+            App.ServiceProvider.GetRequiredService<IAuthenticationService>().DeviceInfo = new DeviceInfo { Platform = DeviceType.Fcm, Handle = token };
+            Task.Run(App.ServiceProvider.GetRequiredService<IAppService>().RegisterForPushNotificationsAsync);
+        }
 
         public override void OnMessageReceived(RemoteMessage message)
         {
