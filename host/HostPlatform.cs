@@ -35,6 +35,9 @@ public static class HostPlatform
 			// The launcher starts the app's activity: its window, then the window's lifecycle.
 			Android.App.Application.Context.StartActivity(new Android.Content.Intent(Android.App.Application.Context, typeof(MainActivity)));
 			var mauiContext = new MauiContext(mauiApp.Services);
+			// The application's handler carries the app's MauiContext, as MauiApplication's does: views
+			// no longer in the window (a page the Shell has let go) still find their animations there.
+			((Application)application).Handler = new WindowHandler(mauiContext);
 			var window = application.CreateWindow(new ActivationState(mauiContext));
 			((Window)window).Handler = new WindowHandler(mauiContext);
 			window.Created();
@@ -137,7 +140,7 @@ public static class HostPlatform
 		}
 	}
 
-	/// <summary>The window's handler: it carries the MauiContext the pages are made from and draws nothing.</summary>
+	/// <summary>The window's (and the application's) handler: it carries the MauiContext the pages are made from and draws nothing.</summary>
 	sealed class WindowHandler(IMauiContext mauiContext) : IElementHandler
 	{
 		public object PlatformView => null;

@@ -144,6 +144,11 @@ public static class MauiProgram
 		{
 			options.FolderPath = Path.Combine(FileSystem.AppDataDirectory, "logs");
 		});
+		// Debug lines are written while the app's log level is Detailed (Verbose); otherwise the
+		// default minimum, Information, holds.
+		var userSettings = new SettingsService();
+		mauiAppBuilder.Logging.SetMinimumLevel(LogLevel.Debug)
+			.AddFilter((_, level) => level >= LogLevel.Information || userSettings.LogLevel is Core.Enums.LogEventLevel.Verbose or Core.Enums.LogEventLevel.Debug);
 
 		var baseUrl = mauiAppBuilder.Configuration["Api:BaseUrl"];
 		mauiAppBuilder.Services.AddSingleton<INetworkConfig>(serviceProvider => new NetworkConfiguration

@@ -81,6 +81,7 @@ public class SecurityTests(AppFixture app)
 		var authCode = await AppFixture.ViewModelOf<AuthCodePage, AuthCodePageViewModel>();
 		await EnterCode(authCode, "975310");
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
+		Assert.Equal(AppResources.UpdateFirstPasswordPageTitle, update.PageName);
 
 		Assert.Equal(Text("PasswordsNotMatch"), await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2026"));
 		Assert.Equal(Text("CurrentPasswordInvalid"), await ChangePassword(update, "Wrong#2024", "Newpass#2025", "Newpass#2025", error: u => u.InlineError));
@@ -111,24 +112,19 @@ public class SecurityTests(AppFixture app)
 	}
 
 	[Fact]
-	public async Task TermsComeFromTheServerAndAcceptingGoesOn()
+	public async Task AUserWhoMustAcceptTheTermsReadsAcceptsEntersTheCodeAndReachesTheMap()
 	{
-		var user = NewUser(app);
-		await app.SignInAsync(user.Email, user.Password);
-		lock (app.Store.Gate)
-			user.TermsAccepted = false;
-
-		await AppFixture.OnMain(() => Shell.Current.GoToAsync("TermsAndConditionsPage", new Dictionary<string, object> { ["bool"] = true }));
+		await Submit(await LoginPageAsync(app), "terms@claimsco.dev", AppFixture.Password);
 		var terms = await AppFixture.ViewModelOf<TermsAndConditionsPage, TermsAndConditionsPageViewModel>();
 		await AppFixture.WaitFor(() => terms.Text == app.Store.TermsText, "the terms text");
 		Assert.Equal(AppResources.AcceptButton, terms.ButtonText);
 		await AppFixture.OnMain(() => terms.SubmitCommand.ExecuteAsync(null));
 
-		await AppFixture.ViewModelOf<AuthCodePage, AuthCodePageViewModel>();
+		await EnterCode(await AppFixture.ViewModelOf<AuthCodePage, AuthCodePageViewModel>(), "864209");
+		await AppFixture.WaitFor(() => AppFixture.Location.Contains("MapPage"), "the map after the code");
+		await PopLoginStackAsync();
 		lock (app.Store.Gate)
-			Assert.True(user.TermsAccepted);
-		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
-		await SignOutAsync();
+			Assert.Equal((true, "Active"), (app.Store.FindUser("terms@claimsco.dev")!.TermsAccepted, app.Store.FindUser("terms@claimsco.dev")!.UserStatus));
 	}
 
 	[Fact]
@@ -165,12 +161,21 @@ public class SecurityTests(AppFixture app)
 
 		Assert.Equal(("Jordan Adams", "adjuster@claimsco.dev"), (account.AdjusterName, account.AdjusterEmail));
 		Assert.Equal($"{settings.AppSettings.Version} ({settings.AppSettings.BuildNumber}) - DEV", account.Version);
+		var log = new FileInfo(Path.Combine(FileSystem.AppDataDirectory, "logs", $"Log-{DateTime.Now:yyyyMMdd}.log"));
+		var written = log.Length;
 		HostPlatform.Answers.Enqueue(AppResources.Detailed);
 		await AppFixture.OnMain(() => account.ChangeLogLevelCommand.ExecuteAsync(null));
 		Assert.Equal((LogEventLevel.Verbose, AppResources.Detailed), (settings.LogLevel, account.LogLevel));
+		Assert.Contains("|DEBUG|", LogSince(log, written));
+		HostPlatform.Answers.Enqueue(AppResources.Cancel);
+		await AppFixture.OnMain(() => account.ChangeLogLevelCommand.ExecuteAsync(null));
+		Assert.Equal(AppResources.Detailed, account.LogLevel);
 		HostPlatform.Answers.Enqueue(AppResources.Basic);
 		await AppFixture.OnMain(() => account.ChangeLogLevelCommand.ExecuteAsync(null));
 		Assert.Equal(AppResources.Basic, account.LogLevel);
+		written = new FileInfo(log.FullName).Length;
+		await AppFixture.OnMain(() => account.ChangeLogLevelCommand.ExecuteAsync(null));
+		Assert.DoesNotContain("|DEBUG|", LogSince(log, written));
 		await AppFixture.OnMain(() => account.LogfilesCommand.ExecuteAsync(null));
 		await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("LogsPage"), "the log files page");
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync(".."));
@@ -184,6 +189,14 @@ public class SecurityTests(AppFixture app)
 	}
 
 	#region Helpers
+
+	/// <summary>What the app's log file got after its first <paramref name="from"/> bytes.</summary>
+	private static string LogSince(FileInfo log, long from)
+	{
+		using var stream = new FileStream(log.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+		stream.Position = from;
+		return new StreamReader(stream).ReadToEnd();
+	}
 
 	/// <summary>The text the user sees for a validation message key.</summary>
 	private static string Text(string key) => AppResources.ResourceManager.GetString(key) ?? key;

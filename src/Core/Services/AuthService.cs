@@ -413,7 +413,7 @@ public class AuthService : IAuthenticationService
             if (serviceResult.Status == ServiceResultStatus.Success)
             {
                 var newUserSession = new UserSession(CurrentSession.Username, CurrentSession.PasswordHash, CurrentSession.ExpiresAt, CurrentSession.Alias,
-                    CurrentSession.UserStatus, CurrentSession.DeviceStatus, CurrentSession.RefreshToken, CurrentSession.LoginCounter,
+                    UserStatus.Active, CurrentSession.DeviceStatus, CurrentSession.RefreshToken, CurrentSession.LoginCounter,
                     CurrentSession.CooldownEndDate, CurrentSession.SoftLockDate, CurrentSession.LastActivityDate, CurrentSession.ValidationCodeEnteredDate,
                     CurrentSession.IsMainDevice);
                 var saved = SaveUserSession(newUserSession, true, true);

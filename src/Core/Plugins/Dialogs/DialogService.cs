@@ -62,7 +62,9 @@ public class DialogService : IDialogService
         var heading = string.IsNullOrEmpty(message) ? title
             : string.IsNullOrEmpty(title) ? message : $"{title}\n{message}";
         var result = await OnPage(page => page.DisplayActionSheetAsync(heading, cancel, destructive, buttons));
-        callback?.Invoke(result);
+        // The callback runs for the sheet's own buttons only, not for Cancel or a dismissal.
+        if (result != null && (result == destructive || buttons.Contains(result)))
+            callback?.Invoke(result);
     }
 
     public async Task ShowPrompt(string title, string message, string affirmButton, string denyButton,

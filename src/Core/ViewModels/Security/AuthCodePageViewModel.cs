@@ -53,14 +53,14 @@ public class AuthCodePageViewModel : BaseSecurityPageViewModel
             if (result.Status == ServiceResultStatus.Success)
             {
                 // Only an Active user goes to the map; any other status is sent to set a new
-                // password first.
+                // password first, in login flow (the flag under "bool", as Login passes it).
                 if (result.Payload.Item1 == Shared.Enums.UserStatus.Active)
                 {
                     await NavigationService.GoToAsync("//MapPage", true);
                 }
                 else
                 {
-                    await NavigationService.GoToAsync("UpdatePasswordPage");
+                    await NavigationService.GoToAsync("UpdatePasswordPage", true, new Dictionary<string, object>() { { "bool", true } });
                 }
             }
             else

@@ -321,10 +321,16 @@ public partial class LoginPageViewModel : BaseBioSecurityPageViewModel
                 await UserService.RefreshUserAsync(Email, Connected);
                 await NavigationService.GoToAsync(Routes.Map, true);
             }
+            else if (userStatus == UserStatus.AcceptTermsAndConditions)
+            {
+                await UserService.RefreshUserAsync(Email, Connected);
+                // The terms page in login flow (the flag under "bool"); accepting goes on to the
+                // auth-code page.
+                await NavigationService.GoToAsync("TermsAndConditionsPage", true, new Dictionary<string, object>() { { "bool", true } });
+            }
             else if (   (deviceStatus == DeviceStatus.New) || 
                         (deviceStatus == DeviceStatus.RenewAuthCode) ||
-                        (userStatus == UserStatus.New) || 
-                        (userStatus == UserStatus.AcceptTermsAndConditions))
+                        (userStatus == UserStatus.New))
             {
                 await UserService.RefreshUserAsync(Email, Connected);
                 await NavigationService.GoToAsync("AuthCodePage", true);

@@ -97,11 +97,15 @@ public partial class TermsAndConditionsPageViewModel : BaseBioSecurityPageViewMo
     {
         try
         {
+            // Logout is blocked while the session is updated: the device is not verified yet, and
+            // the auth-code page comes next.
+            CanLogout = false;
             await DialogService.ShowLoadingAsync();
 
             var result = await AuthService.AcceptTermsAndConditionsAsync();
 
             await DialogService.HideLoadingAsync();
+            CanLogout = true;
 
             // Both branches go to the auth-code page, so a failed accept does not stop the flow.
             if (result.Status == ServiceResultStatus.Success)
@@ -117,6 +121,7 @@ public partial class TermsAndConditionsPageViewModel : BaseBioSecurityPageViewMo
         catch (Exception ex)
         {
             await DialogService.HideLoadingAsync();
+            CanLogout = true;
             SendException(ex, nameof(Accept));
             await AlertException();
         }
