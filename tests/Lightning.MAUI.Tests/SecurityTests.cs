@@ -124,7 +124,10 @@ public class SecurityTests(AppFixture app)
 		await AppFixture.WaitFor(() => AppFixture.Location.Contains("MapPage"), "the map after the code");
 		await PopLoginStackAsync();
 		lock (app.Store.Gate)
-			Assert.Equal((true, "Active"), (app.Store.FindUser("terms@claimsco.dev")!.TermsAccepted, app.Store.FindUser("terms@claimsco.dev")!.UserStatus));
+		{
+			var user = app.Store.FindUser("terms@claimsco.dev")!;
+			Assert.Equal((true, "Active"), (user.TermsAccepted, user.UserStatus));
+		}
 	}
 
 	[Fact]

@@ -88,38 +88,27 @@ public class SyncTests(AppFixture app)
 	public async Task J27_A_TappingARejectedClaimNotificationOpensItsRejectionDetails()
 	{
 		await SignInAndSyncAsync();
-		var claim = ServerClaims()[1];
-		await app.Services.GetRequiredService<INotificationManager>().SendNotificationAsync(NotificationType.ClaimRejectedNotification,
-			"Claim rejected", "Report rejected", new ClaimRejectedPayload { ClaimId = (Guid)claim["Id"]!, ClaimNo = (string)claim["ClaimNo"]! });
-		Android.App.Notification posted;
-		lock (Android.App.NotificationManager.Posted)
-			posted = Android.App.NotificationManager.Posted.Last().Notification;
+		var (claimId, posted) = await PostRejectedClaimNotificationAsync();
 
 		// The tap starts the activity with the notification's intent; the map then pre-selects the claim.
 		Microsoft.Maui.ApplicationModel.Platform.CurrentActivity!.Intent = posted.ContentIntent!.Intent;
 		var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
 		await AppFixture.OnMain(() => map.RefreshClaimsCommand.ExecuteAsync(null));
 
-		await AppFixture.WaitFor(() => AppFixture.Location.Contains("RejectionDetailsPage"), "the rejection details");
-		Assert.Equal((Guid)claim["Id"]!, app.Services.GetRequiredService<IClaimsService>().SelectedClaim?.Id);
-		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+		await RejectionDetailsOpenForAsync(claimId);
 	}
 
 	[Fact]
 	public async Task J27_D_TappingANotificationWhileTheAppRunsOpensItsRejectionDetails()
 	{
 		await SignInAndSyncAsync();
-		var claim = ServerClaims()[1];
 		var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
-		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == (Guid)claim["Id"]!), "the claims on the map");
-		await app.Services.GetRequiredService<INotificationManager>().SendNotificationAsync(NotificationType.ClaimRejectedNotification,
-			"Claim rejected", "Report rejected", new ClaimRejectedPayload { ClaimId = (Guid)claim["Id"]!, ClaimNo = (string)claim["ClaimNo"]! });
-		lock (Android.App.NotificationManager.Posted)
-			Android.App.NotificationManager.Posted.Last().Notification.ContentIntent!.Send();
+		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == (Guid)ServerClaims()[1]["Id"]!), "the claims on the map");
+		var (claimId, posted) = await PostRejectedClaimNotificationAsync();
 
-		await AppFixture.WaitFor(() => AppFixture.Location.Contains("RejectionDetailsPage"), "the rejection details");
-		Assert.Equal((Guid)claim["Id"]!, app.Services.GetRequiredService<IClaimsService>().SelectedClaim?.Id);
-		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+		posted.ContentIntent!.Send();
+
+		await RejectionDetailsOpenForAsync(claimId);
 	}
 
 	[Fact]
@@ -127,9 +116,10 @@ public class SyncTests(AppFixture app)
 	{
 		FirebaseMessagingService.DeliverToken("fcm-token-j27");
 		await SignInAndSyncAsync();
-		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["DeviceRegistration"].Any(r => Store.Same(r["handle"], "fcm-token-j27") && Store.Same(r["Alias"], "jadams")); }, "the device registration");
+		bool Registered(string token) { lock (app.Store.Gate) return app.Store["DeviceRegistration"].Any(r => Store.Same(r["handle"], token) && Store.Same(r["Alias"], "jadams")); }
+		await AppFixture.WaitFor(() => Registered("fcm-token-j27"), "the device registration");
 		FirebaseMessagingService.DeliverToken("fcm-token-j27-new");
-		await AppFixture.WaitFor(() => { lock (app.Store.Gate) return app.Store["DeviceRegistration"].Any(r => Store.Same(r["handle"], "fcm-token-j27-new") && Store.Same(r["Alias"], "jadams")); }, "the new token's registration");
+		await AppFixture.WaitFor(() => Registered("fcm-token-j27-new"), "the new token's registration");
 
 		var id = NewServerClaim();
 		try
@@ -225,6 +215,24 @@ public class SyncTests(AppFixture app)
 			app.Store[table].RemoveAll(r => Store.Same(r["Id"], id.ToString()));
 	}
 
+	/// <summary>Posts a rejected-claim notification for the adjuster's second claim, as the app posts one.</summary>
+	async Task<(Guid ClaimId, Android.App.Notification Posted)> PostRejectedClaimNotificationAsync()
+	{
+		var claim = ServerClaims()[1];
+		await app.Services.GetRequiredService<INotificationManager>().SendNotificationAsync(NotificationType.ClaimRejectedNotification,
+			"Claim rejected", "Report rejected", new ClaimRejectedPayload { ClaimId = (Guid)claim["Id"]!, ClaimNo = (string)claim["ClaimNo"]! });
+		lock (Android.App.NotificationManager.Posted)
+			return ((Guid)claim["Id"]!, Android.App.NotificationManager.Posted.Last().Notification);
+	}
+
+	/// <summary>The tapped claim's rejection details open with the claim selected; then back to the map.</summary>
+	async Task RejectionDetailsOpenForAsync(Guid claimId)
+	{
+		await AppFixture.WaitFor(() => AppFixture.Location.Contains("RejectionDetailsPage"), "the rejection details");
+		Assert.Equal(claimId, app.Services.GetRequiredService<IClaimsService>().SelectedClaim?.Id);
+		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+	}
+
 	/// <summary>A push message for the claim, as the server sends it.</summary>
 	static void Push(NotificationType type, Guid claimId)
 		=> FirebaseMessagingService.Deliver(new RemoteMessage(new Dictionary<string, string>
@@ -271,6 +279,7 @@ public class SyncTests(AppFixture app)
 		}
 	}
 
+	/// <summary>Runs this class's tests in name order, so that each run meets the app in the same state.</summary>
 	public sealed class ByName : ITestCaseOrderer
 	{
 		public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
