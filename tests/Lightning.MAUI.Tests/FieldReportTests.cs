@@ -288,6 +288,39 @@ public class FieldReportTests(AppFixture app)
 		await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
 	}
 
+	/// <summary>J17/J19: a dismissed resubmit sheet sends nothing and leaves Submit ready; Confirm and Submit then sends the report.</summary>
+	[Fact]
+	public async Task DismissedResubmitSheetSendsNothingAndConfirmAndSubmitSends()
+	{
+		await WithLiabilityPhotoAsync("Store front", async claim =>
+		{
+			lock (app.Store.Gate)
+				(claim["ClaimStatus"], claim["StatusId"], claim["FirstReportDate"]) = ("Rejected", "00000000-0000-0000-0000-000000000050", "2025-03-05T16:00:00Z");
+			await SelectClaimAsync(LiabilityClaim, map => map.OpenFieldReportPageCommand.ExecuteAsync(null));
+			var rejection = await AppFixture.ViewModelOf<RejectionDetailsPage, RejectionDetailsPageViewModel>();
+			await AppFixture.OnMain(() => { rejection.MakeEditsCommand.Execute(null); return Task.CompletedTask; });
+			var report = await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
+			await AppFixture.WaitFor(() => report.Items.OfType<FieldReportMenuItemViewModel>().Any(), "the forms and the gallery row");
+			await Task.Delay(1000);
+			await FillLiabilityReportAsync(report);
+			var before = Activity();
+
+			// No answer queued: the user dismisses the sheet.
+			await AppFixture.OnMain(() => { report.SubmitCommand.Execute(null); return Task.CompletedTask; });
+			await AppFixture.WaitFor(() => report.SubmitCommand.CanExecute(null), "Submit ready again");
+			lock (HostPlatform.Shown)
+				Assert.StartsWith($"action sheet '{AppResources.ResubmitReportConfirmation}'", HostPlatform.Shown.Last());
+			Assert.Equal(before, Activity());
+
+			HostPlatform.Answers.Enqueue(AppResources.ConfirmAndSubmit);
+			HostPlatform.Answers.Enqueue(true);
+			await AppFixture.OnMain(() => report.SubmitCommand.ExecuteAsync(null));
+			await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("MapPage"), "back on the map after the thank-you message");
+			lock (app.Store.Gate)
+				Assert.Contains(Activity().Except(before), l => Store(l["ClaimId"], LiabilityClaim) && l.ToString().Contains("Full Report"));
+		});
+	}
+
 	#region Helpers
 
 	/// <summary>The backend's claim input results now.</summary>
@@ -362,7 +395,7 @@ public class FieldReportTests(AppFixture app)
 		return await AppFixture.ViewModelOf<TPage, TViewModel>();
 	}
 
-	/// <summary>Gives claim 6 an estimate and one photo (with the caption given) on the backend, runs <paramref name="act"/>, then restores both.</summary>
+	/// <summary>Gives claim 6 an estimate and one photo (with the caption given) in place of its area's photos on the backend, runs <paramref name="act"/>, then restores both.</summary>
 	async Task WithLiabilityPhotoAsync(string? caption, Func<JObject, Task> act)
 	{
 		const string area = "ca000000-0000-0000-0000-000000000006";
@@ -373,6 +406,7 @@ public class FieldReportTests(AppFixture app)
 		{
 			claim["GrossInitialEstimate"] = 4000.0;
 			claim["LastGIEUpdatedDate"] = DateTime.UtcNow;
+			app.Store["MediaAssets"].RemoveAll(a => (string)a["ClaimAssetCategoryId"]! == area);
 			app.Store["MediaAssets"].Add(new JObject { ["Id"] = Guid.NewGuid(), ["ClaimAssetCategoryId"] = area, ["FileName"] = "front.jpg",
 				["Type"] = "jpg", ["Description"] = caption, ["Order"] = 1, ["AdjusterAlias"] = "jadams" });
 		}
@@ -384,7 +418,7 @@ public class FieldReportTests(AppFixture app)
 		{
 			lock (app.Store.Gate)
 			{
-				claim.Replace(saved);
+				claim.ReplaceAll(saved.Properties());
 				app.Store["MediaAssets"].RemoveAll(a => (string)a["ClaimAssetCategoryId"]! == area);
 				app.Store["ActivityLog"].RemoveAll(l => !activity.Contains(l));
 			}

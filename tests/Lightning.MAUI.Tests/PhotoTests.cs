@@ -10,9 +10,11 @@ using Lightning.MAUI.Core.ViewModels;
 using Lightning.MAUI.Core.ViewModels.Reports;
 using Lightning.MAUI.Core.ViewModels.Gallery;
 using Lightning.MAUI.Host;
+using Lightning.MAUI.Resources;
 using Lightning.MAUI.UI.Pages;
 using Lightning.MAUI.UI.Pages.Reports;
 using Lightning.MAUI.UI.Pages.Gallery;
+using Lightning.MAUI.UI.Views.Gallery;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.Networking;
 using Xunit;
@@ -55,6 +57,8 @@ public class PhotoTests(AppFixture app)
 				Assert.NotNull(Media.GetDecryptedFileData(asset.ThumbnailFilename));
 			});
 			Assert.NotEqual(taken[0].Name, taken[1].Name);
+			// The uncaptioned shots would stop the claim's field report tests.
+			await Media.DeleteMediaAssets(taken);
 		}
 		finally
 		{
@@ -141,14 +145,19 @@ public class PhotoTests(AppFixture app)
 		await AppFixture.OnMain(() => { gallery.SelectedFilter = area; return Task.CompletedTask; });
 		await AppFixture.WaitFor(() => gallery.MediaAssetList.Count >= 3, "the area filter");
 
-		// reorder: the last photo moves to the top
+		// reorder: the last photo's ellipsis, then Move to top
 		var last = gallery.MediaAssetList.Last();
+		HostPlatform.Answers.Enqueue(AppResources.ClaimGalleryMoveToTop);
 		await AppFixture.OnMain(async () =>
 		{
 			await gallery.ReorderActionCommand.ExecuteAsync(null);
-			gallery.MediaAssetList.ChangeOrdinal(gallery.MediaAssetList.Count - 1, 0);
-			await gallery.ReorderActionCommand.ExecuteAsync(null);
+			var row = (ClaimGalleryReorderingViewCell)((DataTemplate)HostPlatform.CurrentPage(Shell.Current).Resources["ReorderingMediaAssetCell"]).CreateContent();
+			row.BindingContext = last;
+			var ellipsis = row.Children.OfType<Image>().SelectMany(i => i.GestureRecognizers).OfType<TapGestureRecognizer>().Single();
+			ellipsis.Command.Execute(ellipsis.CommandParameter);
 		});
+		await AppFixture.WaitFor(() => gallery.MediaAssetList[0] == last, "the photo at the top");
+		await AppFixture.OnMain(() => gallery.ReorderActionCommand.ExecuteAsync(null));
 		Assert.Equal(0, last.MediaAsset.Order);
 		Assert.Equal(last.MediaAsset.Id, gallery.MediaAssetList[0].MediaAsset.Id);
 		await AppFixture.WaitFor(() => ServerAsset(last.MediaAsset.Id) is { } a && (int)a["Order"]! == 0, "the new order on the server");

@@ -102,8 +102,7 @@ public class SyncTests(AppFixture app)
 	public async Task J27_D_TappingANotificationWhileTheAppRunsOpensItsRejectionDetails()
 	{
 		await SignInAndSyncAsync();
-		var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
-		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == (Guid)ServerClaims()[1]["Id"]!), "the claims on the map");
+		await OpenDetailsAsync((Guid)ServerClaims()[0]["Id"]!);
 		var (claimId, posted) = await PostRejectedClaimNotificationAsync();
 
 		posted.ContentIntent!.Send();
@@ -145,6 +144,7 @@ public class SyncTests(AppFixture app)
 		var id = NewServerClaim();
 		Push(NotificationType.ClaimAssignedNotification, id);
 		await Until(() => Repo<Claim>().AnyAsync(c => c.Id == id), "the assigned claim");
+		await OpenDetailsAsync(id);
 		lock (app.Store.Gate)
 			app.Store["Claim"].First(c => Store.Same(c["Id"], id.ToString()))["AdjusterAlias"] = "someone-else";
 
@@ -159,6 +159,7 @@ public class SyncTests(AppFixture app)
 			Push(NotificationType.ClaimUnassignedNotification, id);
 
 			await Until(async () => !await Repo<Claim>().AnyAsync(c => c.Id == id), "the claim to leave the device");
+			await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("//MapPage"), "the map in place of the claim's details");
 			if (online)
 			{
 				var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
@@ -228,9 +229,22 @@ public class SyncTests(AppFixture app)
 	/// <summary>The tapped claim's rejection details open with the claim selected; then back to the map.</summary>
 	async Task RejectionDetailsOpenForAsync(Guid claimId)
 	{
-		await AppFixture.WaitFor(() => AppFixture.Location.Contains("RejectionDetailsPage"), "the rejection details");
+		await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("//MapPage/RejectionDetailsPage"), "the rejection details over the map");
 		Assert.Equal(claimId, app.Services.GetRequiredService<IClaimsService>().SelectedClaim?.Id);
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
+	}
+
+	/// <summary>Taps the claim's pin on the map and opens its details.</summary>
+	static async Task OpenDetailsAsync(Guid claimId)
+	{
+		var map = await AppFixture.ViewModelOf<UI.Pages.MapPage, MapViewModel>();
+		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.Id == claimId), "the claim on the map");
+		await AppFixture.OnMain(async () =>
+		{
+			await map.OpenClaimPanel(map.AllClaims.First(c => c.Id == claimId));
+			await map.DetailsCommand.ExecuteAsync(null);
+		});
+		await AppFixture.WaitFor(() => AppFixture.Location.EndsWith("//MapPage/ClaimDetailsPage"), "the claim's details");
 	}
 
 	/// <summary>A push message for the claim, as the server sends it.</summary>

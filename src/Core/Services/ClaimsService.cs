@@ -477,7 +477,7 @@ namespace Lightning.MAUI.Core.Services
                     // The backing field is cleared directly, so no property-changed notification
                     // is raised before navigating away.
                     _SelectedClaim = null;
-                    await navigationService.GoBackAsync("MapPage", null);
+                    await navigationService.GoBackAsync("//MapPage", null);
                 }
             }
         }

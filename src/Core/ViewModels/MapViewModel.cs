@@ -527,7 +527,7 @@ namespace Lightning.MAUI.Core.ViewModels
             Task.Run(async () =>
             {
                 if (e == null || e.Value.Item1 == NotificationType.ClaimUnassignedNotification) return; // handled by behaviors 
-                await NavigationService.GoBackAsync(nameof(MapViewModel));
+                await NavigationService.GoBackAsync(Routes.Map);
                 if (ClaimsService.UpdateState != ClaimUpdateState.NoUpdates)
                     return;
                 await ResolveClaimNotificationInteraction();

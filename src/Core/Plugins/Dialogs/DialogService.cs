@@ -62,8 +62,9 @@ public class DialogService : IDialogService
         var heading = string.IsNullOrEmpty(message) ? title
             : string.IsNullOrEmpty(title) ? message : $"{title}\n{message}";
         var result = await OnPage(page => page.DisplayActionSheetAsync(heading, cancel, destructive, buttons));
-        // The callback runs for the sheet's own buttons only, not for Cancel or a dismissal.
-        if (result != null && (result == destructive || buttons.Contains(result)))
+        // A sheet with a Cancel button calls back for its other buttons only, not for Cancel or a
+        // dismissal; a sheet without one hands on whatever ended it, a dismissal (null) included.
+        if (cancel == null || (result != null && result != cancel))
             callback?.Invoke(result);
     }
 

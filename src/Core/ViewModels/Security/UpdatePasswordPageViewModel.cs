@@ -97,13 +97,15 @@ public class UpdatePasswordPageViewModel: BaseSecurityPageViewModel<bool>
     }
     
     /// <summary>
-    /// Must run before the page binds, because PageName, InfoMessage and
-    /// ShowCurrentPasswordActionIcon read _LoginFlow without raising change notifications when it
-    /// is set.
+    /// The page hands the flag on after it has bound, so the texts that read _LoginFlow are raised
+    /// again.
     /// </summary>
     public override void Prepare(bool parameter)
     {
         _LoginFlow = parameter;
+        OnPropertyChanged(nameof(PageTitle));
+        OnPropertyChanged(nameof(InfoMessage));
+        OnPropertyChanged(nameof(ShowCurrentPasswordActionIcon));
     }
 
     /// <summary>
