@@ -299,9 +299,7 @@ public class FieldReportTests(AppFixture app)
 			await SelectClaimAsync(LiabilityClaim, map => map.OpenFieldReportPageCommand.ExecuteAsync(null));
 			var rejection = await AppFixture.ViewModelOf<RejectionDetailsPage, RejectionDetailsPageViewModel>();
 			await AppFixture.OnMain(() => { rejection.MakeEditsCommand.Execute(null); return Task.CompletedTask; });
-			var report = await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
-			await AppFixture.WaitFor(() => report.Items.OfType<FieldReportMenuItemViewModel>().Any(), "the forms and the gallery row");
-			await Task.Delay(1000);
+			var report = await FieldReportShownAsync();
 			await FillLiabilityReportAsync(report);
 			var before = Activity();
 
@@ -395,7 +393,7 @@ public class FieldReportTests(AppFixture app)
 		return await AppFixture.ViewModelOf<TPage, TViewModel>();
 	}
 
-	/// <summary>Gives claim 6 an estimate and one photo (with the caption given) in place of its area's photos on the backend, runs <paramref name="act"/>, then restores both.</summary>
+	/// <summary>Gives claim 6 an estimate and one photo (with the caption given) in place of its area's photos on the backend, runs <paramref name="act"/>, then restores the claim and removes the area's photos.</summary>
 	async Task WithLiabilityPhotoAsync(string? caption, Func<JObject, Task> act)
 	{
 		const string area = "ca000000-0000-0000-0000-000000000006";
@@ -494,6 +492,12 @@ public class FieldReportTests(AppFixture app)
 	async Task<FieldReportPageViewModel> OpenFieldReportAsync(string claimId)
 	{
 		await SelectClaimAsync(claimId, map => map.OpenFieldReportPageCommand.ExecuteAsync(null));
+		return await FieldReportShownAsync();
+	}
+
+	/// <summary>The field report page the user sees, once its forms and gallery row have loaded.</summary>
+	static async Task<FieldReportPageViewModel> FieldReportShownAsync()
+	{
 		var report = await AppFixture.ViewModelOf<FieldReportPage, FieldReportPageViewModel>();
 		await AppFixture.WaitFor(() => report.Items.OfType<FieldReportMenuItemViewModel>().Any(), "the forms and the gallery row");
 		await Task.Delay(1000);
