@@ -235,10 +235,12 @@ public class PhotoTests(AppFixture app)
 	{
 		await app.SignInAsync();
 		var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
-		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.ClaimNo == claimNo), "the claim " + claimNo);
+		// The sign-in's sync ends by hiding the map's loading indicator, which the claim panel shares.
+		await AppFixture.WaitFor(() => map.AllClaims.Any(c => c.ClaimNo == claimNo) && !app.Services.GetRequiredService<ISynchronizationService>().IsDeviceSyncInProgress, "the claim " + claimNo);
 		var claims = app.Services.GetRequiredService<IClaimsService>();
 		await AppFixture.OnMain(() => { map.SelectedListItem = map.AllClaims.First(c => c.ClaimNo == claimNo); return Task.CompletedTask; });
-		await AppFixture.WaitFor(() => claims.SelectedClaim?.ClaimNo == claimNo && Media.SelectedCategory?.ClaimId == claims.SelectedClaim.Id, "the claim's photo area");
+		// The panel is busy until the claim's photo areas and photos are loaded; the user waits for it.
+		await AppFixture.WaitFor(() => !HostPlatform.CurrentPage(Shell.Current).IsBusy && claims.SelectedClaim?.ClaimNo == claimNo && Media.SelectedCategory?.ClaimId == claims.SelectedClaim.Id, "the claim's photo area");
 		return map;
 	}
 

@@ -68,7 +68,7 @@ public class SecurityTests(AppFixture app)
 		await Submit(await LoginPageAsync(app), user.Email, temporary);
 
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
-		Assert.Equal((AppResources.UpdateFirstPasswordPageTitle, update.InfoMessage), await PasswordPageTexts());
+		await AppFixture.WaitFor(() => PasswordPageTexts() == (AppResources.UpdateFirstPasswordPageTitle, update.InfoMessage), "the first-password page's texts");
 		Assert.False(update.ShowCurrentPasswordActionIcon);
 		await PopLoginStackAsync();
 	}
@@ -81,7 +81,7 @@ public class SecurityTests(AppFixture app)
 		var authCode = await AppFixture.ViewModelOf<AuthCodePage, AuthCodePageViewModel>();
 		await EnterCode(authCode, "975310");
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
-		Assert.Equal((AppResources.UpdateFirstPasswordPageTitle, update.InfoMessage), await PasswordPageTexts());
+		await AppFixture.WaitFor(() => PasswordPageTexts() == (AppResources.UpdateFirstPasswordPageTitle, update.InfoMessage), "the first-password page's texts");
 
 		Assert.Equal(Text("PasswordsNotMatch"), await ChangePassword(update, user.Password, "Newpass#2025", "Newpass#2026"));
 		Assert.Equal(Text("CurrentPasswordInvalid"), await ChangePassword(update, "Wrong#2024", "Newpass#2025", "Newpass#2025", error: u => u.InlineError));
@@ -106,7 +106,7 @@ public class SecurityTests(AppFixture app)
 		var account = await AccountPageAsync();
 		await AppFixture.OnMain(() => account.OpenUpdatePasswordPageCommand.ExecuteAsync(null));
 		var update = await AppFixture.ViewModelOf<UpdatePasswordPage, UpdatePasswordPageViewModel>();
-		Assert.Equal((AppResources.UpdatePasswordPageTitle, AppResources.UpdatePasswordInfoMessage), await PasswordPageTexts());
+		await AppFixture.WaitFor(() => PasswordPageTexts() == (AppResources.UpdatePasswordPageTitle, AppResources.UpdatePasswordInfoMessage), "the change-password page's texts");
 
 		Assert.Equal(Text(error), await ChangePassword(update, AppFixture.Password, password, password));
 		await AppFixture.OnMain(() => Shell.Current.GoToAsync("//MapPage"));
@@ -218,12 +218,12 @@ public class SecurityTests(AppFixture app)
 		await authCode.SubmitCommand.ExecuteAsync(null);
 	});
 
-	/// <summary>The title and the info text the password page shows.</summary>
-	private static Task<(string, string)> PasswordPageTexts() => AppFixture.OnMain(() =>
+	/// <summary>The title and the info text the password page shows (read on the main thread).</summary>
+	private static (string, string) PasswordPageTexts()
 	{
 		var page = HostPlatform.CurrentPage(Shell.Current);
-		return Task.FromResult((page.Title, page.FindByName<VerticalStackLayout>("ContentStack").Children.OfType<Label>().First().Text));
-	});
+		return (page.Title, page.FindByName<VerticalStackLayout>("ContentStack")?.Children.OfType<Label>().FirstOrDefault()?.Text);
+	}
 
 	/// <summary>Types the three passwords, taps Submit and gives the error the page shows under the new password (or the one <paramref name="error"/> picks).</summary>
 	private static Task<string> ChangePassword(UpdatePasswordPageViewModel update, string current, string password, string confirm, Func<UpdatePasswordPageViewModel, string>? error = null) => AppFixture.OnMain(async () =>

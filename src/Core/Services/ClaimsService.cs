@@ -188,13 +188,17 @@ namespace Lightning.MAUI.Core.Services
         /// <summary>
         /// Reloads the selection from the repository and assigns the backing field directly,
         /// bypassing SetProperty. Both change notifications are then raised explicitly. If the
-        /// claim has since been deleted, the selection becomes null.
+        /// claim has since been deleted, the selection becomes null. A claim selected while the
+        /// repository is read stays selected.
         /// </summary>
         private async Task HardRefreshSelectedClaim()
         {
             if (SelectedClaim != null)
             {
-                var claim = await _ClaimRepository.FirstOrDefaultAsync(x => x.Id == _SelectedClaim.Id);
+                var selected = _SelectedClaim;
+                var claim = await _ClaimRepository.FirstOrDefaultAsync(x => x.Id == selected.Id);
+                if (_SelectedClaim != selected)
+                    return;
 
                 _SelectedClaim = claim;
 
