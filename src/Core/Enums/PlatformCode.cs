@@ -8,7 +8,7 @@ namespace Lightning.MAUI.Core.Enums
         None = 0,
         Ios = 1,
         Droid = 2,
-        UWP = 3,
+        UWP = 4,
         /// <summary>
         /// All is Ios | Droid, which is numerically 3.
         /// </summary>
