@@ -79,7 +79,21 @@ public sealed class LegacyThreadDispatcher : ILegacyThreadDispatcher
                 return default;
             }
 
-            var newTask = Task.Run(() => textResponse.ContinueWith(t => { tcs.SetResult(t.Result); }));
+            var newTask = Task.Run(() => textResponse.ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    tcs.SetException(t.Exception.InnerExceptions);
+                }
+                else if (t.IsCanceled)
+                {
+                    tcs.SetCanceled();
+                }
+                else
+                {
+                    tcs.SetResult(t.Result);
+                }
+            }));
             RunTaskSynchronously(newTask);
             return tcs.Task.Result;
         }
@@ -125,23 +139,31 @@ public sealed class LegacyThreadDispatcher : ILegacyThreadDispatcher
         {
             var taskCompletionSource = new TaskCompletionSource<bool>();
 
-            // Completes with false only when the task faulted. A cancelled task is not faulted, so
-            // it reports true.
+            // Completes with false only when the task faulted or could not be obtained. A cancelled
+            // task is not faulted, so it reports true.
             Func<Task<bool>> task = async () =>
             {
-                await taskResult.Invoke()
-                    .ContinueWith(t =>
-                    {
-                        if (t.IsFaulted)
+                try
+                {
+                    await taskResult.Invoke()
+                        .ContinueWith(t =>
                         {
-                            _logger.LogError(t.Exception, "Task ran on main thread encountered an error");
-                            taskCompletionSource.SetResult(false);
-                        }
-                        else
-                        {
-                            taskCompletionSource.SetResult(true);
-                        }
-                    });
+                            if (t.IsFaulted)
+                            {
+                                _logger.LogError(t.Exception, "Task ran on main thread encountered an error");
+                                taskCompletionSource.SetResult(false);
+                            }
+                            else
+                            {
+                                taskCompletionSource.SetResult(true);
+                            }
+                        });
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e, "Task ran on main thread encountered an error");
+                    taskCompletionSource.TrySetResult(false);
+                }
 
                 var result = await taskCompletionSource.Task;
                 return result;
@@ -183,6 +205,12 @@ public sealed class LegacyThreadDispatcher : ILegacyThreadDispatcher
                         // Passing the inner exceptions means an awaiting caller sees the original
                         // exception rather than an AggregateException.
                         taskCompletionSource.SetException(t.Exception.InnerExceptions);
+                        return;
+                    }
+
+                    if (t.IsCanceled)
+                    {
+                        taskCompletionSource.SetCanceled();
                         return;
                     }
 
