@@ -27,8 +27,8 @@ public static class ClassHelper
             // because they cannot be read without arguments.
             var query = type.GetProperties(bindingFlags)
                 .Where(pi => !ignoreList.Contains(pi.Name) && pi.PropertyType.IsSimpleType() && pi.GetIndexParameters().Length == 0)
-                .Select(pi => new { pi, selfValue = type.GetProperty(pi.Name).GetValue(self, null) })
-                .Select(a => new { a, toValue = type.GetProperty(a.pi.Name).GetValue(to, null) })
+                .Select(pi => new { pi, selfValue = pi.GetValue(self, null) })
+                .Select(a => new { a, toValue = a.pi.GetValue(to, null) })
                 .Where(a => (a.a.selfValue != a.toValue) && (a.a.selfValue == null || !a.a.selfValue.Equals(a.toValue)))
                 .Select(a => a.a.selfValue);
 
