@@ -109,6 +109,7 @@ namespace Lightning.MAUI.Core.Helpers
 		private void Command_OnCanExecuteChanged(object sender, EventArgs e)
 		{
 			OnPropertyChanged(nameof(IsEnabled));
+			OnPropertyChanged(nameof(IconImageSource));
 		}
 	}
 }
