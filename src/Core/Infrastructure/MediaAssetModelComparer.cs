@@ -15,8 +15,7 @@ public class MediaAssetModelComparer : IEqualityComparer<ClaimGalleryMediaAssetM
 
     public int GetHashCode(ClaimGalleryMediaAssetModel obj)
     {
-        // Hash also mixes in Name, so two equal items with different names may hash differently
-        // and be missed in hash sets.
-        return obj.MediaAsset.Id.GetHashCode() + obj.MediaAsset.Name.GetHashCode();
+        // Hash uses the asset Id only, matching Equals.
+        return obj.MediaAsset.Id.GetHashCode();
     }
 }
