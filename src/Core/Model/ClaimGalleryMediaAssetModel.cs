@@ -67,6 +67,7 @@ namespace Lightning.MAUI.Core.Model
 			{
 				if (SetProperty(ref _MediaAsset, value))
 				{
+					_thumbnailData = null;
 					// Assigning a different asset resets both the order and the baseline to that
 					// asset's order, or to 0 when the asset is null. IsOrderChanged then reads
 					// false.
