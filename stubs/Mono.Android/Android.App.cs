@@ -94,6 +94,7 @@ public class Application : Context
 [Flags]
 public enum PendingIntentFlags
 {
+	Immutable = 67108864,
 	UpdateCurrent = 134217728
 }
 

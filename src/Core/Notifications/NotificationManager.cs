@@ -37,9 +37,9 @@ namespace Lightning.MAUI.Core.Notifications
                         var intent = new Intent(Context, typeof(MainActivity));
                         intent.PutExtra("notificationType", notificationType.ToString());
                         intent.PutExtra("payload", JsonConvert.SerializeObject(payload));
-                        // Request code 0 with UpdateCurrent means all notifications share one
-                        // pending intent, whose extras are overwritten by the latest call.
-                        var pendingIntent = PendingIntent.GetActivity(Context, 0, intent, PendingIntentFlags.UpdateCurrent);
+                        // The request code is the notification type with UpdateCurrent, so each type
+                        // has one pending intent, whose extras are overwritten by the latest call.
+                        var pendingIntent = PendingIntent.GetActivity(Context, (int)notificationType, intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
 #pragma warning disable CS8829
                         var notification = new NotificationCompat.Builder(Context, "Lightning")
