@@ -9,6 +9,7 @@ using Lightning.MAUI.Core.ViewModels;
 using Lightning.MAUI.UI.Components;
 using Lightning.MAUI.UI.Extensions;
 using System.ComponentModel;
+using System.Globalization;
 using CommunityToolkit.Maui.Core.Platform;
 using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Maps;
@@ -108,8 +109,8 @@ public partial class MapPage : BasePage
             // Rows with fewer than three fields or non-numeric coordinates are skipped, so a text
             // header row is dropped as well.
             if (values.Length >= 3 &&
-                double.TryParse(values[1], out var latitude) &&
-                double.TryParse(values[2], out var longitude))
+                double.TryParse(values[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude) &&
+                double.TryParse(values[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
             {
                 stateGeoLocations.Add(new StateGeoLocation
                 {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.Serialization;
 
 namespace Lightning.MAUI.Core.Plugins.Location;
@@ -49,11 +50,18 @@ public class GeoLocation
 
         var split = data.Split(' ');
 
-        // Parsing uses the current culture; a bad number throws FormatException, and a single
-        // value throws IndexOutOfRangeException.
-        this.Latitude = double.Parse(split[0]);
+        // Parsing tries the invariant culture first, then the current culture; a bad number throws
+        // FormatException, and a single value throws IndexOutOfRangeException.
+        this.Latitude = ParseCoordinate(split[0]);
 
-        this.Longitude = double.Parse(split[1]);
+        this.Longitude = ParseCoordinate(split[1]);
+    }
+
+    private static double ParseCoordinate(string value)
+    {
+        return double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var result)
+            ? result
+            : double.Parse(value);
     }
 
     /// <summary>
