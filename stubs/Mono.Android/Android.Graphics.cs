@@ -1,4 +1,4 @@
-// Stand-in for Android.Graphics (Mono.Android): Color, Bitmap, BitmapFactory and Matrix. Bitmaps are
+// Stand-in for Android.Graphics (Mono.Android): Color, RectF, Bitmap, BitmapFactory and Matrix. Bitmaps are
 // SkiaSharp bitmaps, so images are really decoded, transformed and encoded.
 using SkiaSharp;
 
@@ -30,7 +30,27 @@ public class Matrix : IDisposable
 		return true;
 	}
 
+	/// <summary>
+	/// Transforms the rectangle in place into the bounds of its mapped corners.
+	/// </summary>
+	public void MapRect(RectF rect)
+	{
+		var mapped = Value.MapRect(new SKRect(rect.Left, rect.Top, rect.Right, rect.Bottom));
+		(rect.Left, rect.Top, rect.Right, rect.Bottom) = (mapped.Left, mapped.Top, mapped.Right, mapped.Bottom);
+	}
+
 	public void Dispose() { }
+}
+
+public class RectF(float left, float top, float right, float bottom)
+{
+	public float Left { get; set; } = left;
+	public float Top { get; set; } = top;
+	public float Right { get; set; } = right;
+	public float Bottom { get; set; } = bottom;
+
+	public float Width() => Right - Left;
+	public float Height() => Bottom - Top;
 }
 
 /// <summary>

@@ -40,17 +40,6 @@ public class ImageAdjustmentService() : IImageAdjustmentService
         using var stream = new MemoryStream(imageData);
         var sourceBitmap = BitmapFactory.DecodeStream(stream);
 
-        float scaleWidth = sourceBitmap.Width;
-        float scaleHeight = sourceBitmap.Height;
-
-        if (resize)
-        {
-            // These are ratios, not sizes: a target of 800 on a 1600-pixel source gives 0.5. Each
-            // axis scales on its own, so the aspect ratio can change.
-            scaleWidth = (float)width / (float)sourceBitmap.Width;
-            scaleHeight = (float)height / (float)sourceBitmap.Height;
-        }
-
         using var matrix = new Matrix();
 
         // Only rotate if we need to
@@ -62,6 +51,13 @@ public class ImageAdjustmentService() : IImageAdjustmentService
         // Only scale if we need to
         if (resize)
         {
+            // These are ratios, not sizes: a target of 800 on a 1600-pixel source gives 0.5. Each
+            // axis scales on its own, so the aspect ratio can change. The ratios are taken against
+            // the rotated bounds, so the output matches the target size.
+            var rotatedBounds = new Android.Graphics.RectF(0, 0, sourceBitmap.Width, sourceBitmap.Height);
+            matrix.MapRect(rotatedBounds);
+            float scaleWidth = (float)width / rotatedBounds.Width();
+            float scaleHeight = (float)height / rotatedBounds.Height();
             matrix.PostScale(scaleWidth, scaleHeight);
         }
 
