@@ -11,7 +11,7 @@ internal static class EmailHelper
             return false;
         }
 
-        string pattern = @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,3})+)$";
+        string pattern = @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$";
         Regex regex = new Regex(pattern);
 
         var result = value;

@@ -47,7 +47,7 @@ namespace Lightning.MAUI.Core.ViewModels
         }
 
         string _Email = string.Empty;
-        [RegularExpressionValidator(Pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$", Message = "Enter a valid email address or leave empty.", Required = false)]
+        [RegularExpressionValidator(Pattern = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$", Message = "Enter a valid email address or leave empty.", Required = false)]
         public string Email
         {
             get => _Email;

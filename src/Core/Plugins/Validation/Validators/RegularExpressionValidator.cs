@@ -5,7 +5,7 @@ namespace Lightning.MAUI.Core.Plugins.Validation.Validators;
 
 public sealed class RegularExpressionValidator : Validator
 {
-    public const string EMAIL_REGEX = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+    public const string EMAIL_REGEX = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
     /// <summary>
     /// Needs a digit, a lower and an upper case letter and a listed symbol in eight or more
     /// characters. It is unanchored, so a matching stretch anywhere suffices.
