@@ -50,6 +50,7 @@ public class AppService : IAppService
 
 	bool _EnteringForeground;
 	CancellationTokenSource _LastUserActivityCTS;
+	readonly object _UserActivityLock = new();
 
 	(NotificationType NotificationType, BasePayload BasePayload)? _LastNotification;
 
@@ -499,7 +500,8 @@ public class AppService : IAppService
 				_EnteringForeground = false;
 				// Leaving a page or the app cancels the pending timeout; the next appearance or
 				// foreground starts a new one.
-				_LastUserActivityCTS?.Cancel();
+				lock (_UserActivityLock)
+					_LastUserActivityCTS?.Cancel();
 				break;
 		}
 	}
@@ -533,16 +535,26 @@ public class AppService : IAppService
 	{
 		try
 		{
-			// we could be already monitoring user activity
-			if (_LastUserActivityCTS != null)
+			CancellationTokenSource cts;
+			lock (_UserActivityLock)
 			{
-				CleanupLastUserActivityCTS();
+				// we could be already monitoring user activity
+				if (_LastUserActivityCTS != null)
+				{
+					CleanupLastUserActivityCTS();
+				}
+				cts = _LastUserActivityCTS = new CancellationTokenSource();
 			}
-			_LastUserActivityCTS = new CancellationTokenSource();
 			_Log.LogDebug($"Started - idle time is {idleTime}");
 
-			await Task.Delay(idleTime, _LastUserActivityCTS.Token);
-			CleanupLastUserActivityCTS();
+			await Task.Delay(idleTime, cts.Token);
+			lock (_UserActivityLock)
+			{
+				// a newer monitor has taken over
+				if (_LastUserActivityCTS != cts)
+					return;
+				CleanupLastUserActivityCTS();
+			}
 
 			_Log.LogDebug("Finished - logout(false)");
 			SessionTimeoutOccured?.Invoke(this, new EventArgs());
