@@ -92,6 +92,30 @@ public class LoginTests(AppFixture app)
 		}
 	}
 
+	[Fact]
+	public async Task ASoftLockedUserIsRefusedOfflineAlsoWithTheRightPassword()
+	{
+		var user = NewUser(app, userStatus: "SoftLocked");
+		var login = await LoginPageAsync(app);
+		await Submit(login, user.Email, user.Password);
+		Assert.True(login.UserSoftLocked);
+		try
+		{
+			await app.SetOnlineAsync(false);
+			await Submit(login, user.Email, user.Password);
+
+			Assert.True(login.UserSoftLocked);
+			Assert.False(app.Services.GetRequiredService<IAuthenticationService>().IsAuthenticated);
+			Assert.Contains("LoginPage", AppFixture.Location);
+		}
+		finally
+		{
+			await app.SetOnlineAsync(true);
+			// The Login page keeps showing the last user's lock until another sign-in is tried.
+			await Submit(login, "nobody@claimsco.dev", "x");
+		}
+	}
+
 	[Theory]
 	[InlineData("success", "MapPage")]
 	[InlineData("fail", "LoginPage")]

@@ -292,7 +292,7 @@ public class AuthService : IAuthenticationService
             // This runs before the failure branch on purpose, because on a wrong password it
             // raises the attempt counter and may lock the user.
             var isUserSessionValid = ValidateUserSessionOffline(CurrentSession, passwordIsValid);
-            if (!isTryInitUserSession || !passwordIsValid) // some offline or local login validation was failed
+            if (!isTryInitUserSession || !passwordIsValid || !isUserSessionValid) // some offline or local login validation was failed
             {
                 var result = new UserSession(CurrentSession);
                 // The session is cleared after a failed local check so that IsAuthenticated stays
