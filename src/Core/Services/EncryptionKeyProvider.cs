@@ -13,9 +13,9 @@ public class EncryptionKeyProvider : IEncryptionKeyProvider
     public EncryptionKeyProvider(ILocalStorageService localStorageService)
     {
         _LocalStorageService = localStorageService;
-        // Initialization runs on a background thread, so KeyPair stays default until it finishes;
-        // callers reading it right after construction can see null arrays.
-        Task.Run(Initialize);
+        // Initialization runs before the constructor returns, so KeyPair is set for callers
+        // reading it right after construction.
+        Initialize();
     }
     private void Initialize()
     {
