@@ -245,12 +245,13 @@ public class InspectionDataManagerService : IInspectionDataManagerService
             _Log.LogDebug($"{connon} - Calling backend - ClaimId: {_CurrentClaimId}, Online: {_AppService.Connected}");
 
             // Synchronize claim inputs and outputs
+            var claimId = _CurrentClaimId;
             _ = Task.Run(async() =>  
             {
                 // Input results are synced before form inputs, and each waits for the previous one
                 // inside the background task. The caller waits for neither.
-                await _SynchronizationService.SynchronizeCompatibleTypes<ClaimInputResult, Guid?, Guid>(_CurrentClaimId, SourceOfTruth.Mobile, true).ConfigureAwait(false);
-                await _SynchronizationService.SynchronizeCompatibleTypes<ClaimFormInput, Guid?, Guid>(_CurrentClaimId ,SourceOfTruth.Mobile, true).ConfigureAwait(false);
+                await _SynchronizationService.SynchronizeCompatibleTypes<ClaimInputResult, Guid?, Guid>(claimId, SourceOfTruth.Mobile, true).ConfigureAwait(false);
+                await _SynchronizationService.SynchronizeCompatibleTypes<ClaimFormInput, Guid?, Guid>(claimId ,SourceOfTruth.Mobile, true).ConfigureAwait(false);
             }).ConfigureAwait(false);
         }
     }
