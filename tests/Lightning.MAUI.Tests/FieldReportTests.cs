@@ -156,6 +156,13 @@ public class FieldReportTests(AppFixture app)
 		await AppFixture.OnMain(() => structures.AddItem(structures.AllItems.First(i => i.Name == "Shed")));
 		await AppFixture.WaitFor(() => structures.Items.Any(i => !before.Contains(i.Option.Id)), "the picked structure");
 		var shed = (EditItemViewModel)structures.Items.Single(i => !before.Contains(i.Option.Id));
+		// The shed's damage level, picked and completed, goes back to the structures.
+		await Task.Delay(800);
+		await AppFixture.OnMain(() => structures.ItemTappedCommand.ExecuteAsync(shed));
+		var damage = await AppFixture.ViewModelOf<SingleSelectPage, SingleSelectPageViewModel>();
+		await AppFixture.WaitFor(() => damage.Items?.Any() == true, "the damage levels");
+		await AppFixture.OnMain(() => { damage.ItemSelectedCommand.Execute(damage.Items.First(i => i.Option.OptionText == "Minor")); return damage.CompleteOrContinueCommand.ExecuteAsync(null); });
+		await AppFixture.WaitFor(() => HostPlatform.CurrentPage(Shell.Current).BindingContext == structures, "the structures again");
 		var name = "Shed " + Guid.NewGuid().ToString()[..4];
 		bool OnServer() { lock (app.Store.Gate) return app.Store["ClaimFormInput"].Any(r => (string?)r["Name"] == name); }
 

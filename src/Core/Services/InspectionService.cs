@@ -423,13 +423,13 @@ public class InspectionService : ObservableObject, IInspectionService
     /// </summary>
     public int NumberOfPagesToGoBack()
     {
-        // MandatorySelectAdd appears twice, and a HashSet ignores the duplicate.
+        // Both select-add page kinds count as select-type ancestors.
         var specialCases = new HashSet<InspectionView>
         {
             InspectionView.MandatorySelect,
             InspectionView.MultiSelect,
             InspectionView.MandatorySelectAdd,
-            InspectionView.MandatorySelectAdd,
+            InspectionView.MultiSelectAdd,
         };
 
         var depth = 1;
