@@ -156,6 +156,7 @@ namespace Lightning.MAUI.Core.Services
             }
 
             MediaLoadingStatus statusId = MediaLoadingStatus.NotLoaded;
+            MediaAsset savedItem = item;
 
             if (_AppService.Connected)
             {
@@ -209,6 +210,8 @@ namespace Lightning.MAUI.Core.Services
                                                 ClaimCategoryMediaAssetMap[item.ClaimAssetCategoryId][index] = ret.Payload;
                                             }
                                         }
+
+                                        savedItem = ret.Payload;
                                     }
                                 }
                             }
@@ -241,7 +244,8 @@ namespace Lightning.MAUI.Core.Services
                 {
                     /* Mark as saved in the cloud. */
                     item.ResetStatus();
-                    await _MediaAssetRepository.SaveAsync(item);
+                    savedItem.ResetStatus();
+                    await _MediaAssetRepository.SaveAsync(savedItem);
 
                     statusId = MediaLoadingStatus.Loaded;
                 }

@@ -1960,6 +1960,7 @@ namespace Lightning.MAUI.Core.Services
             }
 
             MediaLoadingStatus statusId = MediaLoadingStatus.NotLoaded;
+            MediaAsset savedItem = item;
 
             if (_AppService.Connected)
             {
@@ -2013,6 +2014,8 @@ namespace Lightning.MAUI.Core.Services
                                                 ClaimCategoryMediaAssetMap[item.ClaimAssetCategoryId][index] = ret.Payload;
                                             }
                                         }
+
+                                        savedItem = ret.Payload;
                                     }
                                 }
                             }
@@ -2045,7 +2048,8 @@ namespace Lightning.MAUI.Core.Services
                 {
                     /* Mark as saved in the cloud. */
                     item.ResetStatus();
-                    await _MediaAssetRepository.SaveAsync(item);
+                    savedItem.ResetStatus();
+                    await _MediaAssetRepository.SaveAsync(savedItem);
 
                     statusId = MediaLoadingStatus.Loaded;
                 }
