@@ -352,12 +352,16 @@ namespace Lightning.MAUI.Core.Services
                             // The completion callback runs after the write. If the write throws,
                             // the callback does not run here; the check at the end of the method
                             // calls it instead.
-                            await Task.Run(() => _LocalStorageService.PutData(filename, encryptedData))
-                                      .ContinueWith(_ => storeCompletionTask is null ? Task.CompletedTask : storeCompletionTask());
+                            await Task.Run(() => _LocalStorageService.PutData(filename, encryptedData));
                         }
                         catch // Unable to save
                         {
                             result = false;
+                        }
+
+                        if (result && storeCompletionTask is not null)
+                        {
+                            await storeCompletionTask();
                         }
                     }
                 }
