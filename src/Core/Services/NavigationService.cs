@@ -178,7 +178,7 @@ public class NavigationService(ILogger<NavigationService> logger, IServiceProvid
         {
             await Task.Delay(1);
 
-            Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(async () =>
+            await Microsoft.Maui.ApplicationModel.MainThread.InvokeOnMainThreadAsync(async () =>
             {
                 for (int i = 0; i < numberOfPagesToClose; i++)
                 {
