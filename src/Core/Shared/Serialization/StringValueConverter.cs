@@ -29,7 +29,7 @@ namespace Lightning.MAUI.Core.Shared.Serialization
                 if (string.IsNullOrEmpty(stringValue))
                     return null;
 
-                return GetEnumFromStringValue(objectType, stringValue);
+                return GetEnumFromStringValue(Nullable.GetUnderlyingType(objectType) ?? objectType, stringValue);
             }
 
             // Any non-string token, numbers included, reads as null rather than as an enum value.
@@ -51,7 +51,7 @@ namespace Lightning.MAUI.Core.Shared.Serialization
             }
 
             //NOTE: Perform a sanity check to ensure that all of the enumeration members have a string equivalent defined
-            var enumValues = System.Enum.GetValues(objectType).Cast<Enum>();
+            var enumValues = System.Enum.GetValues(typeInfo.AsType()).Cast<Enum>();
             var enumStringValues = enumValues.Select(GetEnumStringValue);
 
             var enumStringHashSet = new System.Collections.Generic.HashSet<string>();
