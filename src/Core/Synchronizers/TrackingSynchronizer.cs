@@ -33,7 +33,7 @@ namespace Lightning.MAUI.Core.Synchronizers
             // A record without an Id cannot match a local row, so no lookup is made.
             if (!id.HasValue)
             {
-                return null;
+                return Task.FromResult<Tracking?>(null);
             }
 
             return local.FirstOrDefaultAsync((Expression<Func<Tracking?, bool>>)(x => x.Id == id));
