@@ -107,11 +107,14 @@ public class TneTests(AppFixture app)
 			await Task.Delay(1000); // the page's own Initialize and Prepare's both fill the form
 			await AppFixture.OnMain(() =>
 			{
+				// The edit also picks another activity: the entry takes its code and its kind of value.
+				capture.SelectedActivityCode = capture.SelectableActivityCodes.First(c => c.Code == "300");
 				capture.EntryValue = 2m;
+				capture.EntryDescription = "Field time kept " + tag;
 				return capture.SubmitCommand.ExecuteAsync(null);
 			});
 			list = await AppFixture.ViewModelOf<TneViewPage, TneViewViewModel>();
-			await AppFixture.WaitFor(() => list.TneRecords.Any(r => r.TneEntry.Description == "Field time kept " + tag && r.TneEntry.Hours == 2m), "the edited entry in the list");
+			await AppFixture.WaitFor(() => list.TneRecords.Any(r => r.TneEntry.Description == "Field time kept " + tag && r.TneEntry.WorkCode == "300" && r.TneEntry.Amount == 2m), "the edited entry in the list");
 			var dropped = list.TneRecords.Single(r => r.TneEntry.Description.StartsWith("Mileage dropped"));
 			await AppFixture.OnMain(() => { list.RemoveItemCommand!.Execute(dropped); return Task.CompletedTask; });
 			await AppFixture.WaitFor(() => !list.TneRecords.Contains(dropped), "the deleted entry leaving the list");
@@ -125,7 +128,7 @@ public class TneTests(AppFixture app)
 
 		// Back online, the TNE sync sends the entry, deletes it here and tells the user.
 		var entry = await WaitForServerEntryAsync("Field time kept " + tag);
-		Assert.Equal(2m, (decimal)entry["Hours"]!);
+		Assert.Equal(("300", 2m), ((string)entry["WorkCode"]!, (decimal)entry["Amount"]!));
 		Assert.DoesNotContain(ServerEntries(), e => (string?)e["Description"] == "Mileage dropped " + tag);
 		for (var i = 0; i < 100 && (await LocalEntriesAsync(tag)).Count > 0; i++)
 			await Task.Delay(100);

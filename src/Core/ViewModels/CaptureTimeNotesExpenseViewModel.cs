@@ -391,8 +391,8 @@ namespace Lightning.MAUI.Core.ViewModels
                 }
                 else
                 {
-                    // In edit mode the work code is not updated here, because the activity is
-                    // reapplied from the stored entry.
+                    // In edit mode the work code is updated from the selected activity.
+                    _tneEntry.WorkCode = SelectedActivityCode.Code;
                     _tneEntry.TransactionDate = TransactionDate;
                     _tneEntry.Amount = GetAmount();
                     _tneEntry.Hours = GetHours();
