@@ -283,8 +283,14 @@ public class ClaimDetailsPageViewModel : BaseClaimDetailsPageViewModel
     protected override async Task OnDetailsSelected()
     {
         await DialogService.ShowLoadingAsync();
-        await ClaimsService.UpdateSelectedClaim(ClaimChangedValues.All);
-        await DialogService.HideLoadingAsync();
+        try
+        {
+            await ClaimsService.UpdateSelectedClaim(ClaimChangedValues.All);
+        }
+        finally
+        {
+            await DialogService.HideLoadingAsync();
+        }
     }
 
     private async Task OpenFieldReportPage()
