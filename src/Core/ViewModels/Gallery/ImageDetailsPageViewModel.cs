@@ -137,9 +137,8 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
             get => _SelectedClaimAssetCategory;
             set
             {
-                // The guard skips a reselection of the same area. The value must not be null,
-                // because value.ClaimAssetCategory is read before anything else.
-                if (_SelectedClaimAssetCategory?.ClaimAssetCategory.Id != value.ClaimAssetCategory.Id)
+                // The guard skips a reselection of the same area. A null value means no area.
+                if (_SelectedClaimAssetCategory?.ClaimAssetCategory.Id != value?.ClaimAssetCategory.Id)
                 {
                     // The setter cannot await, so faults are only logged. SetClaimAssetCategory
                     // also catches its own errors, so this handler rarely fires.
@@ -276,13 +275,13 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
                 {
                     await DialogService.ShowLoadingAsync();
                 }
-                ApplyChangesToOriginalMediaAsset();
-                // If the save fails, the original already holds the new name and caption. A later
-                // compare therefore sees no change, and the edit is not retried.
+                // The original takes the new name and caption only after a successful save, so a
+                // failed edit is still seen as changed and is retried later.
                 if (await SaveMediaAsset() == false)
                 {
                     return;
                 }
+                ApplyChangesToOriginalMediaAsset();
 
                 if (isNameChanged)
                 {
@@ -338,7 +337,7 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
                 }).ToList();
 
                 // This is null if the asset's area is not in the current claim's list, and in that
-                // case the setter throws. The exception is logged by the catch below.
+                // case no area is selected.
                 SelectedClaimAssetCategory = ClaimAssetCategories.FirstOrDefault((scc) => scc.ClaimAssetCategory.Id == MediaAssetViewModel.MediaAsset.ClaimAssetCategoryId);
                 LoadingStatus = MediaAssetViewModel.LoadingStatus;
 
@@ -430,8 +429,8 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
             if (isCurrentAsset)
             {
                 // Only category and photo type are copied back here. Name and description are
-                // copied by ApplyChangesToOriginalMediaAsset before saving, so Done does not
-                // report them as changed again.
+                // copied by ApplyChangesToOriginalMediaAsset after a successful save, so Done does
+                // not report them as changed again.
                 _OriginalMediaAsset.ClaimAssetCategoryId = mediaAsset.ClaimAssetCategoryId;
                 _OriginalMediaAsset.PhotoType = mediaAsset.PhotoType;
             }
@@ -490,8 +489,8 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
 
         private async Task InvertCover(bool updateService, MediaAssetGallery? mediaAsset = null)
         {
-            // The action runs after the save attempt, including a failed one. It sets this
-            // screen's photo as the cover, or clears the reference.
+            // The action runs after a successful save. It sets this screen's photo as the cover,
+            // or clears the reference.
             await InvertFlag(PhotoType.Cover, mediaAsset, () => _MediaService.CoverMediaAsset = updateService ? MediaAssetViewModel.MediaAsset : null);
         }
 
@@ -520,6 +519,8 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
             try
             {
                 await DialogService.ShowLoadingAsync();
+                var targetAsset = mediaAsset ?? MediaAssetViewModel.MediaAsset;
+                var previousOrder = targetAsset.Order;
                 if (mediaAsset == null)
                 {
                     // Order is set before the flag flips. A photo that is currently excluded gets
@@ -543,9 +544,18 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
                     // asset, such as the old cover, does not affect these bindings.
                     OnPropertyChanged(flag.ToPropertyName());
                 }
-                // The result is ignored. SaveMediaAsset has already alerted the user on failure,
-                // and the completion action still runs.
-                await SaveMediaAsset(mediaAsset);
+                // SaveMediaAsset has already alerted the user on failure. The flag and order are
+                // then restored, and the completion action does not run.
+                if (await SaveMediaAsset(mediaAsset) == false)
+                {
+                    targetAsset.PhotoType ^= flag;
+                    targetAsset.Order = previousOrder;
+                    if (mediaAsset == null)
+                    {
+                        OnPropertyChanged(flag.ToPropertyName());
+                    }
+                    return;
+                }
                 completeAction?.Invoke();
             }
             finally
