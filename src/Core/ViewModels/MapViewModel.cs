@@ -348,8 +348,8 @@ namespace Lightning.MAUI.Core.ViewModels
             if (showedReassignedAlert)
             {
                 // This is not awaited. One dialog covers every claim reassigned in this pass. This
-                // method can also run from the timer's Elapsed event, which is not on the UI
-                // thread.
+                // method can also run from the timer's Elapsed event, which is marshalled to the
+                // UI thread.
                 DialogService.AlertAsync(AppResources.DialogClaimReassignedMessage, AppResources.DialogClaimReassignedTitle, AppResources.DialogClaimReassignedButton);
             }
 
@@ -404,10 +404,10 @@ namespace Lightning.MAUI.Core.ViewModels
             if (_timer == null)
             {
                 _timer = new System.Timers.Timer(_newClaimsSnackbarVisibleTime.TotalMilliseconds);
-                // Elapsed fires on a thread-pool thread, and this method does not marshal to the
-                // UI thread. The handler is attached only once because the timer is created only
+                // Elapsed fires on a thread-pool thread, so the handler marshals to the UI
+                // thread. The handler is attached only once because the timer is created only
                 // once.
-                _timer.Elapsed += (_, _) => UpdateSnackbarStatus();
+                _timer.Elapsed += (_, _) => MainThread.BeginInvokeOnMainThread(() => UpdateSnackbarStatus());
             }
             if (_timer.Enabled) _timer.Stop();
             _timer.Start();
