@@ -398,7 +398,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
     {
         // While PrepareAsync is running, the fields are not yet loaded from the draft. Saving them
         // now would replace the stored draft with blanks.
-        if (_preparing)
+        if (_preparing || _claim == null)
         {
             return;
         }
@@ -644,6 +644,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
         catch (Exception exc)
         {
             _Log.LogError(exc, $"{nameof(MapViewModel)}: Failed to take picture - ItemNameId: {photoType.ToString()}_{ItemName}, Online: {AppService.Connected}");
+            await DialogService.HideLoadingAsync();
             await DialogService.AlertAsync(exc.Message, AppResources.Error, AppResources.Ok);
         }
     }
