@@ -194,8 +194,8 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
                     item.ItemStatus == ItemStatus.ReadyToSubmit);
 
                 var isSuccessful = await _contentInventorySheetService.SubmitContentInventorySheetItemsOfflineAsync(readyToSubmitItems);
-                // If the offline submit returns false, nothing is reset and no message is shown,
-                // and the loading overlay stays open.
+                // If the offline submit returns false, nothing is reset, the loading overlay closes
+                // and the error alert is shown.
                 if (isSuccessful)
                 {
                     _readyToSubmitCsiItemsCount = 0;
@@ -203,6 +203,11 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
                     OnPropertyChanged(nameof(CanSubmit));
                     await DialogService.HideLoadingAsync();
                     await DialogService.AlertAsync(AppResources.SuccessfullySubmitted, AppResources.Confirmation, AppResources.Ok, NavigateBackToToolbox);
+                }
+                else
+                {
+                    await DialogService.HideLoadingAsync();
+                    await DialogService.AlertAsync(AppResources.SubmissionReportErrorMessage, AppResources.Error, AppResources.Ok);
                 }
             }
             catch (Exception ex)
