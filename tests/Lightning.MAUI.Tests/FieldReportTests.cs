@@ -54,7 +54,7 @@ public class FieldReportTests(AppFixture app)
 		});
 	}
 
-	/// <summary>J17 (FTE users): a partial submit with the photo sheet picked sends that report alone and leaves the claim's status.</summary>
+	/// <summary>J17 (FTE users): a partial submit with no report picked shows why; with the photo sheet picked it sends that report alone and leaves the claim's status.</summary>
 	[Fact]
 	public async Task PartialSubmitSendsOnlyThePickedReport()
 	{
@@ -62,6 +62,9 @@ public class FieldReportTests(AppFixture app)
 		{
 			var report = await OpenFieldReportAsync(LiabilityClaim);
 			await AppFixture.OnMain(() => { report.Items.OfType<PartialSubmissionItemViewModel>().Single().IsPartialSubmissionToggled = true; return Task.CompletedTask; });
+			// With no report picked, the submit shows why in the list.
+			await AppFixture.OnMain(() => { report.SubmitPartialReportCommand.Execute(null); return Task.CompletedTask; });
+			await AppFixture.WaitFor(() => report.Items.OfType<ReportErrorItemViewModel>().Any(e => e.ErrorMessage == AppResources.PartialSubmissionReportErrorMessage), "the partial submit's error row");
 			await AppFixture.OnMain(() => { report.PartialReportItems.Single(r => r.ReportDescription == AppResources.PhotoSheet).IsPartialReportToggled = true; return Task.CompletedTask; });
 			var before = Activity();
 			HostPlatform.Answers.Enqueue(true);

@@ -167,7 +167,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
             // claim, so rows from another claim never show.
             if (InspectionService.LastInitializedClaimId == ClaimsService.SelectedClaim.Id)
             {
-                FormItems.ReplaceWithAsync(GetLatestFormItems(), OnPropertyChangedUpdateSubmitStatusAsync);
+                await FormItems.ReplaceWithAsync(GetLatestFormItems(), OnPropertyChangedUpdateSubmitStatusAsync);
             }
 
             if (AppService.Connected)
@@ -434,16 +434,18 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
         // When the key element is missing
         if (!HasPartialReportToggled)
         {
-            ErrorItems.ReplaceWithAsync(GetPartialReportErrorItems(), OnPropertyChangedUpdateSubmitStatusAsync);
+            await ErrorItems.ReplaceWithAsync(GetPartialReportErrorItems(), OnPropertyChangedUpdateSubmitStatusAsync);
             await OnPropertyChangedUpdateSubmitStatusAsync(nameof(Items));
+            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(FormItems.Concat(StaticItems).Concat(ErrorItems).ToList()));
 
             return;
         }
 
         if (ShowSubmitReportErrors())
         {
-            ErrorItems.ReplaceWithAsync(GetReportErrorItems(), OnPropertyChangedUpdateSubmitStatusAsync);
+            await ErrorItems.ReplaceWithAsync(GetReportErrorItems(), OnPropertyChangedUpdateSubmitStatusAsync);
             await OnPropertyChangedUpdateSubmitStatusAsync(nameof(Items));
+            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(FormItems.Concat(StaticItems).Concat(ErrorItems).ToList()));
 
             return;
         }
@@ -752,7 +754,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
         }
         else
         {
-            FormItems.ReplaceWithAsync(GetLatestFormItems(), OnPropertyChangedUpdateSubmitStatusAsync);
+            await FormItems.ReplaceWithAsync(GetLatestFormItems(), OnPropertyChangedUpdateSubmitStatusAsync);
             await OnPropertyChangedUpdateSubmitStatusAsync(nameof(Items));
         }
     }
