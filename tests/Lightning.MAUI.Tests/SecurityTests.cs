@@ -57,6 +57,9 @@ public class SecurityTests(AppFixture app)
 	public async Task ForgotPasswordMailsATemporaryPasswordThatLeadsToANewOne()
 	{
 		var user = NewUser(app);
+		// An address whose top-level domain has more than three letters.
+		lock (app.Store.Gate)
+			user.Email = user.Alias + "@claimsco.example";
 		var forgot = await ForgotPasswordPageAsync();
 
 		await AppFixture.OnMain(async () => { forgot.Email = user.Email; await forgot.SubmitCommand.ExecuteAsync(null); });

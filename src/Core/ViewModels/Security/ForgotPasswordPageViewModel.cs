@@ -32,7 +32,7 @@ public class ForgotPasswordPageViewModel : BaseSecurityPageViewModelResult<bool>
     public override string PageName => AppResources.ForgotPasswordPageTitle;
 
     [RequiredValidator(Message = "EmailRequired", OutputProperty = nameof(InlineError), Order = 0)]
-    [RegularExpressionValidator(Pattern = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$", Message = "EmailInvalid", OutputProperty = nameof(InlineError), Order = 1)]
+    [RegularExpressionValidator(Pattern = "^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$", Message = "EmailInvalid", OutputProperty = nameof(InlineError), Order = 1)]
     public string Email
     {
         get => _email;
