@@ -76,8 +76,16 @@ public partial class TermsAndConditionsPageViewModel : BaseBioSecurityPageViewMo
         // null payload leaves Text null.
         _ = Task.Run(async () =>
         {
-            var termsAndConditions = await AuthService.GetTermsAndConditionsTextAsync();
-            Text = termsAndConditions.Payload?.Text;
+            try
+            {
+                var termsAndConditions = await AuthService.GetTermsAndConditionsTextAsync();
+                Text = termsAndConditions.Payload?.Text;
+            }
+            catch (Exception ex)
+            {
+                SendException(ex, nameof(SetText));
+                await AlertException();
+            }
         });
     }
 
