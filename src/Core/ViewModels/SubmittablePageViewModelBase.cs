@@ -58,7 +58,7 @@ public abstract class SubmittablePageViewModelBase : BasePageViewModel, ISubmitt
     // Only a CanSubmit notification re-evaluates the command, so subclasses must raise that name
     // when its inputs change.
     if (whichProperty == nameof(CanSubmit))
-      _ = MauiThreadDispatcher.DispatchAsync(UpdateSubmitCommandStatusTask);
+      _ = UpdateSubmitCommandStatusTask().Invoke();
   }
 
   protected async Task OnPropertyChangedUpdateSubmitStatusAsync(string whichProperty = "")
