@@ -58,7 +58,12 @@ public sealed class TneViewViewModel : BasePageViewModel
 
     // Uses the ordered transactions to populate the views
     foreach (var transaction in orderedTransactions)
-      TneRecords.Add(await TneEntryToViewModel(transaction));
+    {
+      var transactionViewModel = await TneEntryToViewModel(transaction);
+      // A row added by a service event while the list was being rebuilt is newer; keep it.
+      if (!TneRecords.Any(x => x.TneEntry.Id == transaction.Id))
+        TneRecords.Add(transactionViewModel);
+    }
 
     CanUseSwipeActions = !_tneEntryService.IsSyncInProgress;
   }
@@ -136,7 +141,13 @@ public sealed class TneViewViewModel : BasePageViewModel
             await vm.SetTneEntryAsync(e.Entry);
             break;
           case RecordChangeType.Create or RecordChangeType.Update when vm is null:
-            TneRecords.Add(await TneEntryToViewModel(e.Entry));
+            var created = await TneEntryToViewModel(e.Entry);
+            // The list rebuild may have added this entry meanwhile; that row is refreshed instead.
+            vm = TneRecords.FirstOrDefault(x => x.TneEntry.Id == e.Entry.Id);
+            if (vm is null)
+              TneRecords.Add(created);
+            else
+              await vm.SetTneEntryAsync(e.Entry);
             break;
           case RecordChangeType.Delete when vm is not null:
             TneRecords.Remove(vm);
