@@ -49,13 +49,13 @@ public class SearchFilter {
         FilterReloadEvent.OnNext(0);
     }
 
-    private readonly AsyncSubject<int> FilterReloadEvent = new ();
+    private readonly Subject<int> FilterReloadEvent = new ();
     
     public IObservable<int> GetReloadFilterChangeEvent() {
         return FilterReloadEvent;
     }
 
-    private readonly AsyncSubject<int> FilterClearEvent = new ();
+    private readonly Subject<int> FilterClearEvent = new ();
     
     public IObservable<int> GetClearFilterlEvent() {
         return FilterClearEvent;
