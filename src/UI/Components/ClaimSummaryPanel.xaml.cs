@@ -56,6 +56,6 @@ public sealed partial class ClaimSummaryPanel : ContentView
         // Completes the wait started when the panel opened, so the slide-up runs only once this
         // view has a size. Only the first call after opening acts; the field is cleared in the
         // continuation.
-        _onMeasureCompletion?.SetResult(this);
+        _onMeasureCompletion?.TrySetResult(this);
     }
 }
