@@ -48,6 +48,7 @@ public abstract class BasePage : ContentPage
         catch (Exception exception)
         {
             Sentry.RecordException(exception, "Base Page - Constructor");
+            throw;
         }
     }
 
@@ -193,8 +194,7 @@ public abstract class BasePage : ContentPage
     {
         base.OnAppearing();
 
-        // Fails if no view model was set, which the constructor only allows when it caught an
-        // exception.
+        // Relies on the constructor having set a view model; construction throws otherwise.
         _baseViewModel.ViewAppearing();
     }
 
