@@ -61,8 +61,8 @@ public partial class PhotoCapturePage
         Logger.LogInformation("OnTakePhotoClicked: Taking a photo.");
 
 
-        // The busy flag is only cleared by the view model or elsewhere. This handler never resets
-        // it, including when the capture fails.
+        // The busy flag is otherwise cleared by the view model after a photo is handled. This page
+        // resets it only when the capture fails or yields no photo.
         if (_vm.IsPictureTaking) return;
 
 
@@ -84,6 +84,8 @@ public partial class PhotoCapturePage
             catch (Exception exception)
             {
                 Logger.LogError(exception, "OnTakePhotoClicked: Error while take photo button clicked.");
+
+                _vm.IsPictureTaking = false;
 
                 await DisplayAlert("Camera Error", "Failed to capture image.", "Okay");
             }
@@ -171,6 +173,8 @@ public partial class PhotoCapturePage
             if (photoStream is null)
             {
                 Logger.LogWarning("HandlePhotoCapturedAsync: Photo stream is not provided.");
+
+                _vm.IsPictureTaking = false;
             }
             else
             {
@@ -193,6 +197,8 @@ public partial class PhotoCapturePage
         catch (Exception e)
         {
             Logger.LogError(e, "HandlePhotoCapturedAsync: Error while capturing a photo.");
+
+            _vm.IsPictureTaking = false;
         }
     }
 
