@@ -65,6 +65,34 @@ public class ClaimsTests(AppFixture app)
 		}
 	}
 
+	/// <summary>J9: when the user's last claim leaves, its pin leaves the map too.</summary>
+	[Fact]
+	public async Task TheLastClaimLeavingTakesItsPinOffTheMap()
+	{
+		var user = LoginTests.NewUser(app);
+		var claim = AddServerClaim("CL-2025-1098");
+		lock (app.Store.Gate)
+			claim["AdjusterAlias"] = user.Alias;
+		try
+		{
+			await app.SignInAsync(user.Email, user.Password);
+			var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
+			var page = await AppFixture.OnMain(() => Task.FromResult((MapPage)HostPlatform.CurrentPage(Shell.Current)));
+			var pins = page.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Maps.Map>().Single().Pins;
+			await AppFixture.WaitFor(() => pins.Count == 1, "the claim's pin");
+
+			lock (app.Store.Gate)
+				app.Store["Claim"].Remove(claim);
+			await AppFixture.OnMain(() => map.RefreshClaimsCommand.ExecuteAsync(null));
+			await AppFixture.WaitFor(() => map.AllClaims.Count == 0 && pins.Count == 0, "an empty map");
+		}
+		finally
+		{
+			lock (app.Store.Gate)
+				app.Store["Claim"].Remove(claim);
+		}
+	}
+
 	/// <summary>J9: an accepted claim shows for 24 hours after acceptance, then leaves the map.</summary>
 	[Theory]
 	[InlineData(23, true)]

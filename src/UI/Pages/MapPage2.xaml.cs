@@ -164,7 +164,7 @@ public partial class MapPage : BasePage
 
     private async Task PlotClusters()
     {
-        if (_claimClusters is null || _claimClusters.Count == 0) return;
+        if (_claimClusters is null) return;
 
         var pins = new List<ClaimPin>();
         //Plot the final pins. Each geo location may have multiple pins or one pin.
