@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 using Lightning.MAUI.Core.Extensions;
 using Lightning.MAUI.Core.Helpers;
 using Lightning.MAUI.Helpers;
@@ -53,10 +54,10 @@ public abstract class BaseLightningView : Grid
 
     public static readonly BindableProperty TextChangedCommandProperty =
         BindableProperty.Create(
-            nameof(EntryKeyboard),
-            typeof(Keyboard),
+            "TextChangedCommand",
+            typeof(ICommand),
             typeof(BaseLightningView),
-            Keyboard.Text,
+            null,
             BindingMode.OneWay,
             propertyChanged: null);
 

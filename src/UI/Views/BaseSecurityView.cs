@@ -162,10 +162,10 @@ namespace Lightning.MAUI.UI.Views
         /// </summary>
         public static readonly BindableProperty TextChangedCommandProperty =
             BindableProperty.Create(
-                propertyName: nameof(EntryKeyboard),
-                returnType: typeof(Keyboard),
+                propertyName: "TextChangedCommand",
+                returnType: typeof(System.Windows.Input.ICommand),
                 declaringType: typeof(BaseSecurityView),
-                defaultValue: Keyboard.Text,
+                defaultValue: null,
                 defaultBindingMode: BindingMode.OneWay);
 
         /// <summary>
