@@ -42,7 +42,7 @@ namespace Lightning.MAUI.UI.Views.Details
                     TextColor = Lightning.MAUI.Resources.Styles.BaseTheme.InfoGrayTextColor
                 };
                 _datePicker.DateChanged += InternalDateChanged;
-                _datePicker.SetBinding(IsVisibleProperty, new Binding(nameof(DateTime), BindingMode.OneWay, new Converters.NotNullOrEmptyConverter(), source: this));
+                _datePicker.SetBinding(IsVisibleProperty, new Binding(nameof(Date), BindingMode.OneWay, new Converters.NotNullOrEmptyConverter(), source: this));
                 _datePicker.SetBinding(InputTransparentProperty, new Binding("IsReadOnly", BindingMode.OneWay, source: this));
 
                 GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { SetDatePickerFocus(true); }) });
