@@ -12,6 +12,14 @@ public sealed class LongInfoView : InfoView
         {
             // Building the label rows as stacks, to not collide with base grid layout
 
+            this.Remove(TitleLabel);
+            // InfoView put InfoLabel and PendingImage in its own stack; that stack is emptied and
+            // taken out so both can move to the stack built below.
+            if (InfoLabel.Parent is Layout baseInfoStack)
+            {
+                baseInfoStack.Clear();
+                this.Remove(baseInfoStack);
+            }
             this.Add(TitleLabel, 1, 0);
 
             // Info label and pending image share one right-aligned stack so the image sits
