@@ -47,6 +47,11 @@ public sealed partial class EditorView
     {
         // Only the int.MaxValue sentinel hides the label; any other limit shows it.
         if (bindable is EditorView view && newValue is int i)
+        {
             view.CharactersRemainingLabel.IsVisible = i != int.MaxValue;
+            if (view.Text is string s)
+                view.CharactersRemainingLabel.Text = string.Format(Lightning.MAUI.Resources.AppResources.CharactersRemainingFormat,
+                    i - s.Length);
+        }
     }
 }
