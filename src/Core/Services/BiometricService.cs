@@ -17,7 +17,7 @@ namespace Lightning.MAUI.Core.Services
     public class BiometricService : IBiometricService, IResettable
     {
         private readonly IAppService _AppService;
-        private readonly IFingerprintService _BiometricService;
+        private readonly IFingerprintService _FingerprintService;
         private readonly IDialogService _DialogService;
         private readonly IAuthenticationService _AuthenticationService;
         private readonly ILogger<BiometricService> _Log;
@@ -58,7 +58,7 @@ namespace Lightning.MAUI.Core.Services
             var fingerService = App.ServiceProvider.GetService<IFingerprintService>();
             if (fingerService != null)
             {
-                _BiometricService = fingerService;
+                _FingerprintService = fingerService;
             }
 
             _AppService.DidEnterBackground += AppService_DidEnterBackground;
@@ -102,7 +102,7 @@ namespace Lightning.MAUI.Core.Services
                         await Task.Delay(10); // micro delay to recheck background status
                     }
 
-                    res = await _BiometricService.AuthenticateAsync(config, _cancellationTokenSource.Token);
+                    res = await _FingerprintService.AuthenticateAsync(config, _cancellationTokenSource.Token);
                 }
                 while (_appInBackground);
 
@@ -551,13 +551,13 @@ namespace Lightning.MAUI.Core.Services
             HasFaceID = false;
             _errorReason = null;
 
-            var status = _BiometricService.GetAvailability(false);
+            var status = _FingerprintService.GetAvailability(false);
             HasBiometricHardware = status != FingerprintAvailability.NoImplementation &&
                 status != FingerprintAvailability.NoApi && status != FingerprintAvailability.NoSensor;
             // Any status other than NoFingerprint counts as enrolled, so missing hardware also
             // reads as enrolled here; callers check HasBiometricHardware first.
             HasBiometricEnrolled = status != FingerprintAvailability.NoFingerprint;
-            AuthenticationType biometricType = _BiometricService.GetAuthenticationType();
+            AuthenticationType biometricType = _FingerprintService.GetAuthenticationType();
             HasTouchID = biometricType == AuthenticationType.Fingerprint;
             HasFaceID = biometricType == AuthenticationType.Face;
 
@@ -582,16 +582,16 @@ namespace Lightning.MAUI.Core.Services
 
         private BiometricStatus BiometricStatusFromResult(FingerprintAuthenticationResult result)
         {
-            BiometricStatus fingerprintAuthenticationResult = BiometricStatus.kBiometricNone;
+            BiometricStatus biometricStatus = BiometricStatus.kBiometricNone;
             switch (result.Status)
             {
                 case FingerprintAuthenticationResultStatus.Succeeded:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricSuccess;
+                    biometricStatus = BiometricStatus.kBiometricSuccess;
                     _errorReason = null;
                     break;
 
                 case FingerprintAuthenticationResultStatus.FallbackRequested:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricFallbackRequested;
+                    biometricStatus = BiometricStatus.kBiometricFallbackRequested;
                     _errorReason = "Alternate authenticate method was requested.";
                     break;
 
@@ -601,17 +601,17 @@ namespace Lightning.MAUI.Core.Services
                         // message, so the message text is matched to sort them.
                         if (result.ErrorMessage.Contains("Cancel"))
                         {
-                            fingerprintAuthenticationResult = BiometricStatus.kBiometricCancelled;
+                            biometricStatus = BiometricStatus.kBiometricCancelled;
                             _errorReason = "Biometry evaluation cancelled by user";
                         }
                         else if (result.ErrorMessage.Contains("Too many attempts"))
                         {
-                            fingerprintAuthenticationResult = BiometricStatus.kBiometricLockout;
+                            biometricStatus = BiometricStatus.kBiometricLockout;
                             _errorReason = string.Format(AppResources.BiometricErrorTooManyAttempts, FeatureName);
                         }
                         else
                         {
-                            fingerprintAuthenticationResult = BiometricStatus.kBiometricFailed;
+                            biometricStatus = BiometricStatus.kBiometricFailed;
                             _errorReason = "Biometry evaluation failed";
                         }
 
@@ -619,33 +619,33 @@ namespace Lightning.MAUI.Core.Services
                     }
 
                 case FingerprintAuthenticationResultStatus.Canceled:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricCancelled;
+                    biometricStatus = BiometricStatus.kBiometricCancelled;
                     _errorReason = "Biometry evaluation cancelled by user";
                     break;
 
                 case FingerprintAuthenticationResultStatus.TooManyAttempts:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricLockout;
+                    biometricStatus = BiometricStatus.kBiometricLockout;
                     _errorReason = string.Format(AppResources.BiometricErrorTooManyAttempts, FeatureName);
                     break;
 
                 case FingerprintAuthenticationResultStatus.NotAvailable:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricNotAvailable;
+                    biometricStatus = BiometricStatus.kBiometricNotAvailable;
                     _errorReason = "No biometry hardware available";
                     break;
 
                 case FingerprintAuthenticationResultStatus.Denied:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricDenied;
+                    biometricStatus = BiometricStatus.kBiometricDenied;
                     _errorReason = "User has denied the usage of the biometric authentication.";
                     break;
 
                 case FingerprintAuthenticationResultStatus.Unknown:
                 case FingerprintAuthenticationResultStatus.UnknownError:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricUnknowError;
+                    biometricStatus = BiometricStatus.kBiometricUnknowError;
                     _errorReason = "An unknown, platform specific error occurred.";
                     break;
 
                 case FingerprintAuthenticationResultStatus.SystemCanceled:
-                    fingerprintAuthenticationResult = BiometricStatus.kBiometricSystemCanceled;
+                    biometricStatus = BiometricStatus.kBiometricSystemCanceled;
                     _errorReason = null;
                     break;
             }
@@ -659,7 +659,7 @@ namespace Lightning.MAUI.Core.Services
                 _Log.LogDebug(_errorReason);
             }
 
-            return fingerprintAuthenticationResult;
+            return biometricStatus;
         }
 
         private void AppService_DidEnterForeground(object sender, EventArgs e)

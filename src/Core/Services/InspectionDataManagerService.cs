@@ -241,8 +241,7 @@ public class InspectionDataManagerService : IInspectionDataManagerService
         // Attempt to save the data online only when we are connected
         if (_AppService.Connected && !isDeleteLocalOnly)
         {
-            var connon = $"{nameof(InspectionDataManagerService)}";
-            _Log.LogDebug($"{connon} - Calling backend - ClaimId: {_CurrentClaimId}, Online: {_AppService.Connected}");
+            _Log.LogDebug($"{nameof(InspectionDataManagerService)} - Calling backend - ClaimId: {_CurrentClaimId}, Online: {_AppService.Connected}");
 
             // Synchronize claim inputs and outputs
             var claimId = _CurrentClaimId;

@@ -250,10 +250,10 @@ public class InspectionService : ObservableObject, IInspectionService
         InspectionLog($"Found current claim result: {_CurrentClaimResult?.Id}", nameof(GetOrCreateDecisionTreeForForm));
         // A tree is copied from the form template only when this claim result has no nodes yet.
         // Re-entering a form reuses the existing tree.
-        var formInputs = _InspectionDataManagerService.ClaimFormInputs.FirstOrDefault(s =>
+        var existingClaimFormInput = _InspectionDataManagerService.ClaimFormInputs.FirstOrDefault(s =>
             s.ClaimResultId == _CurrentClaimResult.Id);
         IEnumerable<ClaimFormInput> claimFormInputs;
-        if (formInputs == null)
+        if (existingClaimFormInput == null)
         {
             claimFormInputs = _ClaimFormInputCopyService.ConvertFormInputsToClaimForInputs(
                 _InspectionDataManagerService.FormInputs.Where(s => s.FormId == form.Id), _CurrentClaimResult.Id.Value,
@@ -928,11 +928,11 @@ public class InspectionService : ObservableObject, IInspectionService
         ReportItems.ReplaceWith(reportItems, OnPropertyChanged);
         // Placeholders under the current node become the "add" choices.
         // MandatorySelectAddItemTitle reads the first of them.
-        var formInputsWithPlaceholder = childNodeOptions.Where(s => s.Item1.Placeholder).Select(s => s.Item2);
+        var placeholderOptions = childNodeOptions.Where(s => s.Item1.Placeholder).Select(s => s.Item2);
         try
         {
             List<AddableFormItem> addableFormItems = [.. 
-                formInputsWithPlaceholder
+                placeholderOptions
                 .Where(option => option.Id != null)
                 .Select(option => new AddableFormItem(option.Id.Value,option.Order) { Name = option.OptionText })
                 .OrderBy(item => item.Order)];
@@ -970,10 +970,10 @@ public class InspectionService : ObservableObject, IInspectionService
             case InspectionView.MultiSelect:
                 // In multi- and mandatory-select views each option gets its own result row, and an
                 // existing row for the option is kept as is.
-                var mandatorySelect = results.FirstOrDefault(s => s.FormOptionId == option.Id);
-                if (mandatorySelect != null)
+                var existingResult = results.FirstOrDefault(s => s.FormOptionId == option.Id);
+                if (existingResult != null)
                 {
-                    InspectionLog($"Form can't be saved because not all options were completed: {mandatorySelect.Id}.", nameof(SaveFormInputOption));
+                    InspectionLog($"Form can't be saved because not all options were completed: {existingResult.Id}.", nameof(SaveFormInputOption));
                     return;
                 }
 

@@ -461,17 +461,17 @@ namespace Lightning.MAUI.Core.Services
         {
             // Starts at -1 so an empty or missing category yields 0. Otherwise the result is the
             // highest Order among displayable items plus one, e.g. orders 0, 3, 5 give 6.
-            var newName = -1;
+            var highestOrder = -1;
 
             if (!ClaimCategoryMediaAssetMap.TryGetValue(claimAssetCategoryId, out var items) || items == null)
-                return newName + 1;
+                return highestOrder + 1;
 
             var displayableItemsInCateg = items.Where(ma => ma.IsOfDisplayableType());
 
             // Order alone decides the maximum; non-displayable items never raise the counter.
-            if (displayableItemsInCateg.Any()) newName = displayableItemsInCateg.OrderBy(x => x.Order).LastOrDefault().Order;
+            if (displayableItemsInCateg.Any()) highestOrder = displayableItemsInCateg.OrderBy(x => x.Order).LastOrDefault().Order;
 
-            return newName + 1;
+            return highestOrder + 1;
         }
 
         public async Task UpdateMediaAssetsAsync(IList<MediaAsset> items)
@@ -699,19 +699,19 @@ namespace Lightning.MAUI.Core.Services
 
                 // Expects every claim to have a default category; if none exists, the Id access below
                 // throws after the items have been read.
-                var defaultClaimAssetCategoryToDelete = await _ClaimAssetCategoryRepository.FirstOrDefaultAsync(x =>
+                var defaultClaimAssetCategory = await _ClaimAssetCategoryRepository.FirstOrDefaultAsync(x =>
                     x.AssetCategoryId == AppConstants.DEFAULT_ASSET_CATEGORY_ID
                     && x.ClaimId == claimAssetCategoryToDelete.ClaimId);
 
 
                 // The counter comes from the in-memory map, not the repository, so moved items are
                 // numbered after what the map currently holds for the default category.
-                var order = GetNextNameCounterForCategory(defaultClaimAssetCategoryToDelete.Id);
+                var order = GetNextNameCounterForCategory(defaultClaimAssetCategory.Id);
                 // Moved items keep their relative order, sorted by Order, and get consecutive numbers
                 // after the default category's last one.
                 foreach (var mediaAsset in sortedMediaAssetsToUpdate)
                 {
-                    mediaAsset.ClaimAssetCategoryId = defaultClaimAssetCategoryToDelete.Id;
+                    mediaAsset.ClaimAssetCategoryId = defaultClaimAssetCategory.Id;
                     mediaAsset.Order = order++;
                     mediaAsset.TrySetStatus(MediaMetaStatus.Migrated);
                     await _MediaAssetRepository.SaveAsync(mediaAsset);
@@ -782,10 +782,10 @@ namespace Lightning.MAUI.Core.Services
                     byte[] payload = result.Payload;
 
                     // Encrypt the received data and store it to the device local storage
-                    var (encryptionKey, authenticationKey) = _EncryptionKeyProvider.KeyPair;
+                    var (key, iv) = _EncryptionKeyProvider.KeyPair;
                     // Thumbnails are stored only in encrypted form, using the current key pair; reads
                     // go through decryption.
-                    var encryptedData = CryptoHelper.EncryptData(payload, encryptionKey, authenticationKey);
+                    var encryptedData = CryptoHelper.EncryptData(payload, key, iv);
 
                     _LocalStorageService.PutData(item.ThumbnailFilename, encryptedData);
 
@@ -1206,16 +1206,16 @@ namespace Lightning.MAUI.Core.Services
                 MediaAssetUpdated?.Invoke(this, new MediaAssetUpdateEventArgs(item.Id, MediaLoadingStatus.NotLoaded));
                 return;
             }
-            var _IsUpdateSuccessful = false;
+            var isUpdateSuccessful = false;
             try
             {
-                var (publicKey, privateKey) = _EncryptionKeyProvider.KeyPair;
+                var (key, iv) = _EncryptionKeyProvider.KeyPair;
 
                 // The thumbnail is resized to ThumbHeight in both dimensions and encrypted before it
                 // is written to local storage, just like the full image.
                 var thumbnailFilename = item.FileName + "-thumb";
                 var resizedImageData = _ImageResizerService.ResizeImage(data, ThumbHeight, ThumbHeight);
-                var thumbData = CryptoHelper.EncryptData(resizedImageData, publicKey, privateKey);
+                var thumbData = CryptoHelper.EncryptData(resizedImageData, key, iv);
                 _LocalStorageService.PutData(thumbnailFilename, thumbData);
                 item.ThumbnailFilename = thumbnailFilename;
                 // The asset is marked Updated before the upload. ResetStatus clears this only after
@@ -1229,7 +1229,7 @@ namespace Lightning.MAUI.Core.Services
                     {
                         item.ResetStatus();
                         await _MediaAssetRepository.SaveAsync(item);
-                        _IsUpdateSuccessful = true;
+                        isUpdateSuccessful = true;
                     }
                     else
                     {
@@ -1243,7 +1243,7 @@ namespace Lightning.MAUI.Core.Services
                 else
                 {
                     await _MediaAssetRepository.SaveAsync(item);
-                    _IsUpdateSuccessful = true;
+                    isUpdateSuccessful = true;
                 }
             }
             catch (Exception ex)
@@ -1254,7 +1254,7 @@ namespace Lightning.MAUI.Core.Services
             {
                 // Every path after the data check raises exactly one event: Loaded only when the asset
                 // was saved, and NotLoaded otherwise, including after exceptions.
-                MediaAssetUpdated?.Invoke(this, new MediaAssetUpdateEventArgs(item.Id, (_IsUpdateSuccessful) ? MediaLoadingStatus.Loaded : MediaLoadingStatus.NotLoaded));
+                MediaAssetUpdated?.Invoke(this, new MediaAssetUpdateEventArgs(item.Id, (isUpdateSuccessful) ? MediaLoadingStatus.Loaded : MediaLoadingStatus.NotLoaded));
             }
         }
 
@@ -1282,8 +1282,8 @@ namespace Lightning.MAUI.Core.Services
 
                 try
                 {
-                    var (privateKey, privateKeyMaterial) = _EncryptionKeyProvider.KeyPair;
-                    raw = CryptoHelper.DecryptData(result, privateKey, privateKeyMaterial);
+                    var (key, iv) = _EncryptionKeyProvider.KeyPair;
+                    raw = CryptoHelper.DecryptData(result, key, iv);
                 }
                 catch (Exception ex)
                 {
@@ -1475,12 +1475,11 @@ namespace Lightning.MAUI.Core.Services
                 return false;
             }
 
-            var localUploadedCategoriesExists = await _ClaimAssetCategoryRepository.AnyAsync(
+            var hasCategoriesNotUploaded = await _ClaimAssetCategoryRepository.AnyAsync(
                 x => x.Status != ClaimAssetCategoryStatus.Uploaded
             );
 
-            // The variable name aside, this is true when some category is not yet uploaded.
-            return localUploadedCategoriesExists || localUpdateableAssets.Any();
+            return hasCategoriesNotUploaded || localUpdateableAssets.Any();
         }
 
         /// <summary>
@@ -1577,12 +1576,9 @@ namespace Lightning.MAUI.Core.Services
             }
             // Cleared first so categories from a previous claim do not stay in the map.
             ClaimCategoryMediaAssetMap.Clear();
-            foreach (ClaimAssetCategory claimAssetCategory2 in ClaimAssetCategoriesForCurrentClaim)
+            foreach (ClaimAssetCategory claimAssetCategory in ClaimAssetCategoriesForCurrentClaim)
             {
-                IDictionary<Guid, IList<MediaAsset>> categoryMediaAssetMap = ClaimCategoryMediaAssetMap;
-                Guid id = claimAssetCategory2.Id;
-                List<MediaAsset> value = await _MediaAssetRepository.WhereAsync((MediaAsset m) => m.ClaimAssetCategoryId == claimAssetCategory2.Id);
-                categoryMediaAssetMap[id] = value;
+                ClaimCategoryMediaAssetMap[claimAssetCategory.Id] = await _MediaAssetRepository.WhereAsync((MediaAsset m) => m.ClaimAssetCategoryId == claimAssetCategory.Id);
             }
             // Picks the first asset that has the Cover flag, even when other flags are also set; null
             // when none has it.
@@ -1624,15 +1620,15 @@ namespace Lightning.MAUI.Core.Services
             {
                 if (_AppService.Connected)
                 {
-                    var categoryServerRequest = await _MediaServiceClient.GetClaimAssetCategories(claimId);
-                    _Log.LogDebug($"Get claim asset categories request: {categoryServerRequest?.Status}, {categoryServerRequest?.Payload}");
+                    var categoriesResult = await _MediaServiceClient.GetClaimAssetCategories(claimId);
+                    _Log.LogDebug($"Get claim asset categories request: {categoriesResult?.Status}, {categoriesResult?.Payload}");
 
-                    if (categoryServerRequest.Status == ServiceResultStatus.Success && categoryServerRequest.Payload != null && categoryServerRequest.Payload.Any())
+                    if (categoriesResult.Status == ServiceResultStatus.Success && categoriesResult.Payload != null && categoriesResult.Payload.Any())
                     {
                         _Log.LogDebug($"Save server custom claim asset categories locally.");
-                        await SaveServerCustomClaimAssetCategories(categoryServerRequest.Payload, claimId);
+                        await SaveServerCustomClaimAssetCategories(categoriesResult.Payload, claimId);
 
-                        var cloudClaimAssetCategories = categoryServerRequest.Payload.Where(cat => cat.AssetCategoryId == AppConstants.DEFAULT_ASSET_CATEGORY_ID);
+                        var cloudClaimAssetCategories = categoriesResult.Payload.Where(cat => cat.AssetCategoryId == AppConstants.DEFAULT_ASSET_CATEGORY_ID);
 
                         if (!cloudClaimAssetCategories.Any())
                         {
@@ -1675,19 +1671,19 @@ namespace Lightning.MAUI.Core.Services
                         _Log.LogDebug($"Save default asset category locally.");
                         await _ClaimAssetCategoryRepository.SaveAsync(cloudDefaultAssetCategory).ConfigureAwait(false);
 
-                        var assetsServerRequest = await _MediaServiceClient.GetMediaAssetsAsync(cloudClaimAssetCategories.Select(cat => cat.Id.ToString()).ToList(), true);
-                        _Log.LogDebug($"Get media asset request: {assetsServerRequest?.Status}, {assetsServerRequest?.Payload}");
+                        var assetsResult = await _MediaServiceClient.GetMediaAssetsAsync(cloudClaimAssetCategories.Select(cat => cat.Id.ToString()).ToList(), true);
+                        _Log.LogDebug($"Get media asset request: {assetsResult?.Status}, {assetsResult?.Payload}");
 
                         // Save assets
-                        if (assetsServerRequest.Status == ServiceResultStatus.Success &&
-                            assetsServerRequest.Payload?.Any() == true)
+                        if (assetsResult.Status == ServiceResultStatus.Success &&
+                            assetsResult.Payload?.Any() == true)
                         {
-                            assetsServerRequest.Payload.ForEach(m => m.Status = MediaMetaStatus.Migrated);
-                            await _MediaAssetRepository.InsertOrReplaceAllAsync(assetsServerRequest.Payload);
+                            assetsResult.Payload.ForEach(m => m.Status = MediaMetaStatus.Migrated);
+                            await _MediaAssetRepository.InsertOrReplaceAllAsync(assetsResult.Payload);
                         }
                         else
                         {
-                            _Log.LogDebug($"Migration. Couldn't load items from the cloud. Status: {assetsServerRequest.Status} / {assetsServerRequest.Message}");
+                            _Log.LogDebug($"Migration. Couldn't load items from the cloud. Status: {assetsResult.Status} / {assetsResult.Message}");
                         }
 
                         var cloudClaimAssetCategoriesList = cloudClaimAssetCategories.Where(c => c.AssetCategoryId != AppConstants.DEFAULT_ASSET_CATEGORY_ID).ToList();

@@ -557,10 +557,8 @@ public class SynchronizationService : ISynchronizationService
             else if (userAnswer == ApplicationResources.PotentialDataLossPositiveButton)
             {
                 _Log.LogDebug("DataLoss Popup - User selected: SAVE");
-                Guid arg = Guid.Empty;
-                SourceOfTruth newSourceOfTruth = SourceOfTruth.Mobile;
-                sourceOfTruth = newSourceOfTruth;
-                claimInspectionResult = await SyncCompatibleTypes<IClaimInspectionModel, Guid?, Guid>(arg, newSourceOfTruth, false, false);
+                sourceOfTruth = SourceOfTruth.Mobile;
+                claimInspectionResult = await SyncCompatibleTypes<IClaimInspectionModel, Guid?, Guid>(Guid.Empty, sourceOfTruth, false, false);
             }
 
             checkForDataLoss = false;

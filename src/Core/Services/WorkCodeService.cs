@@ -69,9 +69,9 @@ public sealed class WorkCodeService : IWorkCodeService
 
         // All entries are loaded and then filtered by ClaimUniqueId in memory, once for each of
         // the three checks.
-        var claimTneEntries = await _tneEntryRepository.GetAllAsync();
+        var allTneEntries = await _tneEntryRepository.GetAllAsync();
 
-        if (preSelectedCode != _firstContactActivityCodeString && (selectedClaim.FirstContactDate.HasValue || claimTneEntries.Any(x =>
+        if (preSelectedCode != _firstContactActivityCodeString && (selectedClaim.FirstContactDate.HasValue || allTneEntries.Any(x =>
                         x.ClaimUniqueId == selectedClaim.ClaimUniqueID &&
                         x.WorkCode == _firstContactActivityCodeString)))
         {
@@ -79,7 +79,7 @@ public sealed class WorkCodeService : IWorkCodeService
                 workCode.Code != _firstContactActivityCodeString));
         }
 
-        if (preSelectedCode != _inspectionDateActivityCodeString && (selectedClaim.InspectionDate.HasValue || claimTneEntries.Any(x =>
+        if (preSelectedCode != _inspectionDateActivityCodeString && (selectedClaim.InspectionDate.HasValue || allTneEntries.Any(x =>
                         x.ClaimUniqueId == selectedClaim.ClaimUniqueID &&
                         x.WorkCode == _inspectionDateActivityCodeString)))
         {
@@ -91,7 +91,7 @@ public sealed class WorkCodeService : IWorkCodeService
         // done.
         if (preSelectedCode != _grossInitialEstimateActivityCodeString && (selectedClaim.GrossInitialEstimate.HasValue ||
                 selectedClaim.LastGIEUpdatedDate.HasValue ||
-                claimTneEntries.Any(x =>
+                allTneEntries.Any(x =>
                     x.ClaimUniqueId == selectedClaim.ClaimUniqueID && x.WorkCode == _grossInitialEstimateActivityCodeString)))
         {
             allWorkCodes = new List<WorkCode>(allWorkCodes.Where(workCode =>
