@@ -11,12 +11,12 @@ public static class RuntimeHelper
         string callingMethod = "")
     {
         var callerDetails = GetCallerDetails(callingFile, callingMethod);
-        message = $"{callerDetails.callerItem3} - {(!string.IsNullOrEmpty(message) ? message : "NO MESSAGE")}";
+        message = $"{callerDetails.fileMethodName} - {(!string.IsNullOrEmpty(message) ? message : "NO MESSAGE")}";
 
         return message;
     }
 
-    public static (string callerItem1, string callerItem2, string callerItem3)
+    public static (string fileName, string methodName, string fileMethodName)
            GetCallerDetails(
         string callingFile = "",
         string callingMethod = "")

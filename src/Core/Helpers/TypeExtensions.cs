@@ -44,7 +44,7 @@ public static class TypeExtensions
     /// </summary>
     public static IList<Type> AssignableTypes(this Type type, Enums.AssignableType assignableType)
     {
-        var dynamicAssemblies = AppDomain.CurrentDomain.GetAssemblies()
+        var assignableTypes = AppDomain.CurrentDomain.GetAssemblies()
             .Where(x => !x.IsDynamic)
             .SelectMany(assembly =>
             {
@@ -79,6 +79,6 @@ public static class TypeExtensions
             .Where(type.IsAssignableFrom)
             .ToList();
 
-        return dynamicAssemblies;
+        return assignableTypes;
     }
 }

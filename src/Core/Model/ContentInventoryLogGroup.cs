@@ -81,9 +81,9 @@ namespace Lightning.MAUI.Core.Model
 				// The parsed Kind is Unspecified, so ToLocalTime treats it as UTC. The Kind shown
 				// afterwards is always Local.
 				var localDateTime = dt.ToLocalTime();
-				var tokenKind = localDateTime.Kind;
+				var kind = localDateTime.Kind;
 				var localTimeString = localDateTime.ToString("g");
-				return $"{localTimeString} {tokenKind}";
+				return $"{localTimeString} {kind}";
 			}
 			return string.Empty;
 		}

@@ -76,16 +76,16 @@ namespace Lightning.MAUI.Core.Synchronizers
 
                 foreach (var pair in data)
                 {
-                    var save = await SynchronizePair(local, remote, pair.Item1, pair.Item2, sourceOfTruth);
+                    var syncResult = await SynchronizePair(local, remote, pair.Item1, pair.Item2, sourceOfTruth);
 
-                    if (save.Status != ServiceResultStatus.Success)
+                    if (syncResult.Status != ServiceResultStatus.Success)
                     {
                         SyncLog($"Syncing of {pair.Item1} and {pair.Item2} failed.");
                     }
 
                     // Any pair that is not Success makes the whole run Failure. The remaining
                     // pairs still run.
-                    isAllDataSynced &= save.Status == ServiceResultStatus.Success;
+                    isAllDataSynced &= syncResult.Status == ServiceResultStatus.Success;
                 }
 
                 var serviceResult = new ServiceResult

@@ -201,11 +201,11 @@ namespace Lightning.MAUI.Core.ViewModels
         {
             var claimNos = AllClaims.Select(claim => claim.ClaimNo);
             DebugHelper.DebugWriteListItems(claimNos, $"All Claims");
-            var claims = AllClaims.FirstOrDefault(s => string.Equals(s.ClaimNo.ToLower(), SearchInput.ToLower(), StringComparison.InvariantCultureIgnoreCase));
-            if (claims != null)
+            var matchingClaim = AllClaims.FirstOrDefault(s => string.Equals(s.ClaimNo.ToLower(), SearchInput.ToLower(), StringComparison.InvariantCultureIgnoreCase));
+            if (matchingClaim != null)
             {
-                DebugHelper.DebugWriteListItems(new List<string> { claims.ClaimNo }, $"Filtered Claims");
-                OpenClaimPanel(claims);
+                DebugHelper.DebugWriteListItems(new List<string> { matchingClaim.ClaimNo }, $"Filtered Claims");
+                OpenClaimPanel(matchingClaim);
                 SearchInput = string.Empty;
             }
             else
@@ -356,13 +356,13 @@ namespace Lightning.MAUI.Core.ViewModels
             // The timer is restarted once per pass, not once per claim, so the 30 seconds count
             // from the first new claim recorded in this pass.
             var alreadyStartedNewClaimsSnackbarTimer = false;
-            foreach (var newyClaim in newClaims)
+            foreach (var newClaim in newClaims)
             {
-                if (_newClaimsThatTriggeredNewClaimsNotification.All(nc => newyClaim.Id != nc.Id))
+                if (_newClaimsThatTriggeredNewClaimsNotification.All(nc => newClaim.Id != nc.Id))
                 {
-                    if (newyClaim.Id.HasValue)
+                    if (newClaim.Id.HasValue)
                     {
-                        _newClaimsThatTriggeredNewClaimsNotification.Add(new ClaimReceivedDateTime { Id = newyClaim.Id.Value, ReceivedAt = DateTime.UtcNow });
+                        _newClaimsThatTriggeredNewClaimsNotification.Add(new ClaimReceivedDateTime { Id = newClaim.Id.Value, ReceivedAt = DateTime.UtcNow });
                         if (!alreadyStartedNewClaimsSnackbarTimer)
                         {
                             Snackbar = SnackbarStatus.NewClaims;
@@ -588,9 +588,9 @@ namespace Lightning.MAUI.Core.ViewModels
         }
         public void LegendToggled(bool opened)
         {
-            string mapAnalyticsCategory = opened ? AnalyticsHelper.AAction.MapLegendOpen : AnalyticsHelper.AAction.MapLegendClose;
+            string mapAnalyticsAction = opened ? AnalyticsHelper.AAction.MapLegendOpen : AnalyticsHelper.AAction.MapLegendClose;
             string mapAnalyticsLabel = opened ? "User opened map legend" : "User close map legend";
-            AppInsightsService.TrackEvent("MAP", mapAnalyticsCategory,
+            AppInsightsService.TrackEvent("MAP", mapAnalyticsAction,
                     mapAnalyticsLabel);
         }
 

@@ -72,14 +72,14 @@ public sealed class LegacyThreadDispatcher : ILegacyThreadDispatcher
         try
         {
             var tcs = new TaskCompletionSource<T>();
-            var textResponse = taskResult.Invoke();
+            var resultTask = taskResult.Invoke();
             // A delegate that returns null gives default(T) without waiting.
-            if (textResponse == null)
+            if (resultTask == null)
             {
                 return default;
             }
 
-            var newTask = Task.Run(() => textResponse.ContinueWith(t =>
+            var newTask = Task.Run(() => resultTask.ContinueWith(t =>
             {
                 if (t.IsFaulted)
                 {

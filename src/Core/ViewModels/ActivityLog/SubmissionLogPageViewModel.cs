@@ -15,13 +15,13 @@ namespace Lightning.MAUI.Core.ViewModels.ActivityLog;
 /// </summary>
 public sealed class SubmissionLogPageViewModel : BaseClaimDetailsPageViewModel
 {
-    private readonly IActivityLogService era;
+    private readonly IActivityLogService _activityLogService;
     
     private bool _isListEmpty;
 
     public SubmissionLogPageViewModel(IActivityLogService activityLogService)
     {
-        era = activityLogService;
+        _activityLogService = activityLogService;
 
         Logs = new ObservableCollection<SubmissionLogItem>();
     }
@@ -65,7 +65,7 @@ public sealed class SubmissionLogPageViewModel : BaseClaimDetailsPageViewModel
             await DialogService.ShowLoadingAsync();
 
             // A claim without an id is looked up as Guid.Empty instead of throwing.
-            var activityLogData = await era.GetActivityLogs(ClaimsService.SelectedClaim.Id ?? Guid.Empty);
+            var activityLogData = await _activityLogService.GetActivityLogs(ClaimsService.SelectedClaim.Id ?? Guid.Empty);
 
             IsListEmpty = !activityLogData.Any();
 

@@ -23,7 +23,7 @@ public sealed class HoverOpenExteriorPageItemViewModel : IHoverReportItem
         {
             // Navigation runs through a thread-pool task; as async void, its failures are not
             // returned to the caller.
-            Task.Run(OpenHoverReportPage);
+            Task.Run(OpenHoverExteriorPage);
         });
 
         Title = title;
@@ -44,7 +44,7 @@ public sealed class HoverOpenExteriorPageItemViewModel : IHoverReportItem
     {
     }
 
-    async void OpenHoverReportPage()
+    async void OpenHoverExteriorPage()
     {
         await _navigationService.GoToAsync("HoverExteriorPage");
     }

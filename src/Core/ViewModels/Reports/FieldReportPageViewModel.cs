@@ -1092,10 +1092,10 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
             return isWarningAccepted;
         }
 
-        var dependentClaimsValidationTask = await MauiThreadDispatcher.DispatchAsync(()=>
+        var confirmDialogTask = await MauiThreadDispatcher.DispatchAsync(()=>
             DialogService.ConfirmAsync(AppResources.FieldReportSubmitConfirmation, null,AppResources.Confirm, Accepted, AppResources.Cancel, Canceled));
         // Awaits the dialog task, then still blocks until a button callback has set the result.
-        await dependentClaimsValidationTask;
+        await confirmDialogTask;
         manualLock.WaitOne();
         manualLock.Reset();
 

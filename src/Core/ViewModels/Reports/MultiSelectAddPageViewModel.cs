@@ -75,9 +75,9 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
             // Determine if any other item is in-progress with a extra condition:
             // If the items is Complete, ignore it for in-progress check and focus on Not Completed
             var inProgress = Items.FirstOrDefault(a => a.Option.Status == AppResources.InProgressText);
-            var inCompleted = Items.FirstOrDefault(a => a.Option.Status == AppResources.CompleteText);
+            var completed = Items.FirstOrDefault(a => a.Option.Status == AppResources.CompleteText);
             var notCompleted = Items.FirstOrDefault(a => a.Option.Status != AppResources.CompleteText);
-            var showError = inProgress != null || (inCompleted != null && notCompleted != null);
+            var showError = inProgress != null || (completed != null && notCompleted != null);
             // This will show error images for any other items that is not complete in current form or gallery
             foreach (var item in Items)
             {

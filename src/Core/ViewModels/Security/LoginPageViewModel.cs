@@ -339,8 +339,7 @@ public partial class LoginPageViewModel : BaseBioSecurityPageViewModel
             {
                 await UserService.RefreshUserAsync(Email, Connected);
                 // The flag is passed to the update-password page under the key "bool".
-                var buildParams = new Dictionary<string, object>() { { "bool", true } };
-                await NavigationService.GoToAsync("UpdatePasswordPage", true, buildParams);
+                await NavigationService.GoToAsync("UpdatePasswordPage", true, new Dictionary<string, object>() { { "bool", true } });
             }
             else
             {
