@@ -149,9 +149,9 @@ public sealed partial class ContactClaimHeader : ContentView
 
     private static void OnMenuItemsChanged(BindableObject bindable, object oldValue, object newValue)
     {
-        if (bindable is ContactClaimHeader coursesList)
+        if (bindable is ContactClaimHeader header)
         {
-            coursesList.UpdateClaimOptions();
+            header.UpdateClaimOptions();
         }
     }
 

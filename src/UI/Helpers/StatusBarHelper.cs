@@ -19,7 +19,7 @@ public static class StatusBarHelper
     /// <summary>
     /// Sets the status bar icons light (for a dark colour) or dark (for a light colour).
     /// </summary>
-    public static void SetCaughtStatusBarIconColor(Page page, Color color)
+    public static void SetStatusBarIconColor(Page page, Color color)
     {
 #if ANDROID
         var window = Platform.CurrentActivity?.Window;

@@ -206,14 +206,14 @@ public partial class MapPage : BasePage
                     var a = angleStep * i;
                     // Each offset is at most RADIUS (0.0002 degrees). The first claim (i = 0) gets
                     // the whole radius on the cosine term and none on the sine term.
-                    var dlat = Math.Cos(a) * RADIUS;
-                    var dlon = Math.Sin(a) * RADIUS;
+                    var dlon = Math.Cos(a) * RADIUS;
+                    var dlat = Math.Sin(a) * RADIUS;
                     pins.Add(new ClaimPin
                     {
                         Label = "Details...",
-                        Location = new Location(Math.Round(claim.Latitude, 4) + dlon,
+                        Location = new Location(Math.Round(claim.Latitude, 4) + dlat,
                             Math.Round(claim.Longitude, 4)
-                            + dlat),
+                            + dlon),
                         ClaimProgress = ClaimProgressCalculator.ClaimProgress(claim),
                         Claim = claim,
                         PinClickedCommand = new Command(() => { _viewModel.OpenClaimPanel(claim); })

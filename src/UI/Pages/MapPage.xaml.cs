@@ -53,11 +53,11 @@ public partial class MapPage : BasePage
             {
                 case var _ when DeviceInfo.Platform == DevicePlatform.Android:
                     StatusBarHelper.SetStatusBarColor(this, Colors.Black);
-                    StatusBarHelper.SetCaughtStatusBarIconColor(this, Colors.White);
+                    StatusBarHelper.SetStatusBarIconColor(this, Colors.White);
                     break;
 
                 case var _ when DeviceInfo.Platform == DevicePlatform.iOS:
-                    StatusBarHelper.SetCaughtStatusBarIconColor(this, Colors.Black);
+                    StatusBarHelper.SetStatusBarIconColor(this, Colors.Black);
                     break;
 
                 default:
@@ -352,7 +352,7 @@ public partial class MapPage : BasePage
 
     #region Layout
 
-    ImageButton titleView;
+    ImageButton accountButton;
     Microsoft.Maui.Controls.SearchBar SearchBar;
     Label snackBar;
     Map MyMap;
@@ -401,7 +401,7 @@ public partial class MapPage : BasePage
         Grid.SetColumnSpan(titleArea, 3);
         titleArea.GestureRecognizers.Add(CreateInactiveAreaTap());
 
-        titleView = new ImageButton
+        accountButton = new ImageButton
         {
             AutomationId = "map_btn_open_account_screen",
             BackgroundColor = Colors.Transparent,
@@ -411,8 +411,8 @@ public partial class MapPage : BasePage
             VerticalOptions = LayoutOptions.Center,
             WidthRequest = 30
         };
-        titleView.SetBinding(ImageButton.CommandProperty, nameof(MapViewModel.MyAccountPageCommand));
-        Grid.SetColumn(titleView, 0);
+        accountButton.SetBinding(ImageButton.CommandProperty, nameof(MapViewModel.MyAccountPageCommand));
+        Grid.SetColumn(accountButton, 0);
 
         var offlineButton = new ImageButton
         {
@@ -454,7 +454,7 @@ public partial class MapPage : BasePage
             },
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Center,
-            Children = { titleArea, titleView, actions }
+            Children = { titleArea, accountButton, actions }
         };
     }
 

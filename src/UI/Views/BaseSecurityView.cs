@@ -22,8 +22,8 @@ namespace Lightning.MAUI.UI.Views
         protected BaseSecurityView()
         {
             var titleImageWidth = 15;
-            var titleImageHeightwidth = 15;
-            TitleImage = new Image() { WidthRequest = titleImageWidth, HeightRequest = titleImageHeightwidth };
+            var titleImageHeight = 15;
+            TitleImage = new Image() { WidthRequest = titleImageWidth, HeightRequest = titleImageHeight };
 
             TitleLabel = new Label() { Style = MainStyles.ExtendedEntryViewTitle };
             
@@ -372,11 +372,11 @@ namespace Lightning.MAUI.UI.Views
             double totalColumn_23_width = (totalWidth - column_1_width) - column_4_width;
 
 
-            double totalCharacters = column_2_width + column_3_width;
+            double totalStarWeight = column_2_width + column_3_width;
 
-            double charachterRatio = column_3_width / totalCharacters;
+            double textColumnShare = column_3_width / totalStarWeight;
 
-            double entryViewWidth = totalColumn_23_width * charachterRatio;
+            double entryViewWidth = totalColumn_23_width * textColumnShare;
 
             return entryViewWidth;
         }

@@ -12,7 +12,7 @@ public partial class DimensionPage : BaseReportPage
     /// </summary>
     private void TapGestureRecognizer_Tapped(object sender, TappedEventArgs e)
     {
-        feetInchesView1.HideKeyboard();
-        feetInchesView2.HideKeyboard();
+        widthFeetInchesView.HideKeyboard();
+        lengthFeetInchesView.HideKeyboard();
     }
 }

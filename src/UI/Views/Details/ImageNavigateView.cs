@@ -8,7 +8,7 @@ namespace Lightning.MAUI.UI.Views.Details
             // image in one horizontal row.
             Remove(TitleLabel);
 
-            var timeLayout = new Microsoft.Maui.Controls.HorizontalStackLayout
+            var imageTitleLayout = new Microsoft.Maui.Controls.HorizontalStackLayout
             {
                 HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Fill,
                 VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
@@ -21,7 +21,7 @@ namespace Lightning.MAUI.UI.Views.Details
             };
 
             // Image and title share column 1 with 15 units between them.
-            this.Add(timeLayout, 1);
+            this.Add(imageTitleLayout, 1);
         }
     }
 }

@@ -20,17 +20,17 @@ public class DotView : BaseValueView
     {
     }
 
-    public DotView(bool areRemoveDotButtonsVisible, bool shouldDisplayCloseButton) : this(areRemoveDotButtonsVisible, shouldDisplayCloseButton, true)
+    public DotView(bool hasStatusDot, bool hasEditIcon) : this(hasStatusDot, hasEditIcon, true)
     {
     }
 
     /// <summary>
-    /// areRemoveDotButtonsVisible adds the status dot, shouldDisplayCloseButton the edit arrow,
+    /// hasStatusDot adds the status dot, hasEditIcon the edit arrow,
     /// hasValue the value label.
     /// </summary>
-    public DotView(bool areRemoveDotButtonsVisible, bool shouldDisplayCloseButton, bool hasValue) : base(shouldDisplayCloseButton, hasValue)
+    public DotView(bool hasStatusDot, bool hasEditIcon, bool hasValue) : base(hasEditIcon, hasValue)
     {
-        if (areRemoveDotButtonsVisible)
+        if (hasStatusDot)
         {
             _dot = new Ellipse { WidthRequest = 10, HeightRequest = 10, Margin = new Thickness(0, 0, 12, 0), VerticalOptions = LayoutOptions.Center, Fill = BaseTheme.GraySeparator };
             this.Add(_dot, 0, 0);

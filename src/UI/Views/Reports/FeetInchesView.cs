@@ -11,7 +11,7 @@ public sealed class FeetInchesView : DotView
     private readonly Entry _feetEntry;
     private readonly Entry _inchesEntry;
 
-    public FeetInchesView() : base(areRemoveDotButtonsVisible: false, shouldDisplayCloseButton: false)
+    public FeetInchesView() : base(hasStatusDot: false, hasEditIcon: false)
     {
         _feetEntry = CreateEntry(nameof(Feet));
         _inchesEntry = CreateEntry(nameof(Inches));

@@ -10,7 +10,7 @@ internal sealed class SquareFeetView : DotView
 	/// </summary>
 	public static readonly BindableProperty SquareFeetProperty = BindableProperty.Create(nameof(SquareFeet), typeof(string), typeof(SquareFeetView), string.Empty, BindingMode.TwoWay);
 
-	public SquareFeetView() : base(areRemoveDotButtonsVisible: false, shouldDisplayCloseButton: false)
+	public SquareFeetView() : base(hasStatusDot: false, hasEditIcon: false)
 	{
 		var sqFootLabel = new Label
 		{
