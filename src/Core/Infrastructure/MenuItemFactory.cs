@@ -277,7 +277,7 @@ public class MenuItemFactory : IMenuItemFactory
 		if (claim == null || claim.Id is null)
 			return;
 		
-		if (!_localStorageService.HasSpaceForNewPhoto(3_000_000))
+		if (!_localStorageService.HasSpaceForNewPhoto(AppConstants.NEW_PHOTO_SIZE))
         {
         	// Throws here if no dialog service was registered.
         	await _dialogService.AlertAsync(AppResources.NotEnoughStorageSpace, AppResources.Error, AppResources.Ok);

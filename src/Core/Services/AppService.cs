@@ -21,7 +21,7 @@ namespace Lightning.MAUI.Core.Services;
 [SuppressMessage("Reliability", "CA2000:Dispose objects before losing scope", Justification = "Bloot")]
 public class AppService : IAppService
 {
-	public TimeSpan IdleTime { get; set; } = TimeSpan.FromMinutes(20);
+	public TimeSpan IdleTime { get; set; } = TimeSpan.FromMinutes(AppConstants.DEFAULT_IDLE_MINUTES);
 	const int DEBOUNCE_DELAY   = 700;
 	const string LAST_USER_ACTIVITY_TIME_KEY = "LAST_USER_ACTIVITY_TIME";
 	bool _UserInteractedWithNotification;

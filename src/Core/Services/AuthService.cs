@@ -820,7 +820,7 @@ public class AuthService : IAuthenticationService
            && int.TryParse(idleTimeClaim.Value, out int idleTimeValue))
             IdleTime = TimeSpan.FromMinutes(Math.Abs(idleTimeValue));
         else
-            IdleTime = TimeSpan.FromMinutes(20);
+            IdleTime = TimeSpan.FromMinutes(AppConstants.DEFAULT_IDLE_MINUTES);
 
         AppService.IdleTime = IdleTime;
         // A successful token always resets the attempt counter, the cooldown and the soft-lock

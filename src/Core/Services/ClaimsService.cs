@@ -155,7 +155,7 @@ namespace Lightning.MAUI.Core.Services
 
             /* We only want to get claims that are not accepted, or accepted within the last 24 hours. */
 
-            var dateToConsiderAcceptedClaimOld = DateTime.UtcNow.AddHours(-24);
+            var dateToConsiderAcceptedClaimOld = DateTime.UtcNow.AddHours(-AppConstants.HOURS_TO_HIDE_ACCEPTED_CLAIM_AFTER);
 
             var getClaimsResult =
                 await GetClaimsWhereAsync(

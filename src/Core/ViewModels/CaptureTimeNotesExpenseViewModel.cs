@@ -264,7 +264,7 @@ namespace Lightning.MAUI.Core.ViewModels
 
                     // For code 705 the date and value come from the claim's gross initial estimate
                     // and are locked, when they are present.
-                    if (preSelectedActivityCode.Code == "705")
+                    if (preSelectedActivityCode.Code == ActivityCode.GrossInitialEstimate.ToString("D"))
                     {
                         if (ClaimsService.SelectedClaim.LastGIEUpdatedDate != null)
                         {

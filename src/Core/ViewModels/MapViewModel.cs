@@ -714,7 +714,7 @@ namespace Lightning.MAUI.Core.ViewModels
                 return;
             }
             // The threshold is about 3 MB of free space, given as 3 × 1000 × 1000 bytes.
-            if (!_localStorageService.HasSpaceForNewPhoto(3 * 1000 * 1000))
+            if (!_localStorageService.HasSpaceForNewPhoto(AppConstants.NEW_PHOTO_SIZE))
             {
                 await DialogService.AlertAsync(AppResources.NotEnoughStorageSpace, AppResources.Error, AppResources.Ok);
                 return;

@@ -1,3 +1,5 @@
+using Lightning.MAUI.Resources.Styles;
+
 namespace Lightning.MAUI.UI.CustomControls;
 
 /// <summary>
@@ -7,7 +9,7 @@ public class ErrorMessage : Label
 {
     public ErrorMessage()
     {
-        TextColor = Color.FromArgb("#F1291F");
+        TextColor = BaseTheme.Tomato;
         FontSize = 13;
         IsVisible = false;
     }

@@ -1,4 +1,5 @@
 using Lightning.MAUI.Resources;
+using Lightning.MAUI.Resources.Styles;
 
 namespace Lightning.MAUI.UI.CustomControls;
 
@@ -12,7 +13,7 @@ public class SubmitButton : Button
     {
         Setters =
         {
-            new Setter { Property = BackgroundColorProperty, Value = Color.FromArgb("#89C540") },
+            new Setter { Property = BackgroundColorProperty, Value = BaseTheme.AlvonexGreen },
             new Setter { Property = TextColorProperty, Value = Colors.White },
             new Setter { Property = FontSizeProperty, Value = 16d },
             new Setter { Property = FontAttributesProperty, Value = FontAttributes.Bold },

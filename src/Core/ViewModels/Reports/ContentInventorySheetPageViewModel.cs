@@ -610,7 +610,7 @@ public sealed class ContentInventorySheetPageViewModel : BaseClaimDetailsPageVie
         }
         
         // Requires room for about 3,000,000 bytes before opening the camera.
-        if (!_localStorageService.HasSpaceForNewPhoto(3000000))
+        if (!_localStorageService.HasSpaceForNewPhoto(AppConstants.NEW_PHOTO_SIZE))
         {
             await DialogService.AlertAsync(AppResources.NotEnoughStorageSpace, AppResources.Error, AppResources.Ok);
             return;

@@ -143,7 +143,7 @@ namespace Lightning.MAUI.Core.ViewModels.Reports
 
             // At most 20 ready items per claim. Once 20 are counted, opening the sheet shows an
             // alert instead of navigating.
-            if (_readyToSubmitCsiItemsCount >= 20)
+            if (_readyToSubmitCsiItemsCount >= ContentInventorySheetPageViewModel.MAX_ITEMS_COUNT)
             {
                 await DialogService.AlertAsync(AppResources.MaxCisItemsCaptured, AppResources.Alert, AppResources.Ok);
                 return;
