@@ -14,8 +14,7 @@ internal static class EmailHelper
         string pattern = @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$";
         Regex regex = new Regex(pattern);
 
-        var result = value;
-        var match = regex.Match(result);
+        var match = regex.Match(value);
 
         return match.Success;
     }

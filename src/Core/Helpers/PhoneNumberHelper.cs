@@ -12,8 +12,7 @@ internal static class PhoneNumberHelper
         string regexPattern = @"^(\D*\d){10}\D*$";
         Regex regex = new Regex(regexPattern);
 
-        var result = phoneNumber;
-        var match = regex.Match(result);
+        var match = regex.Match(phoneNumber);
 
         return match.Success;
     }

@@ -580,8 +580,8 @@ public class AuthService : IAuthenticationService
         username ??= LastUsername;
         var userSession = GetUserSeesion(username);
         // With no stored session, both statuses come back as the enum value 0.
-        userStatus = (UserStatus)(userSession?.UserStatus ?? 0);
-        deviceStatus = (DeviceStatus)(userSession?.DeviceStatus ?? 0);
+        userStatus = userSession?.UserStatus ?? 0;
+        deviceStatus = userSession?.DeviceStatus ?? 0;
         return userSession != null;
     }
 

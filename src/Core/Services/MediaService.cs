@@ -688,9 +688,7 @@ namespace Lightning.MAUI.Core.Services
 
         public async Task DeleteClaimAssetCategory(Guid claimAssetCategoryId)
         {
-            var categoryToDelete = await _ClaimAssetCategoryRepository.FirstOrDefaultAsync(s => s.Id == claimAssetCategoryId);
-
-            var claimAssetCategoryToDelete = categoryToDelete;
+            var claimAssetCategoryToDelete = await _ClaimAssetCategoryRepository.FirstOrDefaultAsync(s => s.Id == claimAssetCategoryId);
 
             if (claimAssetCategoryToDelete != null)
             {
@@ -1950,10 +1948,8 @@ namespace Lightning.MAUI.Core.Services
 
                 foreach (ClaimAssetCategory claimAssetCategory in ClaimAssetCategoriesForCurrentClaim)
                 {
-                    var claimCategoryMediaAssetMapForCurrentClaim = ClaimCategoryMediaAssetMap;
-
                     /* IList since ClaimCategoryMediaAssetMap (being a Dictionary) only supports IList as data. */
-                    claimCategoryMediaAssetMapForCurrentClaim[claimAssetCategory.Id] =
+                    ClaimCategoryMediaAssetMap[claimAssetCategory.Id] =
                         await _MediaAssetRepository.WhereAsync(
                             m => m.ClaimAssetCategoryId == claimAssetCategory.Id).ConfigureAwait(false);
                 }

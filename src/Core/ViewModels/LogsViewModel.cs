@@ -116,7 +116,7 @@ namespace Lightning.MAUI.Core.ViewModels
                 if (!_ValidationService.ValidateAll(this))
                     return;
 
-                var attachments = await UploadFiles(Files.Where(f => f.Selected).Select(f => f).ToList());
+                var attachments = await UploadFiles(Files.Where(f => f.Selected).ToList());
 
                 if (attachments == null || attachments.Count == 0)
                 {

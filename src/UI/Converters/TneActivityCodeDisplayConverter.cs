@@ -16,7 +16,7 @@ namespace Lightning.MAUI.UI.Converters
             {
                 // Text is produced only when the binding target is a string property; any other
                 // target type gets an empty string.
-                return targetType == typeof(string) ? $"{string.Format(AppResources.ActivityListFormat, workCode.Code, workCode.Description)}" : string.Empty;
+                return targetType == typeof(string) ? string.Format(AppResources.ActivityListFormat, workCode.Code, workCode.Description) : string.Empty;
             }
 
             // A null or non-WorkCode value shows as an empty string.

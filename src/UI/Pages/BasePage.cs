@@ -150,14 +150,13 @@ public abstract class BasePage : ContentPage
 
                 if (existingToolBarItem == null)
                 {
-                    var tbi = new ToolbarItem
+                    existingToolBarItem = new ToolbarItem
                     {
                         Text = menuOption.Text,
                         Priority = menuOption.SortOrder,
                         AutomationId = $"nav_btn_{menuOption.IconName}"
                     };
 
-                    existingToolBarItem = tbi;
                     // Bound to the menu option so later changes to enablement, icon or command
                     // reach the toolbar without a rebuild.
                     existingToolBarItem.SetBinding(Microsoft.Maui.Controls.MenuItem.IsEnabledProperty, new Binding("IsEnabled", BindingMode.OneWay, source: menuOption));

@@ -844,7 +844,7 @@ public partial class MapPage : BasePage
         var extension = new TranslateExtension { Text = key };
         // The markup extension is asked for its value directly, outside XAML, with no service
         // provider passed.
-        target.SetValue(property, ((Microsoft.Maui.Controls.Xaml.IMarkupExtension)extension).ProvideValue(null!));
+        target.SetValue(property, extension.ProvideValue(null!));
     }
 
     #endregion

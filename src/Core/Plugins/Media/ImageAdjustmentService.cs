@@ -146,7 +146,7 @@ public class ImageAdjustmentService() : IImageAdjustmentService
     {
         var matrix = new Matrix();
 
-        matrix.PostRotate((float)degrees);
+        matrix.PostRotate(degrees);
 
         // This returns a new bitmap, and the caller disposes it.
         return Bitmap.CreateBitmap(source, 0, 0, source.Width, source.Height, matrix, true);

@@ -55,9 +55,8 @@ namespace Lightning.MAUI.Core.Services.Clients
         /// <returns>The <see cref="ServiceResult{T}"/>.</returns>
         public Task<ServiceResult<IList<T>>> RetrieveAll()
         {
-            // Writing "all" as an interpolated literal gives the same path as the bulk routes,
-            // "{Url}/all".
-            return HandleResponse(_RestService.GetAsync<ServiceResult<IList<T>>>($"{Url}/{"all"}"));
+            // The same path as the bulk routes, "{Url}/all".
+            return HandleResponse(_RestService.GetAsync<ServiceResult<IList<T>>>($"{Url}/all"));
         }
 
         /// <summary>

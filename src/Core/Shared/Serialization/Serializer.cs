@@ -28,8 +28,6 @@ namespace Lightning.MAUI.Core.Shared.Serialization
         /// </summary>
         public static void Serialize<TEntity>(TEntity entity, Stream stream)
         {
-            var serializer = new JsonSerializer();
-
             using var writer = new StreamWriter(stream);
 
             writer.Write(Serialize<TEntity>(entity));

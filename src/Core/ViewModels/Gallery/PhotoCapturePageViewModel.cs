@@ -268,10 +268,10 @@ namespace Lightning.MAUI.Core.ViewModels.Gallery
         partial void OnSelectedCameraChanged(CameraInfo value)
         {
             CameraName = value.Name + " (" + value.DeviceId + ")";
-            MinimumZoom = Convert.ToSingle(value.MinimumZoomFactor);
+            MinimumZoom = value.MinimumZoomFactor;
             // The maximum zoom is capped at 16 whatever the camera reports; a camera reporting 30
             // gives 16.
-            MaximumZoom = Convert.ToSingle(Math.Min(16, value.MaximumZoomFactor));
+            MaximumZoom = Math.Min(16, value.MaximumZoomFactor);
         }
     }
 }

@@ -51,8 +51,7 @@ public sealed class HoverReportItemViewModel : ObservableObject, IHoverReportIte
         get { return _isEnabled; }
         set
         {
-            var isEnabled = value;
-            SetProperty(ref _isEnabled, isEnabled);
+            SetProperty(ref _isEnabled, value);
         }
     }
 

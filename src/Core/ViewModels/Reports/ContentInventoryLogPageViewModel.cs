@@ -132,9 +132,8 @@ public sealed class ContentInventoryLogPageViewModel : BaseClaimDetailsPageViewM
             IsBusy = true;
             await DialogService.ShowLoadingAsync();
 
-            if (group is ContentInventoryLogGroup)
+            if (group is ContentInventoryLogGroup logGroup)
             {
-                var logGroup = group as ContentInventoryLogGroup;
                 // Groups with a single item, or values that are not groups, are not expanded or
                 // collapsed.
                 if (logGroup is not { IsSingleItem: false })

@@ -162,7 +162,7 @@ public partial class ClaimGalleryPage : BaseClaimDetailsPage
         var noClaimPhotosLabelStyle = new Style(typeof(Label));
         noClaimPhotosLabelStyle.Setters.Add(new Setter { Property = Label.HorizontalTextAlignmentProperty, Value = TextAlignment.Center });
         noClaimPhotosLabelStyle.Setters.Add(new Setter { Property = Label.TextColorProperty, Value = GetResource("greyishBrown") });
-        noClaimPhotosLabelStyle.Setters.Add(new Setter { Property = Label.TextProperty, Value = ((IMarkupExtension)new TranslateExtension { Text = "NoClaimPhotosTitle" }).ProvideValue(null!) });
+        noClaimPhotosLabelStyle.Setters.Add(new Setter { Property = Label.TextProperty, Value = new TranslateExtension { Text = "NoClaimPhotosTitle" }.ProvideValue(null!) });
         noClaimPhotosLabelStyle.Setters.Add(new Setter { Property = Label.FontSizeProperty, Value = 18d });
         resources.Add("NoClaimPhotosLabel", noClaimPhotosLabelStyle);
 
