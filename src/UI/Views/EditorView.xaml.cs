@@ -49,9 +49,8 @@ public sealed partial class EditorView
         if (bindable is EditorView view && newValue is int i)
         {
             view.CharactersRemainingLabel.IsVisible = i != int.MaxValue;
-            if (view.Text is string s)
-                view.CharactersRemainingLabel.Text = string.Format(Lightning.MAUI.Resources.AppResources.CharactersRemainingFormat,
-                    i - s.Length);
+            // The count is taken again against the new limit.
+            TextPropertyChanged(view, null!, view.Text);
         }
     }
 }

@@ -75,6 +75,13 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
         }
     }
 
+    /// <summary>
+    /// Items is replaced as a new list rather than changed in place: forms, then static items, then
+    /// errors. Its setter raises the change notification, and that only fires on assignment.
+    /// </summary>
+    private void RebuildItems() =>
+        Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(FormItems.Concat(StaticItems).Concat(ErrorItems)));
+
     public override ObservableCollection<MenuItem> MenuOptions
     {
         get
@@ -205,11 +212,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
 
             #endregion
 
-            var items = new List<IFieldReportItem>();
-            items.AddRange(FormItems.Concat(StaticItems).Concat(ErrorItems));
-            // Items is replaced as a new list rather than changed in place. Its setter raises the
-            // change notification, and that only fires on assignment.
-            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(items));
+            RebuildItems();
 
             Log("Done");
 
@@ -273,12 +276,9 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
 
             await UpdateForms();
 
-            var items = new List<IFieldReportItem>();
-            items.AddRange(FormItems.Concat(StaticItems).Concat(ErrorItems));
-
             // The list is rebuilt so error rows and static rows follow the refreshed form rows in
             // a fixed order: forms, then static items, then errors.
-            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(items));
+            RebuildItems();
 
             await UpdateForms();
 
@@ -336,9 +336,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
             await OnPropertyChangedUpdateSubmitStatusAsync(nameof(Items));
 
             // Update the list of items with the new error items
-            var items = new List<IFieldReportItem>();
-            items.AddRange(FormItems.Concat(StaticItems).Concat(ErrorItems));
-            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(items));
+            RebuildItems();
             
             return;
         }
@@ -436,7 +434,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
         {
             await ErrorItems.ReplaceWithAsync(GetPartialReportErrorItems(), OnPropertyChangedUpdateSubmitStatusAsync);
             await OnPropertyChangedUpdateSubmitStatusAsync(nameof(Items));
-            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(FormItems.Concat(StaticItems).Concat(ErrorItems).ToList()));
+            RebuildItems();
 
             return;
         }
@@ -445,7 +443,7 @@ public class FieldReportPageViewModel : BaseClaimDetailsPageViewModel
         {
             await ErrorItems.ReplaceWithAsync(GetReportErrorItems(), OnPropertyChangedUpdateSubmitStatusAsync);
             await OnPropertyChangedUpdateSubmitStatusAsync(nameof(Items));
-            Items = new List<IFieldReportItem>(new AddOnlyList<IFieldReportItem>(FormItems.Concat(StaticItems).Concat(ErrorItems).ToList()));
+            RebuildItems();
 
             return;
         }
