@@ -34,8 +34,8 @@ public class ClaimsTests(AppFixture app)
 		await app.SignInAsync();
 		var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
 		await AppFixture.WaitFor(() => map.AllClaims.Select(c => c.ClaimNo).Order().SequenceEqual(ServerOpenClaimNos()), "the claims synced when the map appears");
-		var page = await AppFixture.OnMain(() => Task.FromResult((MapPage)HostPlatform.CurrentPage(Shell.Current)));
-		var pins = page.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Maps.Map>().Single().Pins;
+		var page = await MapPageAsync();
+		var pins = Pins(page);
 		var list = page.GetVisualTreeDescendants().OfType<ListView>().Single();
 		var open = ServerOpenClaimNos();
 		await AppFixture.WaitFor(() => pins.Count == open.Count, "a pin a claim");
@@ -77,8 +77,7 @@ public class ClaimsTests(AppFixture app)
 		{
 			await app.SignInAsync(user.Email, user.Password);
 			var map = await AppFixture.ViewModelOf<MapPage, MapViewModel>();
-			var page = await AppFixture.OnMain(() => Task.FromResult((MapPage)HostPlatform.CurrentPage(Shell.Current)));
-			var pins = page.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Maps.Map>().Single().Pins;
+			var pins = Pins(await MapPageAsync());
 			await AppFixture.WaitFor(() => pins.Count == 1, "the claim's pin");
 
 			lock (app.Store.Gate)
@@ -323,6 +322,12 @@ public class ClaimsTests(AppFixture app)
 		Assert.Equal(ServerOpenClaimNos(), map.AllClaims.Select(c => c.ClaimNo).Order());
 		return map;
 	}
+
+	/// <summary>The map page the user sees.</summary>
+	static Task<MapPage> MapPageAsync() => AppFixture.OnMain(() => Task.FromResult((MapPage)HostPlatform.CurrentPage(Shell.Current)));
+
+	/// <summary>The pins on the page's map.</summary>
+	static IList<Microsoft.Maui.Controls.Maps.Pin> Pins(MapPage page) => page.GetVisualTreeDescendants().OfType<Microsoft.Maui.Controls.Maps.Map>().Single().Pins;
 
 	/// <summary>Opens the map and taps the claim in the list.</summary>
 	async Task<MapViewModel> SelectAsync(string claimNo)
