@@ -33,17 +33,15 @@ public class StateGeoLocation
                 return 0;
             }
 
-            // Four decimal places are kept and the sign is dropped, so mirrored coordinates share
-            // a key.
-            var lat = (long)Math.Abs(this.Latitude * 10000);
+            // Four decimal places are kept with their sign, so mirrored coordinates get their own
+            // keys.
+            var lat = (long)(this.Latitude * 10000);
 
-            var lng = (long)Math.Abs(this.Longitude * 10000);
+            var lng = (long)(this.Longitude * 10000);
 
-            // For example, 40.7128 and -74.0060 give "407128" and "740060", so the key is
-            // 407128740060. There is no separator, so different pairs can produce the same digits.
-            var key = $"{lat}{lng}";
-
-            return long.Parse(key);
+            // The longitude stays within 1800000 either way, so shifting the latitude by 10^7 keeps
+            // every pair apart: 40.7128 and -74.0060 give 407128 * 10^7 - 740060.
+            return lat * 10000000 + lng;
         }
     }
 }
