@@ -57,8 +57,11 @@ public class PhotoTests(AppFixture app)
 				Assert.NotNull(Media.GetDecryptedFileData(asset.ThumbnailFilename));
 			});
 			Assert.NotEqual(taken[0].Name, taken[1].Name);
-			// The uncaptioned shots would stop the claim's field report tests.
-			await Media.DeleteMediaAssets(taken);
+			// The uncaptioned shots would stop the claim's field report tests; a local delete takes
+			// their rows and files too.
+			await Media.DeleteMediaAssets(taken, localOnly: true);
+			Assert.All(taken, asset => Assert.Null(Assets.FirstOrDefaultAsync(a => a.Id == asset.Id).Result));
+			Assert.All(taken, asset => Assert.False(Files.Exists(asset.FileName)));
 		}
 		finally
 		{

@@ -538,10 +538,9 @@ namespace Lightning.MAUI.Core.Services
             }
 
             _Log.LogDebug($"DeleteMediaAsset {item} result status: {result?.Status}");
-            // Success and Error both remove the item locally, so a server-side failure still drops it
-            // from the database and disk. Only Offline, or any other status, keeps a Deleted record
-            // for later sync. With localOnly the result stays Error, so the item is removed locally.
-            if (result.Status is ServiceResultStatus.Success or ServiceResultStatus.Error)
+            // Success, or localOnly, removes the item locally. Any other status, a server error
+            // included, keeps a Deleted record for later sync.
+            if (result.Status == ServiceResultStatus.Success || localOnly)
             {
                 item.ResetStatus();
                 await _MediaAssetRepository.DeleteAsync(item);
@@ -584,7 +583,7 @@ namespace Lightning.MAUI.Core.Services
             if (!mediaAssets.Any())
                 return;
 
-            var resultList = new List<KeyValuePair<Guid, ServiceResult>>();
+            var resultList = mediaAssets.Select(ma => new KeyValuePair<Guid, ServiceResult>(ma.Id, ServiceResult.Error())).ToList();
 
             foreach (var mediaAsset in mediaAssets)
             {
@@ -602,8 +601,8 @@ namespace Lightning.MAUI.Core.Services
                 }
             }
 
-            // When localOnly is true the result list stays empty, so only the map and cover removal
-            // above take effect.
+            // When localOnly is true each asset keeps its Error result, and the loop below removes
+            // it locally.
             if (!localOnly)
             {
                 if (_AppService.Connected)
@@ -632,9 +631,8 @@ namespace Lightning.MAUI.Core.Services
                 var mediaAsset = mediaAssets.FirstOrDefault(ma => ma.Id == result.Key);
                 if (mediaAsset != null)
                 {
-                    // Unlike DeleteMediaAsset, an Error result here goes to the keep-as-Deleted
-                    // branch. With localOnly the result list is empty, so this loop never runs and
-                    // nothing is deleted from storage.
+                    // As in DeleteMediaAsset, an Error result from the server goes to the
+                    // keep-as-Deleted branch; with localOnly the asset is removed locally.
                     if (result.Value.Status == ServiceResultStatus.Success || localOnly)
                     {
                         mediaAsset.ResetStatus();
@@ -809,15 +807,19 @@ namespace Lightning.MAUI.Core.Services
 
             _Log.LogDebug($"GetThumbnails for {MediaAssets?.Count} count started!");
 
-            // With no items passed, all known media assets are processed one after another.
-            foreach (var mediaAsset in items ?? MediaAssets)
+            try
             {
-                await GetThumbnailForMediaAsset(mediaAsset);
+                // With no items passed, all known media assets are processed one after another.
+                foreach (var mediaAsset in items ?? MediaAssets)
+                {
+                    await GetThumbnailForMediaAsset(mediaAsset);
+                }
             }
-
-            // If a thumbnail fetch throws, this line is never reached and later calls keep returning
-            // early.
-            _ThumbnailsFetchingInProgress = false;
+            finally
+            {
+                // Cleared even when a thumbnail fetch throws, so later calls are not skipped.
+                _ThumbnailsFetchingInProgress = false;
+            }
         }
 
         public byte[] GetDecryptedFileData(string fileName)
