@@ -156,9 +156,8 @@ public class UserService : IUserService
     {
         using var _ = _Log.LogInOut();
         var result = await GetCurrentUserAsync();
-        // Both conditions must hold to stop here. A non-Ok result that still carries a payload
-        // continues, and an Ok result with a null payload reaches the next line with a null User.
-        if (result.Status != ServiceResultStatus.Success && result.Payload == null)
+        // Only an Ok result with a profile goes on; any other result leaves User as it was.
+        if (result.Status != ServiceResultStatus.Success || result.Payload == null)
         {
             return;
         }
