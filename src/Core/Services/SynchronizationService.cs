@@ -484,12 +484,12 @@ public class SynchronizationService : ISynchronizationService
                 });
 
                 // The negative button means discard: rerun with the original source of truth and
-                // no check. Any other answer, for example a dismissed dialog, skips the rerun.
-                // Either way readOnlyResult keeps the first pass's PotentialDataLoss status.
+                // no check. Any other answer, for example a dismissed dialog, skips the rerun and
+                // readOnlyResult keeps the first pass's PotentialDataLoss status.
                 if (userAnswer == ApplicationResources.PotentialDataLossNegativeButton)
                 {
                     _Log.LogDebug("DataLoss Popup - User selected: DELETE");
-                    await SyncCompatibleTypes<IReadOnlyModel>(sourceOfTruth, false, false);
+                    readOnlyResult = await SyncCompatibleTypes<IReadOnlyModel>(sourceOfTruth, false, false);
                 }
                 else if (userAnswer == ApplicationResources.PotentialDataLossPositiveButton)
                 {
@@ -498,7 +498,7 @@ public class SynchronizationService : ISynchronizationService
                     // MainSync, including trackings and inspections.
                     SourceOfTruth newSourceOfTruth = SourceOfTruth.Mobile;
                     sourceOfTruth = newSourceOfTruth;
-                    await SyncCompatibleTypes<IReadOnlyModel>(newSourceOfTruth, false, false);
+                    readOnlyResult = await SyncCompatibleTypes<IReadOnlyModel>(newSourceOfTruth, false, false);
                 }
 
                 // The user has already answered once, so the inspection sync below does not ask
@@ -565,8 +565,8 @@ public class SynchronizationService : ISynchronizationService
         }
 
         resultSuccess &= claimInspectionResult!.Status == ServiceResultStatus.Success;
-        // Because readOnlyResult stays PotentialDataLoss after a prompt, answering the read-only
-        // dialog always makes this sync fail, and the device is not made main.
+        // After a read-only prompt, readOnlyResult holds the rerun's result; a dismissed dialog
+        // leaves PotentialDataLoss, so the sync fails and the device is not made main.
         resultSuccess &= readOnlyResult!.Status == ServiceResultStatus.Success && trackingResult.Status == ServiceResultStatus.Success;
 
         if (resultSuccess)
