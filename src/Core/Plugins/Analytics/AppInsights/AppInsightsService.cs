@@ -13,9 +13,11 @@ namespace Lightning.MAUI.Core.Plugins.Analytics.AppInsights
 
         public AppInsightsService(IAIConfig configuration)
         {
+            // The configured key is used; with none configured the placeholder stays, since the
+            // client refuses a null key.
             _Telemetry = new TelemetryClient
             {
-                InstrumentationKey = "YOUR_INSTRUMENTATION_KEY"
+                InstrumentationKey = configuration.InstrumentationKey ?? "YOUR_INSTRUMENTATION_KEY"
             };
 
             // Settings are read from the app-wide provider, so App.ServiceProvider must be built
