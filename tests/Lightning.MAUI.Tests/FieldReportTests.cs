@@ -178,7 +178,7 @@ public class FieldReportTests(AppFixture app)
 		await AppFixture.WaitFor(() => !structures.Items.Contains(shed) && !OnServer(), "the structure removed here and on the backend");
 	}
 
-	/// <summary>J18: the inches entry caps a foot or more at 11.9 and clears what is not a number; the length is kept as "feet,inches".</summary>
+	/// <summary>J18: the inches entry caps a foot or more at 11.9, clears what is not a number and lets "0." go on below one inch; the length is kept as "feet,inches".</summary>
 	[Fact]
 	public async Task LengthCapsInchesBelowAFootAndIsKeptAsFeetAndInches()
 	{
@@ -208,6 +208,8 @@ public class FieldReportTests(AppFixture app)
 			await AppFixture.OnMain(() => { entries[1].Text = "abc"; return Task.CompletedTask; });
 			Assert.Equal("", entries[1].Text);
 			Assert.False(length.CanComplete);
+			await AppFixture.OnMain(() => { entries[1].Text = "0."; return Task.CompletedTask; });
+			Assert.Equal("0.", entries[1].Text);
 			await AppFixture.OnMain(() => { entries[0].Text = "6"; entries[1].Text = "15"; return Task.CompletedTask; });
 			Assert.Equal((6d, 11.9), (length.Feet, length.Inches));
 			await AppFixture.OnMain(() => length.CompleteOrContinueCommand.ExecuteAsync(null));

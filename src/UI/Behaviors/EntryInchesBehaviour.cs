@@ -42,7 +42,8 @@ internal sealed class EntryInchesBehaviour : Behavior<Entry>
             case < 0:
                 entry.Text = (-val).ToString(CultureInfo.InvariantCulture);
                 return;
-            case 0:
+            // A zero is written back as "0", unless a decimal point was typed to go on below one.
+            case 0 when !e.NewTextValue.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator):
                 entry.Text = "0";
                 return;
             // Anything from 12 up is capped at 11.9, so 12.5 becomes 11.9; values between 0 and 12
