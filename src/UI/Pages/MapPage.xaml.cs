@@ -45,7 +45,6 @@ public partial class MapPage : BasePage
             // The constructor's InitializeComponent builds MyMap, so this must run after it; the
             // app-level MapTypeStandard resource must exist and be a MapType, or this cast throws.
             MyMap.MapType = (MapType)Application.Current.Resources[MapTypeStandardKey];
-            MyMap.IsShowingUser = true;
 
             // The switch tests DeviceInfo.Platform in when-guards because DevicePlatform is a struct
             // compared by equality, not a constant usable as a case label.
